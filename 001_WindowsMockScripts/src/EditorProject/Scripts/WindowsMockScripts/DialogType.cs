@@ -1,0 +1,7 @@
+namespace TorriRo.WindowsPlugin
+{
+	public enum DialogType
+	{
+		RequestDialog
+	}
+}

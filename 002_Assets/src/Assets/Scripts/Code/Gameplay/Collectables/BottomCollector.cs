@@ -1,0 +1,7 @@
+using UnityEngine;
+using TorriRo;
+
+public class BottomCollector : MonoBehaviour
+{
+    public bool CollectorWasMoved { get; set; }
+}

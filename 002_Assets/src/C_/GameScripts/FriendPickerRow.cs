@@ -1,0 +1,11 @@
+using UnityEngine;
+using TorriRo;
+
+public class FriendPickerRow : MonoBehaviour
+{
+
+    public HelpFriendTile[] friendTiles;
+
+    public tk2dUILayout uiLayout;
+
+}
