@@ -32,7 +32,8 @@ namespace TorriRo.WindowsPlugin
 		public void RequestPurchase(string productID)
 		{
 			Utility.DebugLog("EditorLib", "AVWP8InAppPurchase.RequestPurchase " + productID);
-			this.OnInAppPurchaseSuccess.Invoke(productID);
+			if (this.OnInAppPurchaseFailed != null)
+				this.OnInAppPurchaseFailed.Invoke(productID);
 		}
 			
 		public void RequestPurchasePrices() 
