@@ -1,0 +1,24 @@
+// Stand-in for 2D Toolkit's tk2dUIItem (written from the game's calls): a host taps it with Press then Release.
+using System;
+using UnityEngine;
+
+public class tk2dUIItem : MonoBehaviour
+{
+	[field: NonSerialized] public event Action OnDown;
+	[field: NonSerialized] public event Action OnUp;
+	[field: NonSerialized] public event Action OnClick;
+	[field: NonSerialized] public event Action OnRelease;
+
+	public bool Press(tk2dUITouch touch = default(tk2dUITouch))
+	{
+		if (OnDown != null) OnDown();
+		return true;
+	}
+
+	public void Release()
+	{
+		if (OnUp != null) OnUp();
+		if (OnClick != null) OnClick();
+		if (OnRelease != null) OnRelease();
+	}
+}
