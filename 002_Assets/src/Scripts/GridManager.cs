@@ -296,7 +296,7 @@ public partial class GridManager : TorriRo.Singleton<GridManager>
                 }
                 if (piecesMatched.Contains(piece))
                 {
-					piece.StartCoroutine(piece.MatchPieceAfterDelay(extraPieceDelay));
+					piece.StartCoroutine(piece.MatchPieceAfterDelay(extraPieceDelay, false));
                     piecesToScore.Add(new PieceScore(piece));
                 }
             }

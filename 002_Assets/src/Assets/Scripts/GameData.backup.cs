@@ -250,7 +250,7 @@ public class GameData : Singleton<GameData>
         {
             AVFacebook.Instance.OnLoggedIn = null;
 
-            if (loginSuccess == AVFacebook.RequestResponse.Successful)
+            if (loginSuccess == AVFacebook.RequestResponse.Success)
             {
                 GameData.Instance.UpdateFriendPin(AVFacebook.Instance.GetCurrentUserId(), GameData.Instance.LevelProgress);
                 ServerInterface.Instance.SetFacebookIdAndAccessToken(AVFacebook.Instance.GetCurrentUserId(), AVFacebook.Instance.GetAccessToken());
@@ -617,7 +617,7 @@ public class GameData : Singleton<GameData>
 		}
 		
 		//BOOSTER Color Remover
-		if(type == ePreLevelBoostType.ColorRemover)
+		if(type == ePreLevelBoostType.ColourRemover)
 		{
 			for (int i = 0; i < colorRemoveExcptions.Length; i++) 
 			{

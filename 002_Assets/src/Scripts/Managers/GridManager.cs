@@ -190,7 +190,7 @@ public partial class GridManager : Singleton<GridManager>
         {
             // portals are always checked from top to bottom
             Cell aboveCell = GetCellForCoordinates(x, y + 1);
-            if(aboveCell != null && aboveCell.HasInPortal() && aboveCell.GetPortalDirection() == Cell.PortalDirection.Down){
+            if(aboveCell != null && aboveCell.HasInPortal() && aboveCell.GetPortalDirection() == Cell.Direction.DOWN){
                 return true;
             }
         }
@@ -199,7 +199,7 @@ public partial class GridManager : Singleton<GridManager>
         if(y - 1 >= 0 && y < gridHeight - 1)
         {
             Cell belowCell = GetCellForCoordinates(x, y - 1);
-            if(belowCell != null && belowCell.HasOutPortal() && belowCell.GetPortalDirection() == Cell.PortalDirection.Down){
+            if(belowCell != null && belowCell.HasOutPortal() && belowCell.GetPortalDirection() == Cell.Direction.DOWN){
                 return true;
             }
         }

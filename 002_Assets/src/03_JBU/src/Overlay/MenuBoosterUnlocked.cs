@@ -116,7 +116,7 @@ public class MenuBoosterUnlocked : BaseSubMenu
 		}
 		else
 		{
-			if(inLevelBoostType == eInLevelBoostType.Shovel)
+			if(inLevelBoostType == eInLevelBoostType.RemoveSingleShell)
 			{
 				bottomText.text = Language.Translate("Boosters.ShovelPurchaseTitle");
 				topText.text = Language.Translate("Boosters.ShovelPurchaseDescription");

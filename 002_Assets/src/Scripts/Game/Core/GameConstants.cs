@@ -3,6 +3,7 @@ using UnityEngine;
 public class GameConstants {
 	public const int NumberOfLevels = 275;
 	public const int ShowRateMeAfterLevel = 7;
+	public const int SECONDS_IN_A_DAY = 86400;
 	public const string ContactEmail = "support@beachgames.example";
 	public const string ContactTitle = "Tropical Trip";
 	public const bool videoAdsEnabled = true;

@@ -3,7 +3,7 @@ using System;
 using TorriRo;
 
 public class LevelCompleteCheck : MonoBehaviour {
-	public enum GameState { Playing, LevelEndBonusStart, LevelEndBonusInProgress, LevelEndSuccess, LevelEndFailure };
+	public enum GameState { Playing, LevelEndBonusStart, LevelEndBonusInProgress, LevelEndSuccess, LevelEndFailure, None };
 	public WinConditions winConditions;
 	private LevelHudTimer hudTimer;
 	private MoveCountdown moveCounter;
@@ -78,7 +78,7 @@ public class LevelCompleteCheck : MonoBehaviour {
 	private MenuLevelHud GetHudMenu () {
 		MenuLevelHud hudMenu = MenuManager.Instance.GetCurrentMenu() as MenuLevelHud;
 		if (hudMenu == null){
-			LanraRel.LogError ("Fatal error! MenuLevelHud was expected to be the current menu.");
+			AVDebug.LogError ("Fatal error! MenuLevelHud was expected to be the current menu.");
 			return null;
 	   	}
 

@@ -1,0 +1,8 @@
+// The boosters chosen before a level; the value indexes GameData's pre-level booster counts and unlock levels
+public enum ePreLevelBoostType
+{
+	ColourRemover,
+	LineRemover,
+	ExtraMoves,
+	ExtraTime
+}

@@ -1,0 +1,31 @@
+// What sits on a piece, read by name from the level file ("PieceHazards")
+public enum PieceHazards
+{
+	None,
+	StackedHazard1,
+	StackedHazard2,
+	StackedHazard3,
+	StackedHazard4,
+	StackedHazard5,
+	BonfireLit,
+	BonfireUnlit,
+	MarshmallowPink,
+	MarshmallowWhite,
+	BottomCollectable1,
+	BottomCollectable2,
+	BottomCollectable3,
+	BottomCollectable4,
+	SwappingHazard,
+	BreakingHazard,
+	OysterPearl,
+	ExplodingHazard,
+	SpawningHazardGood,
+	SpawningHazardBad,
+	SpawningHazardMystery,
+	ColorChangingHazard,
+	TowerHazard,
+	SpreadingHazard,
+	SpreadingHazardGenerator,
+	ColorSpawningHazard,
+	TurtleHazard
+}

@@ -1,0 +1,8 @@
+namespace TorriRo
+{
+	public enum AVMsgBoxType
+	{
+		OK,
+		YES_NO
+	}
+}

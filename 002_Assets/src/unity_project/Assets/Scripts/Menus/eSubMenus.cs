@@ -1,0 +1,33 @@
+// The sub menus shown over a menu, in the order of GameConstants.ResourcePaths.SubMenuScreens (BaseMenu loads a sub menu's prefab by this index)
+public enum eSubMenus
+{
+	PreLevelMenu,
+	MapHowToPlay,
+	MapLivesMenu,
+	MapBuyPremiumCurrencyMenu,
+	MapMessagesMenu,
+	MapSettingsMenu,
+	LevelCompleteScreen,
+	MapRequestLivesMenu,
+	MapSendLivesMenu,
+	MapPayWallMenu,
+	MapPayWallUnlockedMenu,
+	MapTimedRewardMenu,
+	MapRequestAidMenu,
+	MapInviteFriendsMenu,
+	MapGetPreBoostersMenu,
+	MapBoosterUnlockedMenu,
+	LevelAreYouEnjoyingMenu,
+	LevelRateUsMenu,
+	HudSettingsMenu,
+	HudQuitConfirmMenu,
+	HudGetBoostersMenu,
+	HudSpecialOfferMenu,
+	NewLeaderPanel,
+	TitleGuestLoginMenu,
+	LoadingPanel,
+	MoreMovesPanel,
+	InviteFriendsReturnToMap,
+	MenuRecivedLivePanel,
+	HouseAdPanel
+}
