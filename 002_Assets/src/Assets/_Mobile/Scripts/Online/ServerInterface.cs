@@ -32,7 +32,8 @@ public class ServerInterface : Singleton<ServerInterface>
 	
 	static bool m_HasSuccessfullyLoggedIn = false;
 	
-	const string apiURL = "https://game-server.example/api";
+	// The game server's address is a setting: the environment variable GAME_SERVER_URL, the maker's server by default
+	static readonly string apiURL = System.Environment.GetEnvironmentVariable("GAME_SERVER_URL") ?? "https://game-server.example/api";
 	const float ConnectionTimeoutTime = 10;
 
 	// LoginToServer
