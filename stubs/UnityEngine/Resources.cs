@@ -42,7 +42,7 @@ namespace UnityEngine
 			if (found != null)
 			{
 				found.name = Path.GetFileName(path);
-				cache[key] = found;
+				if (!(found is TextAsset)) cache[key] = found;  // text is read afresh: the level editor rewrites its level file
 			}
 			return found;
 		}
@@ -191,6 +191,12 @@ namespace UnityEngine
 				PropertyInfo p = f == null ? container.GetType().GetProperty(part, flags) : null;
 				if (f == null && (p == null || !p.CanWrite)) throw new FormatException("no field " + part + " on " + container.GetType().Name);
 				object box = container;
+				if (i + 1 == parts.Length && text.Trim() == "null")
+				{
+					HashSet<string> nulls;
+					if (!Serialization.writtenNull.TryGetValue(box, out nulls)) Serialization.writtenNull[box] = nulls = new HashSet<string>();
+					nulls.Add(part);
+				}
 				if (f != null) Assign(f.GetValue(box), f.FieldType, parts, i + 1, text, root, v => f.SetValue(box, v));
 				else Assign(p.CanRead ? p.GetValue(box) : null, p.PropertyType, parts, i + 1, text, root, v => p.SetValue(box, v));
 			}
@@ -222,6 +228,7 @@ namespace UnityEngine
 				List<string> items = text.StartsWith("#") ? null : SplitList(text);
 				int count = items == null ? int.Parse(text.Substring(1)) : items.Count;
 				IList list = Resize((IList)Serialization.Create(type), type, element, count);
+				if (items != null && items.Exists(item => item.Trim() == "null")) Serialization.writtenNull[list] = null;
 				for (int i = 0; i < count; i++)
 					list[i] = items != null ? Parse(items[i], element, root) : element.IsValueType ? Activator.CreateInstance(element) : null;
 				return list;

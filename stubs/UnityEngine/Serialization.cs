@@ -13,6 +13,8 @@ namespace UnityEngine
 	{
 		const int PlaceholderDepth = 3;
 		static readonly Dictionary<Type, FieldInfo[]> fieldCache = new Dictionary<Type, FieldInfo[]>();
+		// What a prefab file sets to null on purpose stays null, as Unity keeps a written "None": fields by owner, and lists
+		internal static readonly Dictionary<object, HashSet<string>> writtenNull = new Dictionary<object, HashSet<string>>(ReferenceEqualityComparer.Instance);
 
 		// The fields Unity serializes: public or [SerializeField], not static/const/readonly/[NonSerialized], of a serializable type.
 		internal static FieldInfo[] Fields(Type type)
@@ -179,8 +181,11 @@ namespace UnityEngine
 
 		static void FillFields(object target, GameObject owner, int depth, int nesting)
 		{
+			HashSet<string> nulls;
+			writtenNull.TryGetValue(target, out nulls);
 			foreach (FieldInfo f in Fields(target.GetType()))
 			{
+				if (nulls != null && nulls.Contains(f.Name)) continue;
 				object value = f.GetValue(target);
 				object filled = FillValue(value, f.FieldType, f.Name, f.IsDefined(typeof(HideInInspector), false), owner, depth, nesting);
 				if (!ReferenceEquals(filled, value) || f.FieldType.IsValueType) f.SetValue(target, filled);
@@ -198,6 +203,7 @@ namespace UnityEngine
 				IList list = (IList)(value ?? Create(type));
 				for (int i = 0; i < list.Count; i++)
 				{
+					if (list[i] == null && writtenNull.ContainsKey(list)) continue;
 					object item = list[i], filled = FillValue(item, element, name + "[" + i + "]", hidden, owner, depth, nesting);
 					if (!ReferenceEquals(item, filled) || element.IsValueType) list[i] = filled;
 				}
