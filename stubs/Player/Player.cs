@@ -5,7 +5,7 @@ using System.Linq;
 using System.Text;
 using UnityEngine;
 
-static class Player
+public static class Player
 {
 	const string Usage = "commands: wait S | screen | tap N|NAME | swipe N|NAME up|down|left|right | key NAME | send OBJECT METHOD [ARG] | pause | resume | quit";
 
@@ -22,11 +22,7 @@ static class Player
 		EngineHost.UrlOpened += url => Console.WriteLine("[url] " + url);
 		EngineHost.QuitRequested += () => quitRequested = true;
 
-		Scenes.Register();
-		Application.LoadLevel(0);
-		for (int frame = 0; frame < 600 && MenuManager.Instance == null; frame++)
-			EngineHost.Frame();
-		EngineHost.RunSeconds(2f);  // the title animates in
+		Boot();
 		ShowErrors();
 		Screen(true);
 
@@ -43,16 +39,27 @@ static class Player
 				continue;
 			if (echo)
 				Console.WriteLine("> " + line);
-			if (!Run(line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries), line))
+			if (!Command(line))
 				return Exit();
 			ShowErrors();
 		}
 		return Exit();
 	}
 
-	// Runs one command and the frames its input needs; false on quit.
-	static bool Run(string[] word, string line)
+	// Loads scene 0 and runs frames until the title screen has come in.
+	public static void Boot()
 	{
+		Scenes.Register();
+		Application.LoadLevel(0);
+		for (int frame = 0; frame < 600 && MenuManager.Instance == null; frame++)
+			EngineHost.Frame();
+		EngineHost.RunSeconds(2f);  // the title animates in
+	}
+
+	// Runs one typed command and the frames its input needs; false on quit.
+	public static bool Command(string line)
+	{
+		string[] word = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
 		try
 		{
 			switch (word[0].ToLowerInvariant())

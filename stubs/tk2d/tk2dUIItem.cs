@@ -9,6 +9,10 @@ public class tk2dUIItem : MonoBehaviour
 	[field: NonSerialized] public event Action OnClick;
 	[field: NonSerialized] public event Action OnRelease;
 
+	// A click can also be wired in the prefab: the method named here is sent to the target object
+	[HideInInspector] public GameObject sendMessageTarget;
+	public string SendMessageOnClickMethodName = "";
+
 	public bool Press(tk2dUITouch touch = default(tk2dUITouch))
 	{
 		if (OnDown != null) OnDown();
@@ -19,6 +23,7 @@ public class tk2dUIItem : MonoBehaviour
 	{
 		if (OnUp != null) OnUp();
 		if (OnClick != null) OnClick();
+		if (sendMessageTarget != null && SendMessageOnClickMethodName != "") sendMessageTarget.SendMessage(SendMessageOnClickMethodName);
 		if (OnRelease != null) OnRelease();
 	}
 }

@@ -155,7 +155,7 @@ public class LevelFailedPopup : BaseMenu
 			RetryPanel.transform.position = GameConstants.Animations.MenuAnimateFromPosition;
 			iTween.MoveTo(RetryPanel.gameObject, iTween.Hash( 
 			"time", 0.6f, "position", GameConstants.Animations.MenuAnimateToPosition, 
-			"easeType", iTween.EaseType.spring, "looptype", iTween.LoopType.none, "islocal", true, "oncomplete", "InvokePreloadMapSegments"));
+			"easeType", iTween.EaseType.spring, "looptype", iTween.LoopType.none, "islocal", true, "oncompletetarget", gameObject, "oncomplete", "InvokePreloadMapSegments"));
 		}
 	}
 	
