@@ -755,7 +755,7 @@ public class GameData : Singleton<GameData>
         if (level == StoryManager.FinishedAllLevelsTutorial)
             return HasSeenGameFinishedTutorial;
 
-		return level < LevelProgress;
+		return level < LevelProgress || level <= (isTutorial ? lastSeenStoryTutorial : lastSeenStoryNonTutorial);
 	}
 	
 	public void SetSeenStory(int level, bool isTutorial)
