@@ -155,7 +155,8 @@ public static class Player
 		Vector3 end = start + (Vector3)(direction * (UnityEngine.Screen.height / 4f));
 		EngineHost.SetMouse(start, true);
 		EngineHost.Frame();
-		Safely(() => item.Press());
+		if (item != null)
+			Safely(() => item.Press());
 		for (int step = 1; step <= (direction == Vector2.zero ? 1 : 6); step++)
 		{
 			EngineHost.SetMouse(Vector3.Lerp(start, end, step / 6f), true);
@@ -177,7 +178,8 @@ public static class Player
 	static bool TakesTap(GameObject go)
 	{
 		tk2dUIItem item = go.GetComponent<tk2dUIItem>();
-		return item != null ? item.enabled : go.GetComponent<TorriRo.AVtk2dButton>() != null;
+		Collider collider = go.GetComponent<Collider>();
+		return item != null ? item.enabled : go.GetComponent<TorriRo.AVtk2dButton>() != null || (collider != null && collider.enabled);
 	}
 
 	// N from the last screen, else the first item (in screen order) named NAME or whose path ends in NAME,

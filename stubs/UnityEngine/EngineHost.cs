@@ -117,8 +117,10 @@ namespace UnityEngine
 
 		public static void Reset()
 		{
-			foreach (GameObject go in objects.ToArray())
-				if (go.transform.parentTransform == null) DestroyNow(go);
+			// again for the objects that OnDestroy makes while everything goes (a singleton asked for once more)
+			for (int pass = 0; pass < 10 && objects.Exists(go => !go.engineDestroyed); pass++)
+				foreach (GameObject go in objects.ToArray())
+					if (go.transform.parentTransform == null) DestroyNow(go);
 			objects.Clear();
 			behaviours.Clear();
 			invokes.Clear();

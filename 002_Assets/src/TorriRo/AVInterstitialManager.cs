@@ -18,6 +18,7 @@ namespace TorriRo
 
 		public void ShowInterstitial()
 		{
+			TorriRo.WindowsPlugin.Utility.DebugLog("AVInterstitialManager", "ShowInterstitial");
 			if (interstitial == null)
 				CreateInterstitial();
 			if (interstitial.IsReady())

@@ -209,6 +209,12 @@ public partial class GridManager : TorriRo.Singleton<GridManager>
 	void Update()
 	{
 		UpdateGrid();
+		if (LevelEditorMode)
+		{
+			UpdateEditorHud();
+			widthText.text = gridWidth.ToString();
+			heightText.text = gridHeight.ToString();
+		}
 
 		if (boardIsDirty && !swapInProgress && !shuffleInProgress && !GameIsPaused && !matchInProgress)
 		{
@@ -270,6 +276,23 @@ public partial class GridManager : TorriRo.Singleton<GridManager>
 				spawnersObject.name = "Piece Spawners";
 				spawnersObject.transform.parent = transform;
 			}
+		}
+
+		if (clearGrid)
+		{
+			clearGrid = false;
+			RemoveGameGrid();
+			ResetAllContent();
+		}
+
+		if (createGrid)
+		{
+			createGrid = false;
+			RemoveGameGrid();
+			ResetAllContent();
+			CreateGameGrid();
+			GenerateLevel();
+			SetSpawnersVisible(true);
 		}
 	}
 

@@ -2119,10 +2119,10 @@ public class PieceObject : MonoBehaviour {
 		tentacleSpawnPos.x = -(screenWidth/2)-3f;
 		tentacleSpawnPos.y += yOffset;
 		tentacleSpawnPos.z -= 0.6f;
-		Instantiate(tentaclePrefab, tentacleSpawnPos, Quaternion.identity);
+		GameObject tentacleObject = (GameObject)Instantiate(tentaclePrefab, tentacleSpawnPos, Quaternion.identity);
 
 		Vector3 rightCellPosition = Singleton<GridManager>.Instance.GetCellPositionForCoordinates(Singleton<GridManager>.Instance.GridWidth-1,GridCoords.y);
-		tentacle = tentaclePrefab.GetComponent<TentacleExtender>();
+		tentacle = tentacleObject.GetComponent<TentacleExtender>();
 		tentacle.targetX = rightCellPosition.x;
 		tentacleDistance = rightCellPosition.x - tentacleSpawnPos.x;
 	}

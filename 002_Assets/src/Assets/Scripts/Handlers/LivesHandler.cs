@@ -37,7 +37,7 @@ public class LivesHandler : TorriRo.Singleton<LivesHandler>
     public void Load()
     {
         Lives = AVPrefs.GetInt(GameData.Instance.GetProfileKey("avprefs_lives"), 5);
-        MaxLives = 5;
+        MaxLives = HasUserPurchasedMaxLivesUpgrade() ? 8 : 5;
         CheckForMissingLives();
     }
 
@@ -115,12 +115,13 @@ public class LivesHandler : TorriRo.Singleton<LivesHandler>
         if (!HasMaxLives())
         {
             TimeSpan ts = AVPrefs.GetDateTimeSecure(GameData.Instance.GetProfileKey("avprefs_nextlifetime"), DateTime.MaxValue) - DateTime.Now;
-            while (ts.TotalMilliseconds <= 0 && Lives < 5)
+            while (ts.TotalMilliseconds <= 0 && Lives < MaxLives)
             {
                 ts = ts.Add(new TimeSpan(0, 25, 0));
                 AddLives(1);
             }
             TimeUntilNextLife = ((float)ts.TotalSeconds);
+            Save();
         }
     }
 

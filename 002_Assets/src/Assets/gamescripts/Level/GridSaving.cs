@@ -359,6 +359,10 @@ public class GridSaving
 			gameModeParams.Add( "MaxCollectables", winConditions.Collection.maxCollectables.ToString() );
 			gameModeParams.Add( "ChanceToSpawn", winConditions.Collection.chanceToSpawn.ToString() );
 			break;
+		case eGameModes.TugOWar:
+			gameModeParams.Add( "DelineRate", winConditions.TugOWar.DeclineRatePerSecond.ToString() );
+			gameModeParams.Add( "BoostPerMatch", winConditions.TugOWar.BoostPerMatch.ToString() );
+			break;
 		case eGameModes.Limbo:
 			gameModeParams.Add( "LimboBarRow", winConditions.Limbo.LimboBarRow.ToString () );
 			break;
@@ -377,7 +381,7 @@ public class GridSaving
 
 		JSONClass hazardSpawning = new JSONClass();
 			JSONClass mineSpawning = new JSONClass();
-			mineSpawning.Add( "MineMax", winConditions.Options.maxMines.ToString() );
+			mineSpawning.Add( "MaxMines", winConditions.Options.maxMines.ToString() );
 			mineSpawning.Add( "MineChance", winConditions.Options.mineChance.ToString() );
 			mineSpawning.Add( "MineStart", winConditions.Options.mineStart.ToString() );
 			hazardSpawning.Add( "Mines", mineSpawning );
@@ -444,6 +448,8 @@ public class GridSaving
 	
 	public static void SaveLevel( int gridWidth, int gridHeight, List< PieceSpawner > spawnerArray, List< Cell > cellArray, List< PieceObject > pieceArray, WinConditions winConditions, int numberOfColoursEnabled, bool fixedColours ) 
 	{ 
+		JSONNode json = GetLevelJSON( gridWidth, gridHeight, spawnerArray, cellArray, pieceArray, winConditions, numberOfColoursEnabled, fixedColours );
+		System.IO.File.WriteAllText( System.IO.Path.Combine( EngineHost.ResourcesPath, "Level Data/Level000.txt" ), json.ToString() );
 	}
 
 
@@ -627,7 +633,7 @@ public class GridSaving
 
 			JSONNode mineSpawning = hazardSpawning [ "Mines" ];
 			winConditions.Options.maxMines = mineSpawning [ "MaxMines" ].AsInt;
-			winConditions.Options.mineChance = mineSpawning [ "MineChance" ].AsInt;
+			winConditions.Options.mineChance = mineSpawning [ "MineChance" ].AsFloat;
 			winConditions.Options.mineStart = mineSpawning [ "MineStart" ].AsInt;
 			
 			JSONNode plus5Spawning = hazardSpawning [ "Plus5" ];

@@ -286,25 +286,47 @@ public class Cell : MonoBehaviour
 
     public void CreateCollider()
     {
+        if (col == null)
+        {
+            col = gameObject.AddComponent<BoxCollider>();
+        }
+        col.enabled = GridManager.Instance.GridCellsEditable;
     }
 
     public void RemoveCollider()
     {
+        Destroy(col);
+        col = null;
     }
 
     // Update is called once per frame
     void Update()
     {
+        if (Input.GetMouseButtonUp(0) && TouchIsColliding(Camera.main.ScreenToWorldPoint(Input.mousePosition)))
+        {
+            MouseUp();
+        }
 	}
 
     private bool TouchIsColliding(Vector3 touchPos)
     {
-        return false;
+        touchPos.z = transform.position.z; // No depth
+        return col != null && col.enabled && col.bounds.Contains(touchPos);
     }
 
     private void MouseUp()
     {
-		
+        SetCellEnabled(!CellIsEnabled());
+        if (CellIsEnabled())
+        {
+            GridManager.Instance.AddCellAndPieceAtPosition(GridCoordinates.x, GridCoordinates.y);
+            GridManager.Instance.EnableCell(GridCoordinates.x, GridCoordinates.y);
+        }
+        else
+        {
+            GridManager.Instance.RemoveCellAndPieceAtPosition(GridCoordinates.x, GridCoordinates.y);
+            GridManager.Instance.DisableCell(GridCoordinates.x, GridCoordinates.y);
+        }
 	}
 
 	public void CreateBackgroundCell (GameObject parent, int x, int y, float gridWidth, float gridHeight, ref float pieceVerticalSpacing)

@@ -58,7 +58,7 @@ public class PreLevelBoostButton : MonoBehaviour
 			{
 				// Come back to this panel with the same boosters chosen and the bought one selected
 				MenuPreLevel.SaveBoosters = true;
-				MenuPreLevel.AutoActivateBoostForLevel(MenuPreLevel.LevelDisplayed(), BoostType);
+				menu.ActivateBoost(this, true);
 				MenuGetPreBoosters.SetPurchaseBoostType(BoostType);
 				MenuManager.Instance.GetCurrentMenu().PushSubMenu(eSubMenus.MapGetPreBoostersMenu);
 			}

@@ -284,6 +284,7 @@ public class ServerInterface : Singleton<ServerInterface>
 				{
 					failedLoginAttempts = 0;
 					ValidateResponse ("user/create", response);
+					m_HasSuccessfullyLoggedIn = true;
 					
 					// callback to report new user
 					if (OnNewUserLoginHandler != null)
@@ -296,7 +297,6 @@ public class ServerInterface : Singleton<ServerInterface>
 						OnLoginHandler (true);
 						OnLoginHandler = null;
 					}
-					m_HasSuccessfullyLoggedIn = true;
 				}
 				else
 				{
@@ -987,7 +987,7 @@ public class ServerInterface : Singleton<ServerInterface>
 			{
 				if (GetFriendProgressHandler != null)
 				{
-					GetFriendProgressHandler (null);
+					GetFriendProgressHandler (new pJSON (new JSONArray ()));
 				}
 				return ResponseType.Failed;
 			}
