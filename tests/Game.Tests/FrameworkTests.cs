@@ -10,26 +10,15 @@ using Xunit;
 namespace Game.Tests
 {
 	[Collection("Engine")]
-	public class FrameworkTests : IDisposable
+	public class FrameworkTests : GameTest
 	{
-		readonly string folder = Path.Combine(Path.GetTempPath(), "framework-tests-" + Guid.NewGuid().ToString("N"));
-		readonly string oldDataPath = Application.persistentDataPath;
 		readonly string oldAccountFile = Environment.GetEnvironmentVariable("FB_ACCOUNT_FILE");
 
-		public FrameworkTests()
-		{
-			Directory.CreateDirectory(folder);
-			Application.persistentDataPath = folder;
-			EngineHost.Reset();
-		}
-
-		public void Dispose()
+		public override void Dispose()
 		{
 			FB.Logout();
-			EngineHost.Reset();
-			Application.persistentDataPath = oldDataPath;
+			base.Dispose();
 			Environment.SetEnvironmentVariable("FB_ACCOUNT_FILE", oldAccountFile);
-			Directory.Delete(folder, true);
 		}
 
 		[Fact]

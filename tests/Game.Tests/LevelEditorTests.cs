@@ -11,28 +11,16 @@ namespace Game.Tests
 	// The in-level editor (JOBS.md D2), opened from the level's settings panel and driven as the Player drives it:
 	// buttons tapped where they are, cells tapped with the mouse, numbers typed on the keyboard.
 	[Collection("Engine")]
-	public class LevelEditorTests : IDisposable
+	public class LevelEditorTests : GameTest
 	{
 		// Save writes the editor's level file, Load reads it back; each test puts the shipped one back afterwards.
 		static readonly string LevelFile = Path.Combine(EngineHost.ResourcesPath, "Level Data", "Level000.txt");
 		readonly string shipped = File.ReadAllText(LevelFile);
-		readonly string folder = Path.Combine(Path.GetTempPath(), "level-editor-tests-" + Guid.NewGuid().ToString("N"));
-		readonly string oldDataPath = Application.persistentDataPath;
 
-		public LevelEditorTests()
+		public override void Dispose()
 		{
-			EngineHost.Reset();
-			BaseMenu.IsInAnimatedTransition = false;
-			Application.persistentDataPath = folder;
-			Directory.CreateDirectory(folder);
-		}
-
-		public void Dispose()
-		{
-			EngineHost.Reset();
+			base.Dispose();
 			File.WriteAllText(LevelFile, shipped);
-			Application.persistentDataPath = oldDataPath;
-			Directory.Delete(folder, true);
 		}
 
 		GridManager Grid { get { return Singleton<GridManager>.Instance; } }

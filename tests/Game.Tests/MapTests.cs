@@ -14,12 +14,10 @@ namespace Game.Tests
 	// The map side's jobs (JOBS.md P4, P5, P14-P16, P18, P19, P24-P26, P28) played with the Player's commands by a returning
 	// guest whose progress is written in the prefs first, as the game keeps it; then the rules they rest on.
 	[Collection("Engine")]
-	public class MapTests : IDisposable
+	public class MapTests : GameTest
 	{
 		const string Guest = "default_";  // the prefix of a guest's keys in the prefs (GameData's default profile)
 
-		readonly string folder = Path.Combine(Path.GetTempPath(), "map-tests-" + Guid.NewGuid().ToString("N"));
-		readonly string oldDataPath = Application.persistentDataPath;
 		readonly TextWriter oldOut = Console.Out;
 		readonly StringWriter console = new StringWriter();
 		readonly DebugLog log = new DebugLog();
@@ -27,23 +25,18 @@ namespace Game.Tests
 
 		public MapTests()
 		{
-			EngineHost.Reset();
 			NewAppRun();
-			Application.persistentDataPath = folder;
-			Directory.CreateDirectory(folder);
 			Console.SetOut(console);
 			Trace.Listeners.Add(log);
 			EngineHost.UrlOpened += urls.Add;
 		}
 
-		public void Dispose()
+		public override void Dispose()
 		{
 			EngineHost.UrlOpened -= urls.Add;
 			Trace.Listeners.Remove(log);
-			EngineHost.Reset();
+			base.Dispose();
 			Console.SetOut(oldOut);
-			Application.persistentDataPath = oldDataPath;
-			Directory.Delete(folder, true);
 		}
 
 		#region P4 the map

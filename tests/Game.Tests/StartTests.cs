@@ -9,25 +9,12 @@ namespace Game.Tests
 {
 	// Issue 7: the game starts and plays as a user runs it, through the Player's boot and typed commands.
 	[Collection("Engine")]
-	public class StartTests : IDisposable
+	public class StartTests : GameTest
 	{
-		readonly string folder = Path.Combine(Path.GetTempPath(), "start-tests-" + Guid.NewGuid().ToString("N"));
-		readonly string oldDataPath = Application.persistentDataPath;
-
 		void Start(int seed)
 		{
-			Application.persistentDataPath = folder;
-			Directory.CreateDirectory(folder);
-			EngineHost.Reset();
 			UnityEngine.Random.InitState(seed);
 			Player.Boot();
-		}
-
-		public void Dispose()
-		{
-			EngineHost.Reset();
-			Application.persistentDataPath = oldDataPath;
-			Directory.Delete(folder, true);
 		}
 
 		[Fact]

@@ -9,25 +9,8 @@ namespace Game.Tests
 {
 	// The level tutorials (Resources/Story/Tutorials.txt), played from the start of a level as the pre-level panel starts it.
 	[Collection("Engine")]
-	public class TutorialTests : IDisposable
+	public class TutorialTests : GameTest
 	{
-		readonly string folder = Path.Combine(Path.GetTempPath(), "tutorial-tests-" + Guid.NewGuid().ToString("N"));
-		readonly string oldDataPath = Application.persistentDataPath;
-
-		public TutorialTests()
-		{
-			EngineHost.Reset();
-			BaseMenu.IsInAnimatedTransition = false;
-			Application.persistentDataPath = folder;
-			Directory.CreateDirectory(folder);
-		}
-
-		public void Dispose()
-		{
-			EngineHost.Reset();
-			Application.persistentDataPath = oldDataPath;
-			Directory.Delete(folder, true);
-		}
 
 		[Fact]
 		public void LevelOneTutorialAllowsOnlyItsSwapAndFinishesOnIt()
