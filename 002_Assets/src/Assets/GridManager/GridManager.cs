@@ -274,7 +274,7 @@ public partial class GridManager : Singleton<GridManager>
     public void ResetUndo()
     {
         states.Clear();
-        currentState = 0;
+        currentState = -1;
         SaveState();
     }
     public void SaveState()
@@ -284,7 +284,7 @@ public partial class GridManager : Singleton<GridManager>
         gridManagerState.levelData = GridSaving.GetLevelJSON(GridWidth, GridHeight, spawnerArray, cellArray, pieceArray, winConditions, numberOfColorsEnabled, fixedColors);
         gridManagerState.score = ScoreManager.Instance.Score;
         gridManagerState.stateNumber = currentState;
-        states.Add(gridManagerState);
+        states.Insert(currentState, gridManagerState);
         //Clears redos that would now be invalid
         if (states.Count > currentState)
         {
