@@ -396,13 +396,16 @@ namespace Game.Tests
 			Do("tap CloseButton", "wait 1");
 			Data.AddPremiumCurrency(190);
 			string[] boosters = { "BoostShovel", "BoostSquid", "BoostJellyfish", "BoostWhale", "BoostBeachBall" };
+			string[] says = { "single shell", "whole row", "whole column", "3x3 square", "every shell of one colour" };
 			Func<PieceObject[]>[] clears = { () => Region(3, 3, 3, 3), () => Region(0, 3, 6, 3), () => Region(3, 0, 3, 6), () => Region(2, 2, 4, 4), () => OfColour(P(3, 3).PieceType) };
 			for (int i = 0, coins = 200; i < 5; i++)
 			{
 				Settle();
 				Paint();
 				PieceObject[] cleared = clears[i]();
-				Do("tap " + boosters[i], "wait 1", "tap buyButton", "wait 1", "tap " + boosters[i], "wait 0.5");
+				Do("tap " + boosters[i], "wait 1");
+				Assert.Contains(says[i], Text("bodyText"));
+				Do("tap buyButton", "wait 1", "tap " + boosters[i], "wait 0.5");
 				Tap(3, 3);
 				Do("wait 4");
 				Assert.True(cleared.All(Gone));

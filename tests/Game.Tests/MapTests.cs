@@ -103,6 +103,7 @@ namespace Game.Tests
 			Start(30);
 			Do("tap Level30", "wait 2", "tap ColourRemoverBoost", "tap LineRemoverBoost", "tap ExtraMovesBoost");
 			Assert.All(Panel<MenuPreLevel>().PreLevelBoosts.Take(3), b => Assert.True(b.isSelected));
+			Assert.False(Panel<MenuPreLevel>().PreLevelBoosts[3].gameObject.activeSelf);  // a moves level offers no extra time
 			Do("tap PlayButton", "wait 8");
 			Assert.Equal("25", Text("Moves/CounterText"));
 			PieceObject[] pieces = UnityEngine.Object.FindObjectsOfType<PieceObject>();
@@ -110,11 +111,19 @@ namespace Game.Tests
 			Assert.Contains(pieces, p => p.isBomb || p.isLineRemover);
 			Assert.Equal(new[] { 2, 2, 2, 3 }, Boosters());
 
-			// Level 29 is timed: +15 s; at progress 12 the colour and line removers are locked
+			// Level 3 is timed: +15 s, with a bought line remover and the colour remover, which can clear a "+5" shell
+			// before the level starts; at progress 12 the colour and line removers are locked
 			Restart();
-			Login();
-			Do("tap Level29", "wait 2", "tap ExtraTimeBoost", "tap PlayButton", "wait 1");
-			Assert.Equal("2:15", Text("Timer/Timer"));
+			Pref("avprefs_prelevelboosters1", 0);
+			Pref("avprefs_levelprogress", 30);
+			Pref("avprefs_pearls", 13);
+			Player.Boot();
+			Do("tap FrontGuestLogin", "wait 8", "tap Level3", "wait 2", "tap ColourRemoverBoost", "tap LineRemoverBoost", "wait 2", "tap buyButton", "wait 2", "tap ExtraTimeBoost", "tap PlayButton", "wait 1");
+			Assert.Equal("1:15", Text("Timer/Timer"));
+			Do("wait 8");
+			Assert.NotEqual("1:15", Text("Timer/Timer"));  // the timer runs
+			Assert.Contains(UnityEngine.Object.FindObjectsOfType<PieceObject>(), p => p.isColorRemover);
+			NoErrors();
 			Restart();
 			Start(12);
 			Do("tap Level12", "wait 2", "tap ColourRemoverBoost", "tap LineRemoverBoost");

@@ -667,6 +667,9 @@ public partial class GridManager : Singleton<GridManager>
         ClearingSpecialsActive = false;
         UpdateGrid();
         LoadAndPlayLevel(false, levelNumber);
+        if(levelWinCheck == null){
+            levelWinCheck = gameObject.AddComponent<LevelCompleteCheck>();
+        }
 
         if(preLvlBoosts != null){
             activatedPreBoosts = preLvlBoosts;
@@ -682,10 +685,6 @@ public partial class GridManager : Singleton<GridManager>
     {
         Singleton<GameData>.Instance.DidFailLastLevelAttempt = false;
         tutorialToShow = Singleton<StoryManager>.Instance.CheckForAndLoadTutorial(playingLevelNumber, false);
-
-        if(levelWinCheck == null){
-            levelWinCheck = gameObject.AddComponent<LevelCompleteCheck>();
-        }
 
         levelWinCheck.CheckGameModeHudObjects(winConditions);
         Singleton<GridCameraContainer>.Instance.EnableCamera();
