@@ -72,6 +72,20 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ANewGridWhileTheOldBoardsHintIsPendingGetsNoHintFromIt()
+		{
+			OpenEditor("EditorPlainLevel");
+			for (int i = 0; i < 3; i++)
+			{
+				Tap("DecreaseGridWidthBtn");
+				Tap("DecreaseGridHeightBtn");
+			}
+			Tap("CreateGridButton");
+			EngineHost.RunSeconds(7f);
+			NoErrors();
+		}
+
+		[Fact]
 		public void TappingACellWhileCellsAreEditableDisablesOrEnablesItWithItsPiece()
 		{
 			OpenEditor("EditorPlainLevel");

@@ -490,25 +490,22 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void C2_UndoPutsTheBoardAndScoreBackAndGivesTheMoveBackRedoPutsItBack()
+		public void C2_EachUndoGoesBackOneMoveWithItsScoreAndMovesNothingLeftChangesNothingRedoPutsItBack()
 		{
 			Play(2);
+			string start = Board();
 			Row(0, 1);
-			string before = Board();
-			int score = Score;
+			string first = Board(), firstScore = Score.ToString("#,0");
 			Row(0, 1);
-			string after = Board();
-			int scoreAfter = Score;
-			G.UndoState();
-			Do("wait 2");
-			Assert.Equal(before, Board());
-			Assert.Equal(score, Score);
-			Assert.Equal("21", Text("Moves/CounterText"));
-			G.RedoState();
-			Do("wait 2");
-			Assert.Equal(after, Board());
-			Assert.Equal(scoreAfter, Score);
-			Assert.Equal("20", Text("Moves/CounterText"));
+			string[] undo = { "send LevelManager(Clone) UndoState", "wait 2" }, redo = { "send LevelManager(Clone) RedoState", "wait 2" };
+			Do(undo);
+			Assert.Equal(new[] { first, firstScore, "21" }, new[] { Board(), Text("Score/scoreLabel"), Text("Moves/CounterText") });
+			Do(undo);
+			Assert.Equal(new[] { start, "0", "22" }, new[] { Board(), Text("Score/scoreLabel"), Text("Moves/CounterText") });
+			Do(undo);
+			Assert.Equal(new[] { start, "0", "22" }, new[] { Board(), Text("Score/scoreLabel"), Text("Moves/CounterText") });
+			Do(redo);
+			Assert.Equal(new[] { first, firstScore, "21" }, new[] { Board(), Text("Score/scoreLabel"), Text("Moves/CounterText") });
 			NoErrors();
 		}
 

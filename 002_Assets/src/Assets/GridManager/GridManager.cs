@@ -275,7 +275,6 @@ public partial class GridManager : Singleton<GridManager>
     {
         states.Clear();
         currentState = -1;
-        SaveState();
     }
     public void SaveState()
     {
@@ -298,7 +297,7 @@ public partial class GridManager : Singleton<GridManager>
         LevelDataStruct levelData = GridSaving.GetLevelDataFromJSON(state.levelData);
         //Load this level
         LoadLevelFromData(levelData, true);
-        ScoreManager.Instance.AddFixedValueToScore(state.score);
+        ScoreManager.Instance.AddFixedValueToScoreAndAnimate(state.score, Vector2.zero, Color.white);
     }
     public void UndoState()
     {

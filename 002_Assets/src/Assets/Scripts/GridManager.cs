@@ -281,6 +281,7 @@ public partial class GridManager : TorriRo.Singleton<GridManager>
 		if (clearGrid)
 		{
 			clearGrid = false;
+			StopMoveHint();
 			RemoveGameGrid();
 			ResetAllContent();
 		}
@@ -288,6 +289,7 @@ public partial class GridManager : TorriRo.Singleton<GridManager>
 		if (createGrid)
 		{
 			createGrid = false;
+			StopMoveHint();
 			RemoveGameGrid();
 			ResetAllContent();
 			CreateGameGrid();
