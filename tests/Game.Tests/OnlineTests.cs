@@ -182,9 +182,7 @@ namespace Game.Tests
 			Assert.Equal(9000, GameData.Instance.GetHighScore(2));
 			Assert.False(GameData.Instance.IsLevelPayWallBlocked(36));
 
-			// This device's higher score goes to the board with the next scores sent (as after the next level)
-			GameData.Instance.SubmitUnsyncedScores();
-			Run(1f);
+			// This device's higher score goes to the board at login
 			Assert.Equal(9000, (int)server.Users()[Me]["Scores"]["2"]);
 			NoErrors();
 		}
@@ -215,7 +213,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void P14_SendLivesGivesEachFriendOneLifeADay()
+		public void P14_SendLivesGivesEachSelectedFriendALife()
 		{
 			StartServer();
 			AVPrefs.SetInt("avprefs_allusersessions", 1);
@@ -234,32 +232,6 @@ namespace Game.Tests
 				Assert.Single(Inbox(friend), m => (string)m["fId"] == Me && (string)m["c"] == "hs");
 				Assert.True(GameData.Instance.HasSentLifeToUserToday(friend));
 			}
-
-			// The same day nobody gets a second life from the panel
-			MenuManager.Instance.GetCurrentMenu().ShowSubMenu(eSubMenus.MapSendLivesMenu);
-			Run(2f);
-			Tap("SendToSelectedButton");
-			Run(1f);
-			foreach (string friend in Friends)
-				Assert.Single(Inbox(friend), m => (string)m["c"] == "hs");
-			NoErrors();
-		}
-
-		[Fact]
-		public void OneLifePerFriendPerDay()
-		{
-			StartServer();
-			LoginToMap(5);
-			GameData data = GameData.Instance;
-			data.AddFriendsLivesSentToday(new[] { Friends[0] });
-			Assert.True(data.HasSentLifeToUserToday(Friends[0]));
-			Assert.False(data.HasSentLifeToUserToday(Friends[1]));
-			Assert.Contains(Friends[0], data.GetFriendsLivesSentToToday());
-
-			// The next day the list starts again
-			AVPrefs.SetDateTimeSecure(data.GetProfileKey("avprefs_livessentday"), DateTime.Now.AddDays(-1));
-			Assert.Empty(data.GetFriendsLivesSentToToday());
-			Assert.False(data.HasSentLifeToUserToday(Friends[0]));
 			NoErrors();
 		}
 
@@ -532,14 +504,21 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void P18_SettingsDisconnectAndConnectFacebook()
+		public void P18_SettingsNotificationsOffRemovesThePushTokenThenDisconnectAndConnectFacebook()
 		{
 			StartServer();
 			SeedFriendsOnServer(3, 7, 7);
 			LoginToMap(5);
+			EngineHost.Pause(true);
+			EngineHost.Pause(false);  // coming back sends the device's push token
+			Run(1f);
+			Assert.Single(server.PushTokens());
 
 			Tap("SettingsButton");
 			Run(1f);
+			Tap("NotificationsToggle");
+			Run(1f);
+			Assert.Empty(server.PushTokens());
 			Tap("FacebookConnectToggle");
 			Run(1f);
 			Assert.False(AVFacebook.Instance.IsLoggedIn());
@@ -1007,6 +986,11 @@ namespace Game.Tests
 		public JsonObject Users()
 		{
 			return File.Exists(dataFile) ? JsonNode.Parse(File.ReadAllText(dataFile))["Users"].AsObject() : new JsonObject();
+		}
+
+		public JsonObject PushTokens()
+		{
+			return JsonNode.Parse(File.ReadAllText(dataFile))["PushTokens"].AsObject();
 		}
 
 		public void Dispose()

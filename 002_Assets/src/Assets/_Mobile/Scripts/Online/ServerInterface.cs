@@ -911,6 +911,7 @@ public class ServerInterface : Singleton<ServerInterface>
 				}
 				else if (LoadUserDataHandler != null)
 				{
+					m_HasSuccessfullyLoggedIn = true;
 					LoadUserDataHandler (m_FacebookUserId, saveData);
 				}
 				return ResponseType.Success;

@@ -23,7 +23,6 @@ public class MenuMapSendLives : MenuMapRequestAid
 				if (friendTiles.Count > 0)
 				{
 					List<HelpFriendTile> friendsToRequestFrom = GetLimitedListOfFriends(false, 200, true);
-					friendsToRequestFrom.RemoveAll(tile => Singleton<GameData>.Instance.HasSentLifeToUserToday(tile.friendInfo.Id));
 					string csvFormatted = GetCsvListOfFriends(friendsToRequestFrom, false);
 
                     if (csvFormatted.Length > 0)

@@ -101,6 +101,7 @@ public class MenuMapSettings : BaseSubMenu
             }
             else
             {
+                ServerInterface.Instance.RemovePushToken(AVNotificationManager.GetDeviceToken());
                 AVNotificationManager.UnregisterPushNotifications();
             }
         };
