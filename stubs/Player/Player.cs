@@ -11,6 +11,7 @@ public static class Player
 
 	static List<GameObject> numbered = new List<GameObject>();  // the tap numbers of the last screen
 	static int errorsShown;
+	static Dictionary<GameObject, Vector3> firstPlaces = new Dictionary<GameObject, Vector3>();  // where each item was first listed
 	static bool quitRequested;
 
 	static int Main(string[] args)
@@ -243,8 +244,12 @@ public static class Player
 				if (tap)
 					taps.Add(go);
 				text.Append(tap ? taps.Count.ToString().PadLeft(3) + " " : "    ").Append(Path(go)).Append(Shows(go));
-				if (tap && !group.StartsWith("menu ") && !group.StartsWith("sub-menu "))
-					text.Append(string.Format(System.Globalization.CultureInfo.InvariantCulture, " @{0:0.##},{1:0.##}", go.transform.position.x, go.transform.position.y));
+				Vector3 first;
+				if (!firstPlaces.TryGetValue(go, out first))
+					firstPlaces[go] = first = go.transform.localPosition;
+				if ((tap && !group.StartsWith("menu ") && !group.StartsWith("sub-menu ")) || go.transform.localPosition != first)
+					text.Append(string.Format(System.Globalization.CultureInfo.InvariantCulture, " @{0:0.##},{1:0.##}", go.transform.position.x, go.transform.position.y))
+						.Append(Math.Abs(go.transform.lossyScale.x - 1f) > 0.01f ? string.Format(System.Globalization.CultureInfo.InvariantCulture, " x{0:0.##}", go.transform.lossyScale.x) : "");
 				text.AppendLine();
 			}
 		}
@@ -293,11 +298,13 @@ public static class Player
 	static string Shows(GameObject go)
 	{
 		string shown = "";
+		Renderer drawn = go.GetComponent<Renderer>();
+		bool hidden = drawn != null && !drawn.enabled;
 		tk2dBaseSprite sprite = go.GetComponent<tk2dBaseSprite>();
-		if (sprite != null && !string.IsNullOrEmpty(sprite.CurrentSprite.name))
+		if (sprite != null && !hidden)
 			shown += " [" + sprite.CurrentSprite.name + "]";
 		SpriteRenderer picture = go.GetComponent<SpriteRenderer>();
-		if (picture != null && picture.sprite != null)
+		if (picture != null && picture.sprite != null && !hidden)
 			shown += " [" + picture.sprite.name + "]";
 		tk2dTextMesh label = go.GetComponent<tk2dTextMesh>();
 		if (label != null && !string.IsNullOrEmpty(label.text))

@@ -33,12 +33,12 @@ namespace UnityEngine
 		}
 	}
 
-	// Quiet unless EngineHost.Verbose.
+	// Errors go to standard error as the host shows the game's exceptions; logs and warnings are quiet unless EngineHost.Verbose.
 	public class Debug
 	{
 		public static void Log(object message) { Write("", message); }
 		public static void LogWarning(object message) { Write("Warning: ", message); }
-		public static void LogError(object message) { Write("Error: ", message); }
+		public static void LogError(object message) { Console.Error.WriteLine("[error] " + message); }
 
 		static void Write(string kind, object message)
 		{
