@@ -12,12 +12,6 @@ using System.Text.Json.Nodes;
 
 public class User
 {
-	public string Email { get; set; } = "";
-	public string Gender { get; set; } = "";
-	public string Timezone { get; set; } = "";
-	public string Name { get; set; } = "";
-	public string Locale { get; set; } = "";
-	public List<string> Friends { get; set; } = new List<string>();
 	public string Save { get; set; } = "";
 	public int LevelProgress { get; set; }
 	public SortedDictionary<int, int> Scores { get; set; } = new SortedDictionary<int, int>();
@@ -36,11 +30,7 @@ public class Message
 
 public class PushToken
 {
-	public string Language { get; set; } = "";
-	public string Platform { get; set; } = "";
-	public string HourOffset { get; set; } = "";
 	public string FacebookId { get; set; } = "";
-	public long Updated { get; set; }
 }
 
 public class Store
@@ -141,7 +131,7 @@ public static class GameServer
 				string raw;
 				using (StreamReader reader = new StreamReader(request.InputStream, Encoding.UTF8))
 					raw = reader.ReadToEnd();
-				string json = FormField(request.ContentType, raw, "_jsonData");
+				string json = FormField(raw, "_jsonData");
 				JsonArray calls = json == null ? null : JsonNode.Parse(json) as JsonArray;
 				if (calls == null || calls.Count == 0)
 				{
@@ -195,27 +185,9 @@ public static class GameServer
 		}
 	}
 
-	// WWWForm posts either url-encoded or multipart form data.
-	static string FormField(string contentType, string body, string name)
+	// WWWForm posts url-encoded form data.
+	static string FormField(string body, string name)
 	{
-		contentType = contentType ?? "";
-		if (contentType.StartsWith("multipart/form-data", StringComparison.OrdinalIgnoreCase))
-		{
-			string boundary = contentType.Split(';').Select(p => p.Trim())
-				.Where(p => p.StartsWith("boundary=", StringComparison.OrdinalIgnoreCase))
-				.Select(p => p.Substring(9).Trim('"')).FirstOrDefault();
-			if (string.IsNullOrEmpty(boundary))
-				return null;
-			foreach (string part in body.Split("--" + boundary))
-			{
-				int headerEnd = part.IndexOf("\r\n\r\n", StringComparison.Ordinal);
-				if (headerEnd < 0 || !part.Substring(0, headerEnd).Contains("name=\"" + name + "\""))
-					continue;
-				string value = part.Substring(headerEnd + 4);
-				return value.EndsWith("\r\n") ? value.Substring(0, value.Length - 2) : value;
-			}
-			return null;
-		}
 		foreach (string pair in body.Split('&'))
 		{
 			int eq = pair.IndexOf('=');
@@ -242,6 +214,19 @@ public static class GameServer
 			case "static/time":
 				return JsonValue.Create(now);
 
+			case "friend/level":
+			{
+				// Always "o": true with a list: the game's handler dereferences the list even when "o" is false.
+				JsonArray progress = new JsonArray();
+				foreach (string id in Csv(Str(call, "f")))
+				{
+					User friend;
+					if (store.Users.TryGetValue(id, out friend) && friend.LevelProgress > 0)
+						progress.Add(new JsonObject { ["fId"] = id, ["l"] = friend.LevelProgress.ToString(CultureInfo.InvariantCulture) });
+				}
+				return new JsonObject { ["o"] = true, ["b"] = progress };
+			}
+
 			case "user/pushToken":
 			{
 				string token = Str(call, "t");
@@ -249,11 +234,7 @@ public static class GameServer
 					return Outcome(false);
 				PushToken old;
 				store.PushTokens.TryGetValue(token, out old);
-				store.PushTokens[token] = new PushToken
-				{
-					Language = Str(call, "l"), Platform = Str(call, "p"), HourOffset = Str(call, "c"),
-					FacebookId = hasIdentity ? me : (old != null ? old.FacebookId : ""), Updated = now
-				};
+				store.PushTokens[token] = new PushToken { FacebookId = hasIdentity ? me : (old != null ? old.FacebookId : "") };
 				changed = true;
 				return Outcome(true);
 			}
@@ -269,11 +250,7 @@ public static class GameServer
 			{
 				if (!hasIdentity || user != null)
 					return Outcome(false);
-				store.Users[me] = new User
-				{
-					Email = Str(call, "e"), Gender = Str(call, "g"), Timezone = Str(call, "t"), Name = Str(call, "n"),
-					Locale = Str(call, "l"), Save = Str(call, "s"), Friends = Csv(Str(call, "fF"))
-				};
+				store.Users[me] = new User { Save = Str(call, "s") };
 				changed = true;
 				return Outcome(true);
 			}
@@ -392,19 +369,6 @@ public static class GameServer
 					board[id] = list;
 				}
 				return new JsonObject { ["o"] = true, ["b"] = board };
-			}
-
-			case "friend/level":
-			{
-				// Always "o": true with a list: the game's handler dereferences the list even when "o" is false.
-				JsonArray progress = new JsonArray();
-				foreach (string id in Csv(Str(call, "f")))
-				{
-					User friend;
-					if (store.Users.TryGetValue(id, out friend) && friend.LevelProgress > 0)
-						progress.Add(new JsonObject { ["fId"] = id, ["l"] = friend.LevelProgress.ToString(CultureInfo.InvariantCulture) });
-				}
-				return new JsonObject { ["o"] = true, ["b"] = progress };
 			}
 
 			case "chest/check":

@@ -25,11 +25,6 @@ namespace UnityEngine
 		{
 			engineGameObject.SendMessage(methodName, value, options);
 		}
-
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			engineGameObject.BroadcastMessage(methodName, value, options);
-		}
 	}
 
 	public class Behaviour : Component

@@ -5,13 +5,12 @@ namespace UnityEngine
 {
 	public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
 
-	// An orthographic view of Screen.width x Screen.height pixels centred on the camera, orthographicSize world units half-high.
+	// An orthographic view of Screen.width x Screen.height pixels centred on the camera, m_OrthographicSize world units half-high.
 	public sealed class Camera : Behaviour
 	{
 		[SerializeField] float m_OrthographicSize = 5f;
 		[SerializeField] CameraClearFlags m_ClearFlags = CameraClearFlags.Skybox;
 
-		public float orthographicSize { get { return m_OrthographicSize; } set { m_OrthographicSize = value; } }
 		public CameraClearFlags clearFlags { get { return m_ClearFlags; } set { m_ClearFlags = value; } }
 
 		// The enabled camera tagged "MainCamera", else the first enabled camera.

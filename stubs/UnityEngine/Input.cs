@@ -39,16 +39,12 @@ namespace UnityEngine
 		public static bool multiTouchEnabled { get; set; } = true;
 		public static Vector3 mousePosition { get { return mouse; } }
 		public static int touchCount { get { return current.Length; } }
-		public static Touch[] touches { get { return (Touch[])current.Clone(); } }
 		public static Touch GetTouch(int index) { return current[index]; }
 
 		public static bool GetKey(KeyCode key) { return held.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { return held.Contains(key) && !previous.Contains(key); }
-		public static bool GetKeyUp(KeyCode key) { return !held.Contains(key) && previous.Contains(key); }
 
-		public static bool GetMouseButton(int button) { return button == 0 ? mouseHeld : GetKey(KeyCode.Mouse1); }
-		public static bool GetMouseButtonDown(int button) { return button == 0 ? mouseHeld && !mouseWasHeld : GetKeyDown(KeyCode.Mouse1); }
-		public static bool GetMouseButtonUp(int button) { return button == 0 ? !mouseHeld && mouseWasHeld : GetKeyUp(KeyCode.Mouse1); }
+		public static bool GetMouseButtonUp(int button) { return button == 0 && !mouseHeld && mouseWasHeld; }
 
 		internal static void SetMouse(Vector3 position, bool down)
 		{

@@ -7,7 +7,7 @@ using System.Text;
 
 namespace UnityEngine
 {
-	// One line per key: kind (i, f or s), key and value separated by tabs, with \ \t \n \r escaped.
+	// One line per key: kind (i or s), key and value separated by tabs, with \ \t \n \r escaped.
 	public sealed class PlayerPrefs
 	{
 		static Dictionary<string, object> values;
@@ -30,7 +30,6 @@ namespace UnityEngine
 						if (p.Length != 3) continue;
 						string key = Unescape(p[1]), text = Unescape(p[2]);
 						if (p[0] == "i") values[key] = int.Parse(text, CultureInfo.InvariantCulture);
-						else if (p[0] == "f") values[key] = float.Parse(text, CultureInfo.InvariantCulture);
 						else values[key] = text;
 					}
 				return values;
@@ -40,25 +39,11 @@ namespace UnityEngine
 		internal static void Unload() { values = null; }
 
 		public static int GetInt(string key, int defaultValue = 0) { object v; return Values.TryGetValue(key, out v) && v is int ? (int)v : defaultValue; }
-		public static float GetFloat(string key, float defaultValue = 0f) { object v; return Values.TryGetValue(key, out v) && v is float ? (float)v : defaultValue; }
 		public static string GetString(string key, string defaultValue = "") { object v; return Values.TryGetValue(key, out v) && v is string ? (string)v : defaultValue; }
 		public static bool HasKey(string key) { return Values.ContainsKey(key); }
 
 		public static void SetInt(string key, int value) { Set(key, value); }
-		public static void SetFloat(string key, float value) { Set(key, value); }
 		public static void SetString(string key, string value) { Set(key, value ?? ""); }
-
-		public static void DeleteKey(string key)
-		{
-			Values.Remove(key);
-			Save();
-		}
-
-		public static void DeleteAll()
-		{
-			Values.Clear();
-			Save();
-		}
 
 		static void Set(string key, object value)
 		{
@@ -71,8 +56,8 @@ namespace UnityEngine
 			StringBuilder sb = new StringBuilder();
 			foreach (KeyValuePair<string, object> kv in Values)
 			{
-				string kind = kv.Value is int ? "i" : kv.Value is float ? "f" : "s";
-				string text = kv.Value is float ? ((float)kv.Value).ToString("R", CultureInfo.InvariantCulture) : Convert.ToString(kv.Value, CultureInfo.InvariantCulture);
+				string kind = kv.Value is int ? "i" : "s";
+				string text = Convert.ToString(kv.Value, CultureInfo.InvariantCulture);
 				sb.Append(kind).Append('\t').Append(Escape(kv.Key)).Append('\t').Append(Escape(text)).Append('\n');
 			}
 			Directory.CreateDirectory(Path.GetDirectoryName(FilePath));

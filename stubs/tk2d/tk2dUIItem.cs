@@ -7,7 +7,6 @@ public class tk2dUIItem : MonoBehaviour
 	[field: NonSerialized] public event Action OnDown;
 	[field: NonSerialized] public event Action OnUp;
 	[field: NonSerialized] public event Action OnClick;
-	[field: NonSerialized] public event Action OnRelease;
 
 	// A click can also be wired in the prefab: the method named here is sent to the target object
 	[HideInInspector] public GameObject sendMessageTarget;
@@ -24,6 +23,5 @@ public class tk2dUIItem : MonoBehaviour
 		if (OnUp != null) OnUp();
 		if (OnClick != null) OnClick();
 		if (sendMessageTarget != null && SendMessageOnClickMethodName != "") sendMessageTarget.SendMessage(SendMessageOnClickMethodName);
-		if (OnRelease != null) OnRelease();
 	}
 }

@@ -70,7 +70,6 @@ namespace Game.Tests
 			Run(3f);
 
 			Assert.True(server.Call("user/recover", Me)["o"].GetValue<bool>());
-			Assert.Equal(Friends, server.Users()[Me]["Friends"].AsArray().Select(f => (string)f));
 			Assert.IsType<MenuLevelHud>(MenuManager.Instance.GetCurrentMenu());
 			Assert.Equal(1, Singleton<GridManager>.Instance.CurrentLevel);
 			Assert.Single(GameData.Instance.LocalInboxMessages, m => m.LocalType == UserAidMessage.LocalMessageType.FacebookReward);

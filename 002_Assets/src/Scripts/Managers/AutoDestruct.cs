@@ -3,26 +3,26 @@ using UnityEngine;
 // Destroys its object timeToDeath seconds after Reset
 public class AutoDestruct : MonoBehaviour
 {
-	public float timeToDeath = 1f;
+    public float timeToDeath = 1f;
 
-	private float timeLeft;
+    private float timeLeft;
 
-	void Awake()
-	{
-		Reset();
-	}
+    void Awake()
+    {
+        Reset();
+    }
 
-	public void Reset()
-	{
-		timeLeft = timeToDeath;
-	}
+    public void Reset()
+    {
+        timeLeft = timeToDeath;
+    }
 
-	void Update()
-	{
-		timeLeft -= Time.deltaTime;
-		if (timeLeft <= 0f)
-		{
-			Destroy(gameObject);
-		}
-	}
+    void Update()
+    {
+        timeLeft -= Time.deltaTime;
+        if (timeLeft <= 0f)
+        {
+            Destroy(gameObject);
+        }
+    }
 }

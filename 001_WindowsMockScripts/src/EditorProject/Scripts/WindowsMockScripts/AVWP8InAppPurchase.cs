@@ -32,8 +32,7 @@ namespace TorriRo.WindowsPlugin
 		public void RequestPurchase(string productID)
 		{
 			Utility.DebugLog("EditorLib", "AVWP8InAppPurchase.RequestPurchase " + productID);
-			if (this.OnInAppPurchaseFailed != null)
-				this.OnInAppPurchaseFailed.Invoke(productID);
+			this.OnInAppPurchaseFailed.Invoke(productID);
 		}
 			
 		public void RequestPurchasePrices() 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using TorriRo;
 
-// Plays the game's music and sound effects. Each ClipName is loaded from Resources/Sounds/<name>.
+// The game's music and sound effects. Nothing is heard here: an effect played only notes when it played.
 // The player's music and effects settings are kept in PlayerPrefs so they survive a restart.
 public class SoundController : Singleton<SoundController>
 {
@@ -64,14 +64,10 @@ public class SoundController : Singleton<SoundController>
 		DailyChestPop
 	}
 
-	const string ClipPath = "Sounds/";
 	const string MusicMutedKey = "sound_music_muted";
 	const string SfxMutedKey = "sound_sfx_muted";
 
-	private Dictionary<ClipName, AudioClip> clips = new Dictionary<ClipName, AudioClip>();
 	private Dictionary<ClipName, float> lastPlayedTime = new Dictionary<ClipName, float>();
-	private AudioClip backgroundMusic;
-	private AudioClip loopingClip;
 	private float backgroundMusicVolume = 1f;
 
 	public bool musicIsMuted
@@ -100,27 +96,14 @@ public class SoundController : Singleton<SoundController>
 		StreamAudioClip(ClipName.MenuBackground);
 	}
 
-	AudioClip GetClip(ClipName clip)
-	{
-		AudioClip audioClip;
-		if (!clips.TryGetValue(clip, out audioClip))
-		{
-			audioClip = Resources.Load(ClipPath + clip, typeof(AudioClip)) as AudioClip;
-			clips[clip] = audioClip;
-		}
-		return audioClip;
-	}
-
 	#region Background music
 	// Music goes on playing, silent, while it is muted: unmuting makes it heard again
 	public void StreamAudioClip(ClipName clip)
 	{
-		backgroundMusic = GetClip(clip);
 	}
 
 	public void StopBackgroundMusic()
 	{
-		backgroundMusic = null;
 	}
 
 	public float GetBackgroundMusicVolume()
@@ -148,18 +131,12 @@ public class SoundController : Singleton<SoundController>
 			return;
 		}
 
-		AudioClip audioClip = GetClip(clip);
 		lastPlayedTime[clip] = Time.time;
-		if (loop)
-		{
-			loopingClip = audioClip;
-		}
 	}
 
 	// Stops the effect that loops (the time warning)
 	public void StopClip()
 	{
-		loopingClip = null;
 	}
 
 	public void PlayClipWithDelay(ClipName clip, float delay)

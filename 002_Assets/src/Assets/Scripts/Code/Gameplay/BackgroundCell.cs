@@ -22,8 +22,6 @@ public class BackgroundCell : MonoBehaviour
 	public GameObject CellMask { get; set; }
 
 	private eAdjacentSpace adjacentSpaces;
-	private int gridX;
-	private int gridY;
 
 	public void Reset()
 	{
@@ -33,8 +31,6 @@ public class BackgroundCell : MonoBehaviour
 
 	public void SetGridCoordinates(int x, int y)
 	{
-		gridX = x;
-		gridY = y;
 	}
 
 	public void SetCellEnabled(bool b)

@@ -988,7 +988,7 @@ public class ServerInterface : Singleton<ServerInterface>
 			{
 				if (GetFriendProgressHandler != null)
 				{
-					GetFriendProgressHandler (new pJSON (new JSONArray ()));
+					GetFriendProgressHandler (null);
 				}
 				return ResponseType.Failed;
 			}
