@@ -247,9 +247,10 @@ public static class Player
 				Vector3 first;
 				if (!firstPlaces.TryGetValue(go, out first))
 					firstPlaces[go] = first = go.transform.localPosition;
+				float size = go.transform.lossyScale.x;  // a pulsing piece is scaled
 				if ((tap && !group.StartsWith("menu ") && !group.StartsWith("sub-menu ")) || go.transform.localPosition != first)
-					text.Append(string.Format(System.Globalization.CultureInfo.InvariantCulture, " @{0:0.##},{1:0.##}", go.transform.position.x, go.transform.position.y))
-						.Append(Math.Abs(go.transform.lossyScale.x - 1f) > 0.01f ? string.Format(System.Globalization.CultureInfo.InvariantCulture, " x{0:0.##}", go.transform.lossyScale.x) : "");
+					text.Append(string.Format(System.Globalization.CultureInfo.InvariantCulture, Math.Abs(size - 1f) > 0.01f ? " @{0:0.##},{1:0.##} x{2:0.##}" : " @{0:0.##},{1:0.##}",
+						go.transform.position.x, go.transform.position.y, size));
 				text.AppendLine();
 			}
 		}
