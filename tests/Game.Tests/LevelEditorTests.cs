@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// The in-level editor (JOBS.md D2), opened from the level's settings panel and driven as the Player drives it:
+	// The in-level editor, opened from the level's settings panel and driven as the Player drives it:
 	// buttons tapped where they are, cells tapped with the mouse, numbers typed on the keyboard.
 	[Collection("Engine")]
 	public class LevelEditorTests : GameTest
@@ -54,8 +54,8 @@ namespace Game.Tests
 			Tap("IncreaseGridWidthBtn");
 			Tap("DecreaseGridHeightBtn");
 			Tap("DecreaseGridHeightBtn");
-			Assert.Equal("6", Label("GridWidthLabel"));
-			Assert.Equal("3", Label("GridHeightLabel"));
+			Assert.Equal("6", Text("GridWidthLabel"));
+			Assert.Equal("3", Text("GridHeightLabel"));
 			Assert.Equal(25, Cells().Length);
 
 			Tap("CreateGridButton");
@@ -115,10 +115,10 @@ namespace Game.Tests
 			OpenEditor("EditorPlainLevel");
 			Tap("MovesAmountButton");
 			Type(KeyCode.Alpha1, KeyCode.Alpha2, KeyCode.Alpha7, KeyCode.Backspace, KeyCode.Return);
-			Assert.Equal("12", Label("MovesAmountLabel"));
+			Assert.Equal("12", Text("MovesAmountLabel"));
 			Tap("TargetButtonOne");
 			Type(KeyCode.Alpha4, KeyCode.Alpha5, KeyCode.Alpha0, KeyCode.Alpha0, KeyCode.Return);
-			Assert.Equal("4,500", Label("TargetLabelOne"));
+			Assert.Equal("4,500", Text("TargetLabelOne"));
 			Assert.Equal(4500, Grid.GetComponent<LevelCompleteCheck>().winConditions.TargetScores.OneStar);
 
 			Tap("SaveLevelButton");
@@ -126,7 +126,7 @@ namespace Game.Tests
 			Tap("LoadLevelButton");
 			Tap("CloseButton");
 			Assert.False(Grid.LevelEditorMode);
-			Assert.Equal("Finish in 12 moves", Label("Text"));
+			Assert.Equal("Finish in 12 moves", Text("Text"));
 			Tap("ContinueButton");
 			EngineHost.RunSeconds(3f);
 			Assert.Equal(12, Grid.GetComponent<LevelCompleteCheck>().winConditions.Moves.NumberOfMoves);
@@ -141,38 +141,14 @@ namespace Game.Tests
 		{
 			string level = File.ReadAllText(Path.Combine(EngineHost.ResourcesPath, "Level Data", "UnitTests", name + ".txt")).Trim();
 			File.WriteAllText(LevelFile, level);
-			Scenes.Register();
-			Application.LoadLevel(0);
-			for (int frame = 0; frame < 600 && MenuManager.Instance == null; frame++)
-				EngineHost.Frame();
-			EngineHost.RunSeconds(2f);
-			MenuManager.Instance.ReplaceMenu(eMenus.LevelHudScreen, true, () =>
-			{
-				UnityEngine.Object.Instantiate(Resources.Load("Prefabs/LevelManagers/LevelManager"));
-				Grid.StartWithLevel(0);
-			});
-			EngineHost.RunSeconds(10f);
+			Player.Boot();
+			StartLevel(0);
 
 			Tap("SettingsButton");
 			EngineHost.RunSeconds(1f);
 			Tap("editorModeButton");
 			Assert.True(Grid.LevelEditorMode);
 			return level;
-		}
-
-		static void NoErrors()
-		{
-			Assert.True(EngineHost.Errors.Count == 0, string.Join("\n", EngineHost.Errors.Select(e => e.ToString())));
-		}
-
-		static GameObject Shown(string name)
-		{
-			return EngineHost.AllObjects.First(go => go.name == name && go.activeInHierarchy);
-		}
-
-		static string Label(string name)
-		{
-			return Shown(name).GetComponent<tk2dTextMesh>().text;
 		}
 
 		static Cell[] Cells()
@@ -183,7 +159,7 @@ namespace Game.Tests
 		// As the Player taps: the finger goes down where the button is, tk2d presses it, the finger lifts, tk2d releases it.
 		static void Tap(string name)
 		{
-			GameObject button = Shown(name);
+			GameObject button = Find(name);
 			tk2dUIItem item = button.GetComponent<AVtk2dButton>().UIItem;
 			Touch(Camera.main.WorldToScreenPoint(button.transform.position), () => item.Press(), item.Release);
 		}

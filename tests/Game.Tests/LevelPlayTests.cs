@@ -10,7 +10,8 @@ using Line = PieceObject.eLineRemoverDirection;
 
 namespace Game.Tests
 {
-	// The level screen's jobs (JOBS.md P6-P13, C2) played as the Player plays them: a guest with progress in the prefs taps
+	// The level screen's jobs (swaps and specials, hazards and modes, boosters, extra moves, pause, the bonus at the end,
+	// won and failed levels, undo and redo) played as the Player plays them: a guest with progress in the prefs taps
 	// the level on the map and Play, then swipes and taps the shells. The level file's board is first painted with a
 	// pattern holding no match (PieceObject.SetPieceType), so each swipe does only what the test sets up.
 	[Collection("Engine")]
@@ -35,7 +36,7 @@ namespace Game.Tests
 			Console.SetOut(oldOut);
 		}
 
-		#region P6 swap, match, specials
+		#region Swap, match, specials
 
 		[Fact]
 		public void P6_SwipeOrTwoTapsSwapAMatchOfThreeClearsAndRefillsANoMatchSwapsBack()
@@ -163,7 +164,7 @@ namespace Game.Tests
 
 		#endregion
 
-		#region P7 hazards and modes
+		#region Hazards and modes
 
 		[Fact]
 		public void P7_SandAndFrontHazardsLoseALayerToEachMatchOnThem()
@@ -383,7 +384,7 @@ namespace Game.Tests
 
 		#endregion
 
-		#region P8-P13 boosters, extra moves, pause, bonus, won, failed; C2 undo and redo
+		#region Boosters, extra moves, pause, bonus, won, failed; undo and redo
 
 		[Fact]
 		public void P8_EachBoosterTappedOnAShellDoesItsRemovalAndUsesOneNoneLeftOpensItsBuyPanel()
@@ -540,12 +541,6 @@ namespace Game.Tests
 				Do("key Escape", "wait 1");
 			Do("tap Level" + level, "wait 2", "tap PlayButton", "wait 8");
 			Assert.Equal(level, G.CurrentLevel);
-		}
-
-		static void Do(params string[] lines)
-		{
-			foreach (string line in lines)
-				Player.Command(line);
 		}
 
 		static IEnumerable<GridPosition> Cells()
@@ -721,32 +716,12 @@ namespace Game.Tests
 
 		static bool Shown(string name)
 		{
-			return Text(name) != "-";
-		}
-
-		// The text of the active object whose path ends in NAME, "-" if none is shown
-		static string Text(string name)
-		{
-			GameObject go = EngineHost.AllObjects.FirstOrDefault(o => o.activeInHierarchy && PathOf(o).EndsWith("/" + name));
-			return go == null ? "-" : go.GetComponent<tk2dTextMesh>() != null ? go.GetComponent<tk2dTextMesh>().text : "";
-		}
-
-		static string PathOf(GameObject go)
-		{
-			string path = "/" + go.name;
-			for (Transform t = go.transform.parent; t != null; t = t.parent)
-				path = "/" + t.name + path;
-			return path;
+			return Find(name) != null;
 		}
 
 		static string Board()
 		{
 			return string.Join(" ", Cells().Select(c => P(c.x, c.y) == null ? "-" : P(c.x, c.y).PieceType.ToString()));
-		}
-
-		static void NoErrors()
-		{
-			Assert.True(EngineHost.Errors.Count == 0, string.Join("\n", EngineHost.Errors.Select(e => e.ToString())));
 		}
 
 		#endregion

@@ -11,8 +11,9 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// The map side's jobs (JOBS.md P4, P5, P14-P16, P18, P19, P24-P26, P28) played with the Player's commands by a returning
-	// guest whose progress is written in the prefs first, as the game keeps it; then the rules they rest on.
+	// The map side's jobs (the map, the pre-level boosters, lives, the paywall, the store, settings, how to play, a booster
+	// unlocked, adverts, rate us, the back key and leaving the app) played with the Player's commands by a returning guest
+	// whose progress is written in the prefs first, as the game keeps it; then the rules they rest on.
 	[Collection("Engine")]
 	public class MapTests : GameTest
 	{
@@ -39,7 +40,7 @@ namespace Game.Tests
 			Console.SetOut(oldOut);
 		}
 
-		#region P4 the map
+		#region The map
 
 		[Fact]
 		public void P4_MapShowsProgressStarsAndCountersScrollsAndOpensThePreLevelPanel()
@@ -95,7 +96,7 @@ namespace Game.Tests
 		}
 
 		#endregion
-		#region P5 the pre-level panel and its boosters
+		#region The pre-level panel and its boosters
 
 		[Fact]
 		public void P5_BoostersUnlockedByProgressAreSelectedUsedUpAndTakeEffect()
@@ -159,10 +160,10 @@ namespace Game.Tests
 		}
 
 		#endregion
-		#region P14 lives
+		#region Lives
 
 		[Fact]
-		public void P14_LivesCatchUpForTimeAwayAndKeepRegeneratingUpToTheMaximum()
+		public void P14_LivesCatchUpForTimeAwayAndKeepRegeneratingUpToTheMaximumButNotForAHandEditedTime()
 		{
 			Pref("avprefs_lives", 1);
 			AVPrefs.SetDateTimeSecure(Guest + "avprefs_nextlifetime", DateTime.Now.AddMinutes(-30));
@@ -174,7 +175,19 @@ namespace Game.Tests
 			AVPrefs.SetDateTimeSecure(Guest + "avprefs_nextlifetime", DateTime.Now.AddSeconds(3));
 			Do("resume", "wait 4");
 			Assert.Equal(4, Lives.Lives);
+			Assert.Equal("4", Text("LivesButton/Count"));
 			Assert.InRange(Lives.TimeUntilNextLife, 24 * 60f, 25 * 60f);
+
+			// The next run, with the next-life time moved back by hand in the prefs file: it is not believed, no life comes
+			NoErrors();
+			Restart();
+			string prefs = Path.Combine(folder, "PlayerPrefs.txt");
+			string[] lines = File.ReadAllLines(prefs);
+			int at = Array.FindIndex(lines, l => l.Split('\t')[1] == Guest + "avprefs_nextlifetime");
+			lines[at] = lines[at].Substring(0, lines[at].LastIndexOf('\t') + 1) + DateTime.Now.AddHours(-3).ToBinary();
+			File.WriteAllLines(prefs, lines);
+			Login();
+			Assert.Equal(4, Lives.Lives);
 
 			Do("pause");
 			AVPrefs.SetDateTimeSecure(Guest + "avprefs_nextlifetime", DateTime.Now.AddHours(-3));
@@ -213,7 +226,7 @@ namespace Game.Tests
 		}
 
 		#endregion
-		#region P15 the paywall at level 36
+		#region The paywall at level 36
 
 		[Fact]
 		public void P15_PaywallAt36OpensForNineCoinsOrTheStoreWhenShort()
@@ -251,7 +264,7 @@ namespace Game.Tests
 		}
 
 		#endregion
-		#region P16 the store
+		#region The store
 
 		[Fact]
 		public void P16_StoreListsPricedPacksAnswersUnpaidAndOnlyATestsOwnPaymentAddsCoinsAndTheReward()
@@ -286,7 +299,7 @@ namespace Game.Tests
 		}
 
 		#endregion
-		#region P18 settings, P19 how to play
+		#region Settings, how to play
 
 		[Fact]
 		public void P18_SettingsToggleSoundAndNotificationsReportTheLinksAndUnlockAll_P19_HowToPlayPages()
@@ -312,7 +325,7 @@ namespace Game.Tests
 		}
 
 		#endregion
-		#region P24 booster unlocked, P25 adverts, P26 rate us
+		#region Booster unlocked, adverts, rate us
 
 		[Fact]
 		public void P24_WinningLevel14AnnouncesTheLineRemoverAndPreselectsItForLevel15()
@@ -366,7 +379,7 @@ namespace Game.Tests
 		}
 
 		#endregion
-		#region P28 back key, leaving and returning, orientation
+		#region Back key, leaving and returning, orientation
 
 		[Fact]
 		public void P28_BackKeyClosesEachPanelThenAsksToQuit()
@@ -390,7 +403,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void P28_LeavingSavesAndSchedulesNotificationsReturningCatchesUpLivesAndTheHostTurnsTheMap()
+		public void P28_LeavingSavesAndSchedulesNotificationsAndOnReturnTheHostTurnsTheMap()
 		{
 			Pref("avprefs_lives", 3);
 			AVPrefs.SetDateTimeSecure(Guest + "avprefs_nextlifetime", DateTime.Now.AddMinutes(20));
@@ -399,12 +412,7 @@ namespace Game.Tests
 			Assert.Equal(24, log.Lines.Count(l => l.Contains("Notifications.ScheduleLocalNotification")));
 			Assert.Contains("default_avprefs_nextlifetime", File.ReadAllText(Path.Combine(folder, "PlayerPrefs.txt")));
 
-			AVPrefs.SetDateTimeSecure(Guest + "avprefs_nextlifetime", DateTime.Now.AddMinutes(-1));
-			Do("resume", "wait 1");
-			Assert.Equal(4, Lives.Lives);
-			Assert.Equal("4", Text("LivesButton/Count"));
-
-			Do("send OrientationManager OrientationDidChange 3", "wait 1");
+			Do("resume", "wait 1", "send OrientationManager OrientationDidChange 3", "wait 1");
 			Assert.Equal(OrientationManager.eDeviceOrientation.LandscapeLeft, Singleton<OrientationManager>.Instance.GetOrientation());
 			Assert.Equal(90f, Map.mapScrolling.MapCamera.transform.eulerAngles.z, 1);
 			NoErrors();
@@ -414,18 +422,9 @@ namespace Game.Tests
 		#region The rules
 
 		[Fact]
-		public void Rules_LivesRegenerateEvery25MinutesUpToTheCapAndCoinsNeverGoBelowZero()
+		public void Rules_CoinsNeverGoBelowZero()
 		{
-			Pref("avprefs_lives", 0);
-			AVPrefs.SetDateTimeSecure(Guest + "avprefs_nextlifetime", DateTime.Now.AddMinutes(-49));
 			Start(12);
-			Assert.Equal(2, Lives.Lives);
-			Pref("avprefs_lives", 4);
-			AVPrefs.SetDateTimeSecure(Guest + "avprefs_nextlifetime", DateTime.Now.AddDays(-1));
-			Lives.Load();
-			Assert.Equal(5, Lives.Lives);
-			Assert.True(Lives.HasMaxLives());
-
 			Assert.False(Data.ConsumePremiumCurrency(26));
 			Assert.Equal(25, Data.PremiumCurrency);
 			Assert.True(Data.ConsumePremiumCurrency(25));
@@ -510,12 +509,6 @@ namespace Game.Tests
 				Do("key Escape", "wait 1");
 		}
 
-		static void Do(params string[] lines)
-		{
-			foreach (string line in lines)
-				Player.Command(line);
-		}
-
 		// Each test is a new run of the app: what the game keeps for one run is cleared
 		static void NewAppRun()
 		{
@@ -546,31 +539,6 @@ namespace Game.Tests
 		static int[] Boosters()
 		{
 			return Enumerable.Range(0, 4).Select(i => Data.GetPreLevelBooster((ePreLevelBoostType)i)).ToArray();
-		}
-
-		// The active object whose path ends in NAME
-		static GameObject Find(string name)
-		{
-			return EngineHost.AllObjects.FirstOrDefault(go => go.activeInHierarchy && PathOf(go).EndsWith("/" + name));
-		}
-
-		static string Text(string name)
-		{
-			GameObject go = Find(name);
-			return go != null ? go.GetComponent<tk2dTextMesh>().text : null;
-		}
-
-		static string PathOf(GameObject go)
-		{
-			string path = "/" + go.name;
-			for (Transform t = go.transform.parent; t != null; t = t.parent)
-				path = "/" + t.name + path;
-			return path;
-		}
-
-		static void NoErrors()
-		{
-			Assert.True(EngineHost.Errors.Count == 0, string.Join("\n", EngineHost.Errors.Select(e => e.ToString())));
 		}
 
 		// What part 001 and the framework log through System.Diagnostics.Debug

@@ -19,13 +19,11 @@ namespace Game.Tests
 	// The online jobs, played from the title screen as the Player plays them, against the stand-in game server
 	// (stubs/GameServer) started by each test on a free local port and the stand-in Facebook account.
 	[Collection("Engine")]
-	public class OnlineTests : IDisposable
+	public class OnlineTests : GameTest
 	{
 		const string Me = "100000000000001";
 		static readonly string[] Friends = { "100000000000002", "100000000000003", "100000000000004" };
 
-		readonly string folder = Path.Combine(Path.GetTempPath(), "online-tests-" + Guid.NewGuid().ToString("N"));
-		readonly string oldDataPath = Application.persistentDataPath;
 		readonly string oldAccountFile = Environment.GetEnvironmentVariable("FB_ACCOUNT_FILE");
 		readonly TextWriter oldOut = Console.Out;
 		readonly TextWriter oldError = Console.Error;
@@ -35,7 +33,6 @@ namespace Game.Tests
 
 		public OnlineTests()
 		{
-			Directory.CreateDirectory(folder);
 			Console.SetOut(console);
 			Console.SetError(console);
 			EngineHost.Verbose = true;
@@ -43,7 +40,7 @@ namespace Game.Tests
 			FreshDevice("device1");
 		}
 
-		public void Dispose()
+		public override void Dispose()
 		{
 			SignOut();
 			ResetEngine();
@@ -52,12 +49,11 @@ namespace Game.Tests
 			EngineHost.Verbose = false;
 			Console.SetOut(oldOut);
 			Console.SetError(oldError);
-			Application.persistentDataPath = oldDataPath;
 			Environment.SetEnvironmentVariable("FB_ACCOUNT_FILE", oldAccountFile);
-			Directory.Delete(folder, true);
+			base.Dispose();
 		}
 
-		#region P2 Facebook login from the title screen
+		#region Facebook login from the title screen
 
 		[Fact]
 		public void P2_FirstFacebookLoginCreatesTheUserShowsLoadingThenLevelOneAndAddsTheFacebookReward()
@@ -75,7 +71,7 @@ namespace Game.Tests
 			Assert.Equal(1, Singleton<GridManager>.Instance.CurrentLevel);
 			Assert.Single(GameData.Instance.LocalInboxMessages, m => m.LocalType == UserAidMessage.LocalMessageType.FacebookReward);
 			Assert.True(GameData.Instance.HasReceivedFacebookReward());
-			NoErrors();
+			NoErrorsNorFailedReplies();
 		}
 
 		[Fact]
@@ -97,7 +93,7 @@ namespace Game.Tests
 			Assert.Equal(40, GameData.Instance.PremiumCurrency);
 			Assert.Equal(800, GameData.Instance.GetHighScore(2));
 			Assert.DoesNotContain(GameData.Instance.LocalInboxMessages, m => m.LocalType == UserAidMessage.LocalMessageType.FacebookReward);
-			NoErrors();
+			NoErrorsNorFailedReplies();
 		}
 
 		[Fact]
@@ -113,12 +109,12 @@ namespace Game.Tests
 			OnMenu<MenuTitle>();
 			Assert.Null(SubMenu());
 			Assert.False(AVFacebook.Instance.IsLoggedIn());
-			NoErrors();
+			NoErrorsNorFailedReplies();
 		}
 
 		#endregion
 
-		#region P3 Cloud save
+		#region Cloud save
 
 		[Fact]
 		public void P3_ProgressScoresCoinsAndBoostersAreSavedAfterALevelAndASecondDeviceGetsThem()
@@ -148,7 +144,7 @@ namespace Game.Tests
 			Assert.Equal(5000, GameData.Instance.GetHighScore(1));
 			Assert.Equal(16, GameData.Instance.PremiumCurrency);
 			Assert.Equal(2, GameData.Instance.GetPreLevelBooster(ePreLevelBoostType.ExtraMoves));
-			NoErrors();
+			NoErrorsNorFailedReplies();
 		}
 
 		[Fact]
@@ -184,12 +180,12 @@ namespace Game.Tests
 
 			// This device's higher score goes to the board at login
 			Assert.Equal(9000, (int)server.Users()[Me]["Scores"]["2"]);
-			NoErrors();
+			NoErrorsNorFailedReplies();
 		}
 
 		#endregion
 
-		#region P14 Lives from friends
+		#region Lives from friends
 
 		[Fact]
 		public void P14_AskFriendsForLivesSendsARequestToEachFriend()
@@ -209,7 +205,7 @@ namespace Game.Tests
 			Run(1f);
 			foreach (string friend in Friends)
 				Assert.Contains(Inbox(friend), m => (string)m["fId"] == Me && (string)m["c"] == "hr");
-			NoErrors();
+			NoErrorsNorFailedReplies();
 		}
 
 		[Fact]
@@ -232,12 +228,12 @@ namespace Game.Tests
 				Assert.Single(Inbox(friend), m => (string)m["fId"] == Me && (string)m["c"] == "hs");
 				Assert.True(GameData.Instance.HasSentLifeToUserToday(friend));
 			}
-			NoErrors();
+			NoErrorsNorFailedReplies();
 		}
 
 		#endregion
 
-		#region P17 Inbox
+		#region Inbox
 
 		[Fact]
 		public void P17_InboxMessagesAreAcceptedOneByOneOrAllAndGrantWhatTheySay()
@@ -291,12 +287,12 @@ namespace Game.Tests
 			List<AVFacebookRequestItem> requests = null;
 			AVFacebook.Instance.GetAppRequests(list => requests = list);
 			Assert.DoesNotContain(requests, r => r.data == "HELP_REQ");
-			NoErrors();
+			NoErrorsNorFailedReplies();
 		}
 
 		#endregion
 
-		#region P15 Paywall
+		#region Paywall
 
 		[Fact]
 		public void P15_ThreeFriendsHelpOpensThePaywall()
@@ -307,7 +303,7 @@ namespace Game.Tests
 			AddAppRequest(Friends[1], "HELP_RCVD");
 			LoginToMap(36);
 
-			// Two friends have helped: still closed, the panel names them and asks friends for the third
+			// Two friends have helped (Ben's second help counts for nothing): still closed, the panel names them and asks friends for the third
 			Assert.True(GameData.Instance.IsLatestLevelPayWallBlocked());
 			Assert.Equal(2, GameData.Instance.GetPayWallHelpReceived());
 			TapLevel(36);
@@ -333,28 +329,12 @@ namespace Game.Tests
 			TapLevel(36);
 			Run(1f);
 			Assert.IsType<MenuPreLevel>(SubMenu());
-			NoErrors();
-		}
-
-		[Fact]
-		public void ThreeDistinctHelpersOpenThePaywall()
-		{
-			StartServer();
-			LoginToMap(36);
-			GameData data = GameData.Instance;
-			Assert.True(data.IsLatestLevelPayWallBlocked());
-			Assert.True(data.AddPayWallHelpFromUser(Friends[0]));
-			Assert.False(data.AddPayWallHelpFromUser(Friends[0]));
-			Assert.True(data.AddPayWallHelpFromUser(Friends[1]));
-			Assert.True(data.IsLatestLevelPayWallBlocked());
-			Assert.True(data.AddPayWallHelpFromUser(Friends[2]));
-			Assert.False(data.IsLatestLevelPayWallBlocked());
-			NoErrors();
+			NoErrorsNorFailedReplies();
 		}
 
 		#endregion
 
-		#region P20 Timed chest
+		#region Timed chest
 
 		[Fact]
 		public void P20_TheChestIsLockedWithoutFacebookThenOpensOneOfSixForABoosterThenCountsDown()
@@ -382,12 +362,12 @@ namespace Game.Tests
 			Tap("SkullTimedRewardButton");
 			Run(2f);
 			Assert.Contains(Texts((MenuTimedReward)SubMenu()), t => t.StartsWith("Come back in 23:59:") || t.StartsWith("Come back in 24:00:"));
-			NoErrors();
+			NoErrorsNorFailedReplies();
 		}
 
 		#endregion
 
-		#region P21 Leaderboards
+		#region Leaderboards
 
 		[Fact]
 		public void P21_FriendsScoresShowOnThePreLevelBoardTheCrownAndTheNewLeaderPanel()
@@ -434,7 +414,7 @@ namespace Game.Tests
 			FinishLevel(3, 3, 8000);
 			Assert.IsType<MenuNewLeader>(SubMenu());
 			Assert.Equal(8000, (int)server.Users()[Me]["Scores"]["3"]);
-			NoErrors();
+			NoErrorsNorFailedReplies();
 		}
 
 		[Fact]
@@ -452,12 +432,12 @@ namespace Game.Tests
 			Run(3f);
 			Assert.Contains("score/board", server.Log());
 			Assert.Contains(ScoreRows(), r => r.NameTextMesh.text == "Dan Reef" && r.ScoreMesh.text == "3,000");
-			NoErrors();
+			NoErrorsNorFailedReplies();
 		}
 
 		#endregion
 
-		#region P22 Friend pins
+		#region Friend pins
 
 		[Fact]
 		public void P22_FriendsPinsStandOnTheirLevels()
@@ -479,12 +459,12 @@ namespace Game.Tests
 			ServerInterface.Instance.GetFriendsLevelProgress(AVFacebook.Instance.GetFacebookFriendIdsAsCsv());
 			Run(1f);
 			Assert.Contains(EngineHost.AllObjects, go => go.GetComponent<FriendPin>() != null && go.GetComponent<FriendPin>().PinInfo.FacebookId == Friends[1]);
-			NoErrors();
+			NoErrorsNorFailedReplies();
 		}
 
 		#endregion
 
-		#region P23 Invite friends and P18 Facebook connect
+		#region Invite friends and Facebook connect in settings
 
 		[Fact]
 		public void P23_InviteFriendsSendsARequestToTheChosenFriends()
@@ -500,7 +480,7 @@ namespace Game.Tests
 			Run(1f);
 			Answer("Success: Your invites have been sent.", "OK");
 			Run(1f);
-			NoErrors();
+			NoErrorsNorFailedReplies();
 		}
 
 		[Fact]
@@ -533,7 +513,7 @@ namespace Game.Tests
 			Assert.True(AVFacebook.Instance.IsLoggedIn());
 			Assert.True(ServerInterface.IsLoggedIn());
 			Assert.Equal("Disconnect", Texts(SubMenu()).First(t => t == "Connect" || t == "Disconnect"));
-			NoErrors();
+			NoErrorsNorFailedReplies();
 		}
 
 		#endregion
@@ -551,13 +531,13 @@ namespace Game.Tests
 			server.Dispose();
 			server = null;
 
-			GameData.Instance.ConsumePremiumCurrency(9);       // P3: leaving the app saves; the cloud save fails quietly, this device keeps it
+			GameData.Instance.ConsumePremiumCurrency(9);       // cloud save: leaving the app saves; the cloud save fails quietly, this device keeps it
 			EngineHost.Pause(true);
 			EngineHost.Pause(false);
 			Run(1f);
 			Assert.Equal(31, AVPrefs.GetInt(GameData.Instance.GetProfileKey("avprefs_pearls"), 0));
 
-			Tap("LivesButton");                               // P14: the Facebook request goes, the server's part fails quietly
+			Tap("LivesButton");                               // lives: the Facebook request goes, the server's part fails quietly
 			Run(1f);
 			Tap("AskFriendsButton");
 			Run(2f);
@@ -568,19 +548,19 @@ namespace Game.Tests
 			HideSubMenus();
 
 			int lives = Singleton<LivesHandler>.Instance.Lives;
-			Tap("MessagesButton");                            // P17: the life is taken; telling the server fails quietly
+			Tap("MessagesButton");                            // inbox: the life is taken; telling the server fails quietly
 			Run(1f);
 			Tap("AcceptAllButton");
 			Run(2f);
 			Assert.Equal(lives + 1, Singleton<LivesHandler>.Instance.Lives);
 
-			TapLevel(3);                                      // P21: the board shows the scores it has
+			TapLevel(3);                                      // leaderboard: the board shows the scores it has
 			Run(2f);
 			Assert.Contains(ScoreRows(), r => r.NameTextMesh.text == "Alex Palmer");
 			HideSubMenus();
-			Assert.Contains(EngineHost.AllObjects, go => go.GetComponent<FriendPin>() != null && go.GetComponent<FriendPin>().PinInfo.FacebookId == Friends[0]);  // P22: the pins stay
+			Assert.Contains(EngineHost.AllObjects, go => go.GetComponent<FriendPin>() != null && go.GetComponent<FriendPin>().PinInfo.FacebookId == Friends[0]);  // friend pins: they stay
 
-			EngineHost.Focus(true);                           // P15: offline, the paywall says so
+			EngineHost.Focus(true);                           // paywall: offline, it says so
 			Run(1f);
 			TapLevel(36);
 			Run(1f);
@@ -588,12 +568,12 @@ namespace Game.Tests
 			Assert.True(paywall.noInternetText.activeSelf);
 			HideSubMenus();
 
-			Tap("SkullTimedRewardButton");                    // P20: the chest keeps digging
+			Tap("SkullTimedRewardButton");                    // timed chest: it keeps digging
 			Run(2f);
 			Assert.Contains("Digging up your loot...", Texts(SubMenu()));
 			HideSubMenus();
 
-			Tap("FacebookButton");                            // P23: invites need Facebook only
+			Tap("FacebookButton");                            // invites: they need Facebook only
 			Run(2f);
 			Tap("SendToSelectedButton");
 			Run(1f);
@@ -601,7 +581,7 @@ namespace Game.Tests
 			Run(1f);
 			HideSubMenus();
 
-			Tap("SettingsButton");                            // P18: disconnect, then connecting ends on the retry dialog
+			Tap("SettingsButton");                            // settings: disconnect, then connecting ends on the retry dialog
 			Run(1f);
 			Tap("FacebookConnectToggle");
 			Run(1f);
@@ -610,7 +590,7 @@ namespace Game.Tests
 			Answer("Unable to Connect", "CUSTOM_BUTTON_ONE");
 			Run(1f);
 			Assert.False(AVFacebook.Instance.IsLoggedIn());
-			NoErrors();
+			NoErrorsNorFailedReplies();
 		}
 
 		#endregion
@@ -673,7 +653,7 @@ namespace Game.Tests
 		// A tap on a button inside one of several look-alike rows (the Player taps it by its number on the screen).
 		static void Tap(string name, Component within)
 		{
-			GameObject target = EngineHost.AllObjects.FirstOrDefault(go => go.activeInHierarchy && Named(go, name) && Inside(go.transform, within.transform));
+			GameObject target = EngineHost.AllObjects.FirstOrDefault(go => go.activeInHierarchy && PathOf(go).EndsWith("/" + name) && Inside(go.transform, within.transform));
 			Assert.True(target != null, "no button " + name + " in " + within.name);
 			tk2dUIItem item = target.GetComponent<tk2dUIItem>();
 			item.Press();
@@ -688,14 +668,6 @@ namespace Game.Tests
 				if (t == root)
 					return true;
 			return false;
-		}
-
-		static bool Named(GameObject go, string name)
-		{
-			string path = go.name;
-			for (Transform t = go.transform.parent; t != null; t = t.parent)
-				path = t.name + "/" + path;
-			return go.name == name || path.EndsWith("/" + name);
 		}
 
 		// Finishes the level being played as the game does when the player wins it: the complete panel records and saves.
@@ -857,7 +829,7 @@ namespace Game.Tests
 		}
 
 		// Nothing the game threw, whether the engine caught it or the game's own catch around a server reply did.
-		void NoErrors()
+		void NoErrorsNorFailedReplies()
 		{
 			Assert.True(EngineHost.Errors.Count == 0 && !console.ToString().Contains("Failed handling request response"), Said());
 		}

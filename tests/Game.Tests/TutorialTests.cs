@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Linq;
 using TorriRo;
 using UnityEngine;
@@ -11,11 +9,10 @@ namespace Game.Tests
 	[Collection("Engine")]
 	public class TutorialTests : GameTest
 	{
-
 		[Fact]
 		public void LevelOneTutorialAllowsOnlyItsSwapAndFinishesOnIt()
 		{
-			Boot();
+			Player.Boot();
 			StartAsNewGuest();
 			GridManager grid = Singleton<GridManager>.Instance;
 			Assert.Equal(1, grid.CurrentLevel);
@@ -47,7 +44,7 @@ namespace Game.Tests
 		[Fact]
 		public void SeenTutorialDoesNotComeBackNextTimeTheLevelIsPlayed()
 		{
-			Boot();
+			Player.Boot();
 			StartAsNewGuest();
 			Singleton<GridManager>.Instance.PerformActionOnPiece(new GridPosition(3, 3), PieceObject.eMoveDirection.Right);
 			EngineHost.RunSeconds(4f);
@@ -55,7 +52,7 @@ namespace Game.Tests
 
 			// The next run of the game, level 1 again: no tutorial, every move is allowed
 			EngineHost.Reset();
-			Boot();
+			Player.Boot();
 			StartAsNewGuest();
 			Assert.Equal(1, Singleton<GridManager>.Instance.CurrentLevel);
 			Assert.False(Singleton<StoryManager>.Instance.hasActiveStory);
@@ -67,13 +64,13 @@ namespace Game.Tests
 		[Fact]
 		public void BoosterTutorialActivatesItsBoosterForFree()
 		{
-			Boot();
+			Player.Boot();
 			for (int level = 1; level < 7; level++)
 			{
 				Singleton<GameData>.Instance.AddHighScore(level, 1000);
 			}
 			int shovels = Singleton<GameData>.Instance.GetInLevelBooster(eInLevelBoostType.RemoveSingleShell);
-			PlayLevel(7);
+			StartLevel(7);
 			GridManager grid = Singleton<GridManager>.Instance;
 			Assert.True(Singleton<StoryManager>.Instance.hasActiveStory);
 			Assert.StartsWith("Here is your shovel", Speech());
@@ -90,35 +87,13 @@ namespace Game.Tests
 			NoErrors();
 		}
 
-		// Boots as the Player does: scene 0 starts the services and loads scene 1 with the title screen.
-		static void Boot()
-		{
-			Scenes.Register();
-			Application.LoadLevel(0);
-			for (int frame = 0; frame < 600 && MenuManager.Instance == null; frame++)
-				EngineHost.Frame();
-			EngineHost.RunSeconds(2f);
-		}
-
 		// A player who has not played yet taps "play as guest" on the title screen: level 1 starts at once
 		static void StartAsNewGuest()
 		{
-			GameObject guest = EngineHost.AllObjects.First(go => go.activeInHierarchy && go.name == "FrontGuestLogin");
-			tk2dUIItem item = guest.GetComponent<AVtk2dButton>().UIItem;
+			tk2dUIItem item = Find("FrontGuestLogin").GetComponent<AVtk2dButton>().UIItem;
 			item.Press();
 			EngineHost.Frame();
 			item.Release();
-			EngineHost.RunSeconds(10f);
-		}
-
-		// Starts the level as MenuPreLevel does, and runs through the target banner and the pieces popping in.
-		static void PlayLevel(int level)
-		{
-			MenuManager.Instance.ReplaceMenu(eMenus.LevelHudScreen, true, () =>
-			{
-				UnityEngine.Object.Instantiate(Resources.Load("Prefabs/LevelManagers/LevelManager"));
-				Singleton<GridManager>.Instance.StartWithLevel(level);
-			});
 			EngineHost.RunSeconds(10f);
 		}
 
@@ -127,11 +102,6 @@ namespace Game.Tests
 		{
 			GameObject speech = EngineHost.AllObjects.FirstOrDefault(go => go.activeInHierarchy && go.name.StartsWith("Speech"));
 			return speech != null ? speech.GetComponent<tk2dTextMesh>().text : null;
-		}
-
-		static void NoErrors()
-		{
-			Assert.True(EngineHost.Errors.Count == 0, string.Join("\n", EngineHost.Errors.Select(e => e.ToString())));
 		}
 	}
 }
