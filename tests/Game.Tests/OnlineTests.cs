@@ -77,7 +77,7 @@ namespace Game.Tests
 		public void P2_ReturningFacebookUserIsRecoveredOnANewDeviceAndGoesToTheMap()
 		{
 			StartServer();
-			server.CreateUser(Me, Friends);
+			server.CreateUser(Me);
 			server.Call("user/save", Me, "l", "5", "s", SaveJson(5, 40, new[] { 900, 800, 700, 600 }));
 			server.ClearLog();
 			Boot();
@@ -150,7 +150,7 @@ namespace Game.Tests
 		public void P3_MergeKeepsTheHigherScoreAndTakesProgressAndCoinsOnlyFromAServerSaveThatIsNotBehind()
 		{
 			StartServer();
-			server.CreateUser(Me, Friends);
+			server.CreateUser(Me);
 
 			// The server is behind this device: only its higher score is taken
 			server.Call("user/save", Me, "l", "4", "s", SaveJson(4, 99, new[] { 3000, 100, 100 }, 1));
@@ -245,7 +245,7 @@ namespace Game.Tests
 			AVPrefs.SetBool("avprefs_purchasereward", true);
 			AVPrefs.SetInt("avprefs_purchaserewardamount", 25);
 			LocalProfile(5, 40, new[] { 1000, 1000, 1000, 1000 }, 3, 2, "0||901||", "6||902||10", "1||903||");
-			server.CreateUser(Me, Friends);
+			server.CreateUser(Me);
 			Boot();
 			Tap("FrontFacebookLogin");
 			Run(3f);
@@ -422,7 +422,7 @@ namespace Game.Tests
 			StartServer();
 			SeedFriendsOnServer();
 			server.Call("score/post", Friends[2], "l", "001", "s", "3000");
-			server.CreateUser(Me, Friends);
+			server.CreateUser(Me);
 			PlayAsGuest(3);
 
 			TapLevel(1);
@@ -524,7 +524,7 @@ namespace Game.Tests
 		{
 			StartServer();
 			SeedFriendsOnServer(3, 7, 7);
-			server.CreateUser(Me, Friends);
+			server.CreateUser(Me);
 			server.Call("aid/sendAid", Friends[0], "rId", Me, "c", "hs");
 			LoginToMap(36);
 			server.Dispose();
@@ -710,7 +710,7 @@ namespace Game.Tests
 		void LoginToMap(int progress)
 		{
 			SeedFriendsOnServer();
-			server.CreateUser(Me, Friends);
+			server.CreateUser(Me);
 			int[] scores = Enumerable.Range(1, progress - 1).Select(level => 100 * (10 - level % 10)).ToArray();
 			bool paywall = progress >= 36 && progress % 15 == 6;
 			server.Call("user/save", Me, "l", progress.ToString(), "s", SaveJson(progress, 40, scores, 3, paywall ? "True" : "False"));
@@ -726,7 +726,7 @@ namespace Game.Tests
 			{
 				if (server.Users().ContainsKey(Friends[i]))
 					continue;
-				server.CreateUser(Friends[i], Me);
+				server.CreateUser(Friends[i]);
 				if (i < progress.Length)
 					server.Call("user/save", Friends[i], "l", progress[i].ToString(), "s", SaveJson(progress[i], 25, new int[0]));
 			}
@@ -948,9 +948,9 @@ namespace Game.Tests
 				log.Clear();
 		}
 
-		public void CreateUser(string userId, params string[] friends)
+		public void CreateUser(string userId)
 		{
-			Call("user/create", userId, "n", "Player " + userId, "fF", string.Join(",", friends));
+			Call("user/create", userId);
 		}
 
 		// The server's stored users, as its data file holds them.
