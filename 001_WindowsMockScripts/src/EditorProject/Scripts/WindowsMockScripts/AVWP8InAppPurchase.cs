@@ -32,7 +32,7 @@ namespace TorriRo.WindowsPlugin
 		public void RequestPurchase(string productID)
 		{
 			Utility.DebugLog("EditorLib", "AVWP8InAppPurchase.RequestPurchase " + productID);
-			this.OnInAppPurchaseFailed.Invoke(productID);
+			this.OnInAppPurchaseFailed?.Invoke(productID);
 		}
 			
 		public void RequestPurchasePrices() 

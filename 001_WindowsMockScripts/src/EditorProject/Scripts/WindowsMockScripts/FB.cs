@@ -31,9 +31,12 @@ namespace TorriRo.WindowsPlugin
 		public static void Login(string permissions, Action<int> completedLoginAction)
 		{
 			string file = AccountFile();
-			loggedIn = file != null;
-			if (loggedIn)
-				account = JsonNode.Parse(File.ReadAllText(file));
+			loggedIn = false;
+			if (file != null)
+			{
+				try { account = JsonNode.Parse(File.ReadAllText(file)); loggedIn = account != null; }
+				catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is System.Text.Json.JsonException) { Utility.DebugLog("EditorLib", "FB.Login: cannot read " + file + ": " + e.Message); }
+			}
 			else
 				Utility.DebugLog("EditorLib", "FB.Login: no account file (set FB_ACCOUNT_FILE)");
 			if (completedLoginAction != null)
