@@ -140,22 +140,13 @@ public static class GameServer
 				else
 				{
 					names = string.Join(",", calls.Select(c => Str(c, "_f")));
-					if (calls.Count == 1 && Str(calls[0], "_f") == "static/time")
-					{
-						// GetServerTime parses the whole reply body with double.Parse.
-						body = Now().ToString(CultureInfo.InvariantCulture);
-						contentType = "text/plain";
-					}
-					else
-					{
-						bool changed = false;
-						JsonObject functions = new JsonObject();
-						foreach (JsonNode call in calls)
-							functions[Str(call, "_f")] = Run(Str(call, "_f"), call as JsonObject, ref changed);
-						if (changed)
-							Persist();
-						body = new JsonObject { ["data"] = true, ["_functions"] = functions }.ToJsonString(ReplyOptions);
-					}
+					bool changed = false;
+					JsonObject functions = new JsonObject();
+					foreach (JsonNode call in calls)
+						functions[Str(call, "_f")] = Run(Str(call, "_f"), call as JsonObject, ref changed);
+					if (changed)
+						Persist();
+					body = new JsonObject { ["data"] = true, ["_functions"] = functions }.ToJsonString(ReplyOptions);
 				}
 			}
 		}

@@ -5,6 +5,8 @@ namespace UnityEngine
 {
 	public class Texture : Object
 	{
+		public int width { get; set; }
+		public int height { get; set; }
 	}
 
 	public sealed class Texture2D : Texture

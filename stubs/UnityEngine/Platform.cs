@@ -12,6 +12,7 @@ namespace UnityEngine
 		static int frames;
 
 		public static float deltaTime { get { return delta; } }
+		public static float unscaledDeltaTime { get { return 1f / 60f; } }
 		public static float time { get { return (float)timeAsDouble; } }
 		public static float timeScale { get { return scale; } set { scale = value; } }
 		public static int frameCount { get { return frames; } }

@@ -5,15 +5,14 @@ namespace TorriRo
 	// Helpers for showing pictures (profile pictures, icons) as 2D Toolkit sprites.
 	public class AVtk2dSprite
 	{
-		// A new sprite object showing the texture.
+		// A new sprite object showing the whole texture, from a sprite collection made of it.
 		public static tk2dSprite CreateTk2dSprite(Texture2D texture)
 		{
-			GameObject spriteObject = new GameObject(texture == null ? "sprite" : texture.name);
-			spriteObject.AddComponent<MeshRenderer>();
-			tk2dSprite sprite = spriteObject.AddComponent<tk2dSprite>();
-			if (texture != null)
-				sprite.SetSprite(texture.name);
-			return sprite;
+			if (texture == null)
+				return new GameObject("sprite").AddComponent<tk2dSprite>();
+			GameObject spriteObject = tk2dSprite.CreateFromTexture(texture, tk2dSpriteCollectionSize.Default(),
+				new Rect(0, 0, texture.width, texture.height), new Vector2(texture.width * 0.5f, texture.height * 0.5f));
+			return spriteObject.GetComponent<tk2dSprite>();
 		}
 
 		// Puts replacement where original was (same parent, place, rotation and layer), destroys original and points it at replacement.

@@ -37,9 +37,10 @@ namespace TorriRo
 		// System.Random's Next and NextDouble all draw through Sample.
 		class UnityRandom : System.Random
 		{
+			// Random.value may be 1, which Sample must stay below
 			protected override double Sample()
 			{
-				return Random.value;
+				return Random.value % 1.0;
 			}
 		}
 	}

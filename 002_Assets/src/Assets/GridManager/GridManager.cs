@@ -317,6 +317,7 @@ public partial class GridManager : Singleton<GridManager>
         if (currentState < states.Count)
         {
             levelWinCheck.AddMoveBonus(-1);
+            levelWinCheck.AddTimeBonus(-5);
             GridManagerState state = states[currentState];
             LoadFromState(state);
         }

@@ -913,7 +913,7 @@ public class GameData : Singleton<GameData>
     public bool HasShownFacebookUpsellToday()
     {
         DateTime lastUpdated = AVPrefs.GetDateTimeSecure(GetProfileKey("avprefs_facebookupsell"), DateTime.MinValue);
-        return lastUpdated.Day == DateTime.Today.Day;
+        return lastUpdated.Date == DateTime.Today;
     }
 
     public void SetHasShownFacebookUpsell()
@@ -925,7 +925,7 @@ public class GameData : Singleton<GameData>
     bool HasSetTreasureCarrotToday()
     {
         DateTime lastSet = AVPrefs.GetDateTimeSecure(GetProfileKey("avprefs_treasurecarrottime"), DateTime.MinValue);
-        return lastSet.Day == DateTime.Today.Day;
+        return lastSet.Date == DateTime.Today;
     }
 
     void LoadTreasureCarrotLevel()
@@ -969,7 +969,7 @@ public class GameData : Singleton<GameData>
     public bool HasSeenSendHelpPanelToday()
     {
         DateTime lastUpdated = AVPrefs.GetDateTimeSecure(GetProfileKey("avprefs_sendhelpday"), DateTime.MinValue);
-        return lastUpdated.Day == DateTime.Today.Day;
+        return lastUpdated.Date == DateTime.Today;
     }
 
     public bool ShouldDisplaySendHelpPanel()
@@ -1091,7 +1091,7 @@ public class GameData : Singleton<GameData>
         {
             ResetLocalData();
             AVPrefs.SetString("avprefs_dpaid", UserProfile);
-            AVPrefs.SetBool(GetProfileKey("avprefs_fbreward"), false);
+            AVPrefs.SetBool("avprefs_fbreward", false);
             Save();
             onHasLoadedAction(true);
         }
@@ -1144,7 +1144,7 @@ public class GameData : Singleton<GameData>
         
         TodayUserSessionCount = 1;
         DateTime dateOfLastAppRun = AVPrefs.GetDateTimeSecure(GetProfileKey("avprefs_lastdayapprun"), DateTime.MinValue);
-        if (DateTime.Now.Day == dateOfLastAppRun.Day)
+        if (DateTime.Today == dateOfLastAppRun.Date)
         {
             TodayUserSessionCount = AVPrefs.GetInt(GetProfileKey("avprefs_apprunstoday"), 0) + 1;
         }
@@ -1270,7 +1270,11 @@ public class GameData : Singleton<GameData>
             int current = i + 1;
             HighScores[current] = 0;
             HighScoresSubmitted[current] = true;
+            StarsForLevels[i] = 0;
         }
+        m_numberOfStars = 0;
+        PaywallUnlocked = new bool[PaywallLevels.Length];
+        PaywallTime = new double[PaywallLevels.Length];
 
         LocalInboxMessages.Clear();
         DownloadedFriendPins.Clear();
@@ -1435,7 +1439,7 @@ public class GameData : Singleton<GameData>
             if (lastSetCarrotTime != 0)
             {
                 DateTime lastSetTreasureChest = AVDateTime.UnixTimeStampToDateTime(lastSetCarrotTime);
-                if (lastSetTreasureChest.Day == DateTime.Today.Day)
+                if (lastSetTreasureChest.Date == DateTime.Today)
                 {
                     TreasureCarrotLevel = jsonNode["TreasureChestLevel"].AsInt;
                     AVPrefs.SetInt(GetProfileKey("avprefs_treasurecarrotlevel"), TreasureCarrotLevel);
@@ -1582,7 +1586,7 @@ public class GameData : Singleton<GameData>
     public List<string> GetFriendsLivesSentToToday()
     {
         DateTime lastSet = AVPrefs.GetDateTimeSecure(GetProfileKey("avprefs_livessentday"), DateTime.MinValue);
-        if (lastSet.Day == DateTime.Today.Day)
+        if (lastSet.Date == DateTime.Today)
         {
             string lastSendLifeKey = AVPrefs.GetString(GetProfileKey("avprefs_livessenttoday"), string.Empty);
             FriendsLivesSentToToday = new List<string>(lastSendLifeKey.Split(','));

@@ -213,7 +213,7 @@ public partial class GridManager : Singleton<GridManager> {
 
 	private PieceObject GetRandomHazardshell () {
 		if (AmountOfColorChangingHazards > 0) {
-			int randomIndex = Random.Range (0, AmountOfColorChangingHazards - 1);
+			int randomIndex = Random.Range (0, AmountOfColorChangingHazards);
 			PieceObject retPiece = colorChangingHazards [randomIndex];
 			return retPiece;
 		}
@@ -228,7 +228,7 @@ public partial class GridManager : Singleton<GridManager> {
 		if (basicPieces.Count == 0) {
 			return null;
 		}
-		int index = Random.Range (0, basicPieces.Count - 1);
+		int index = Random.Range (0, basicPieces.Count);
 		PieceObject randPiece = basicPieces [index];
 		Cell cell = GridManager.Instance.GetCellForCoordinates (randPiece.GridCoords.x, randPiece.GridCoords.y);
 		int backupIndex = index;
@@ -255,7 +255,7 @@ public partial class GridManager : Singleton<GridManager> {
 		if (colorChangingHazards.Count == 0) {
 			return null;
 		}
-		int index = Random.Range (0, colorChangingHazards.Count - 1);
+		int index = Random.Range (0, colorChangingHazards.Count);
 		PieceObject randPiece = colorChangingHazards [index];
 		Cell cell = GridManager.Instance.GetCellForCoordinates (randPiece.GridCoords.x, randPiece.GridCoords.y);
 		int backupIndex = index;

@@ -909,7 +909,7 @@ public partial class GridManager : TorriRo.Singleton<GridManager>
 			return false;
 		}
 
-		for (int i = targetCoords.x + targetCoords.y * gridWidth;i < cellArray.Count;i++)
+		for (int i = targetCoords.x + targetCoords.y * gridWidth;i < cellArray.Count;i += gridWidth)
 		{
 			if (cellArray[i].transform.position.y > yHeight)
 			{

@@ -641,6 +641,8 @@ public class PieceObject : MonoBehaviour {
         ConvertFromSpreadingHazardGenerator();
         ConvertFromColorSpawningHazard();
         ConvertFromPlus5Piece();
+        ConvertFromOysterPearlHazard();
+        ConvertFromTurtleHazard();
     }
 	
 	#endregion
@@ -951,9 +953,9 @@ public class PieceObject : MonoBehaviour {
     {
         tk2dSprite tempCopy = (tk2dSprite)Instantiate(portalSpritePrefab);
         tempCopy.SetSprite(spriteObject.spriteId); 
-        if(isTimeBonus && portalSprite2.transform.childCount > 0)
+        if(isTimeBonus && tempCopy.transform.childCount > 0)
         {
-            GameObject timeBonusPortalLabel = portalSprite.transform.GetChild(0).gameObject;
+            GameObject timeBonusPortalLabel = tempCopy.transform.GetChild(0).gameObject;
             timeBonusPortalLabel.SetActive(true);
         }
         tempCopy.gameObject.SetActive(true);
@@ -1440,6 +1442,12 @@ public class PieceObject : MonoBehaviour {
 
     private ePieceType GetRandomPieceType(ePieceType exclusion1, ePieceType exclusion2, int numberOfColors)
     {
+        if (exclusion1 > exclusion2)
+        {
+            ePieceType lower = exclusion2;
+            exclusion2 = exclusion1;
+            exclusion1 = lower;
+        }
         ePieceType outputType = (ePieceType)UnityEngine.Random.Range(0, numberOfColors - 2);
         if (outputType >= exclusion1)
         {
@@ -3669,15 +3677,15 @@ public class PieceObject : MonoBehaviour {
     {
         if (Input.GetKey(KeyCode.H))
         {
-            if (!isSpawningHazard)
+            if (!isColorSpawningHazard)
             {
                 ConvertToColorSpawningHazard();
             }
             else
             {
                 ConvertToBasic();
-                Destroy(spawningPieceUpper);
-                Destroy(spawningPieceLower);
+                Destroy(colorSpawningPieceUpper);
+                Destroy(colorSpawningPieceLower);
             }
             return true;
         }
@@ -4082,7 +4090,8 @@ public class PieceObject : MonoBehaviour {
         isTurtleHazard = false;
         SpriteObject.renderer.enabled = true;
 
-        Destroy(turtleHead);
+        Destroy(turtleHead.gameObject);
+        Destroy(turtleBody);
     }
 
     void SetTurtleSprites()
@@ -4124,7 +4133,7 @@ public class PieceObject : MonoBehaviour {
     {
         if (Input.GetKey(KeyCode.C))
         {
-            if (!isBreakingHazard)
+            if (!isTurtleHazard)
             {
                 ConvertToTurtleHazard();
             }

@@ -9,7 +9,7 @@ public class RearHazardHandler : HazardBase
 	}
 
 	override protected void RotatePieces(){
-		float angle = Random.Range(0, 3)*90;
+		float angle = Random.Range(0, 4)*90;
 
 		if (AmountOfHazard >= 1)
 		{

@@ -32,6 +32,7 @@ public class MenuTimedReward : BaseSubMenu
 
     TimeSpan timeSpanRemaining;
     int chestIndexSelected;
+    bool lowerTextRaised;
 
     static DateTime timeCanReceiveReward;
     static bool hasReceivedCachedTime = false;
@@ -154,8 +155,10 @@ public class MenuTimedReward : BaseSubMenu
 
     void ShowWaitingTreasureChest()
     {
+        upperText.gameObject.SetActive(true);
         if (ServerInterface.IsLoggedIn())
         {
+            lowerText.gameObject.SetActive(true);
             upperText.text = Language.Translate("Rewards.TimedPrizeDiggingUpLoot");
             lowerText.text = Language.Translate("Rewards.PleaseWait");
             LoginButton.gameObject.SetActive(false);
@@ -176,7 +179,9 @@ public class MenuTimedReward : BaseSubMenu
         lowerText.gameObject.SetActive(true);
         LoginButton.gameObject.SetActive(false);
         lowerText.text = Language.Translate("Rewards.ComeBack");
-        lowerText.transform.Translate(new Vector3(0f, 0.27f, 0f));
+        if (!lowerTextRaised)
+            lowerText.transform.Translate(new Vector3(0f, 0.27f, 0f));
+        lowerTextRaised = true;
         radial.SetActive(false);
 
         for (int i = 0; i < chestsObjects.Length; ++i)

@@ -276,7 +276,7 @@ public partial class GridManager : Singleton<GridManager> {
     System.Action Collection(int identifier, tk2dSprite targetSprite)
     {
         return () => {
-            SetCollectionTypeSprite(targetSprite, winConditions.Collection.ItemTypes[identifier]++);
+            SetCollectionTypeSprite(targetSprite, ++winConditions.Collection.ItemTypes[identifier]);
             var itemAmount = (int)winConditions.Collection.ItemTypes[identifier];
             if(itemAmount >= (int)eCollectableTypes.Max) {
                 winConditions.Collection.ItemTypes[identifier] = eCollectableTypes.None;
@@ -331,24 +331,24 @@ public partial class GridManager : Singleton<GridManager> {
         editorButtons.options.AllCampFiresTick.SetActive(winConditions.Options.RequiresAllCampFiresLit);
 
         editorButtons.options.MaxMinesLabel.text = winConditions.Options.maxMines.ToString("#,0", nfi);
-        editorButtons.options.MinesChanceLabel.text = winConditions.Options.mineChance.ToString();
+        editorButtons.options.MinesChanceLabel.text = winConditions.Options.mineChance.ToString(CultureInfo.InvariantCulture);
         editorButtons.options.MinesStartLabel.text = winConditions.Options.mineStart.ToString("#,0", nfi);
         editorButtons.options.Plus5TimeLabel.text = winConditions.Options.plus5TimeBoundary.ToString("#,0", nfi);
-        editorButtons.options.Plus5ChanceLabel.text = winConditions.Options.plus5Chance.ToString();
+        editorButtons.options.Plus5ChanceLabel.text = winConditions.Options.plus5Chance.ToString(CultureInfo.InvariantCulture);
         editorButtons.options.MaxCrabsLabel.text = winConditions.Options.maxCrabs.ToString("#,0", nfi);
-        editorButtons.options.CrabsChanceLabel.text = winConditions.Options.crabsChance.ToString();
+        editorButtons.options.CrabsChanceLabel.text = winConditions.Options.crabsChance.ToString(CultureInfo.InvariantCulture);
         editorButtons.options.MaxCoconutsLabel.text = winConditions.Options.maxCoconuts.ToString("#,0", nfi);
-        editorButtons.options.CoconutsChanceLabel.text = winConditions.Options.coconutsChance.ToString();
+        editorButtons.options.CoconutsChanceLabel.text = winConditions.Options.coconutsChance.ToString(CultureInfo.InvariantCulture);
         editorButtons.options.ChestsMaxLabel.text = winConditions.Options.maxChests.ToString("#,0", nfi);
-        editorButtons.options.ChestsChanceLabel.text = winConditions.Options.chestsChance.ToString();
+        editorButtons.options.ChestsChanceLabel.text = winConditions.Options.chestsChance.ToString(CultureInfo.InvariantCulture);
         editorButtons.options.MaxPearlsLabel.text = winConditions.Options.maxPearls.ToString("#,0", nfi);
-        editorButtons.options.PearlsChanceLabel.text = winConditions.Options.pearlsChance.ToString();
+        editorButtons.options.PearlsChanceLabel.text = winConditions.Options.pearlsChance.ToString(CultureInfo.InvariantCulture);
         editorButtons.options.MaxTikiLabel.text = winConditions.Options.maxTiki.ToString("#,0", nfi);
-        editorButtons.options.TikiChanceLabel.text = winConditions.Options.tikiChance.ToString();
+        editorButtons.options.TikiChanceLabel.text = winConditions.Options.tikiChance.ToString(CultureInfo.InvariantCulture);
         editorButtons.options.MaxOysterLabel.text = winConditions.Options.maxOyster.ToString("#,0", nfi);
-        editorButtons.options.OysterChanceLabel.text = winConditions.Options.oysterChance.ToString();
+        editorButtons.options.OysterChanceLabel.text = winConditions.Options.oysterChance.ToString(CultureInfo.InvariantCulture);
         editorButtons.options.MaxTurtleLabel.text = winConditions.Options.maxTurtle.ToString("#,0", nfi);
-        editorButtons.options.TurtleChanceLabel.text = winConditions.Options.turtleChance.ToString();
+        editorButtons.options.TurtleChanceLabel.text = winConditions.Options.turtleChance.ToString(CultureInfo.InvariantCulture);
         editorButtons.options.ChestsGoodTick.SetActive(winConditions.Options.goodChests);
         editorButtons.options.ChestsBadTick.SetActive(winConditions.Options.badChests);
         editorButtons.options.ChestsMysteryTick.SetActive(winConditions.Options.mysteryChests);
@@ -388,13 +388,13 @@ public partial class GridManager : Singleton<GridManager> {
             editorButtons.targetCollection.CollectAmountThree.text = winConditions.Collection.ItemsRequired[2].ToString("#,0", nfi);
             editorButtons.targetCollection.CollectAmountFour.text = winConditions.Collection.ItemsRequired[3].ToString("#,0", nfi);
 
-            editorButtons.targetCollection.chanceLabel.text = winConditions.Collection.chanceToSpawn.ToString();
+            editorButtons.targetCollection.chanceLabel.text = winConditions.Collection.chanceToSpawn.ToString(CultureInfo.InvariantCulture);
             editorButtons.targetCollection.maxCollectablesLabel.text = winConditions.Collection.maxCollectables.ToString();
         }
         else if(SelectedGameMode == eGameModes.TugOWar)
         {
-            editorButtons.tugOWarConditions.declineRateLabel.text = winConditions.TugOWar.DeclineRatePerSecond.ToString();
-            editorButtons.tugOWarConditions.matchBoostLabel.text = winConditions.TugOWar.BoostPerMatch.ToString();
+            editorButtons.tugOWarConditions.declineRateLabel.text = winConditions.TugOWar.DeclineRatePerSecond.ToString(CultureInfo.InvariantCulture);
+            editorButtons.tugOWarConditions.matchBoostLabel.text = winConditions.TugOWar.BoostPerMatch.ToString(CultureInfo.InvariantCulture);
         }
         else if(SelectedGameMode == eGameModes.Limbo)
         {
@@ -415,27 +415,27 @@ public partial class GridManager : Singleton<GridManager> {
             winConditions.TargetScores.ScoreBarLimit = int.Parse(editorButtons.targetScores.MaxTargetLabel.text, NumberStyles.AllowThousands);
         }
         {
-            winConditions.Options.maxMines = int.Parse(editorButtons.options.MaxMinesLabel.text);
-            winConditions.Options.mineChance = float.Parse(editorButtons.options.MinesChanceLabel.text);
-            winConditions.Options.mineStart = int.Parse(editorButtons.options.MinesStartLabel.text);
-            winConditions.Options.plus5TimeBoundary = int.Parse(editorButtons.options.Plus5TimeLabel.text);
-            winConditions.Options.plus5Chance = float.Parse(editorButtons.options.Plus5ChanceLabel.text);
-            winConditions.Options.maxCrabs = int.Parse(editorButtons.options.MaxCrabsLabel.text);
-            winConditions.Options.crabsChance = float.Parse(editorButtons.options.CrabsChanceLabel.text);
-            winConditions.Options.maxCoconuts = int.Parse(editorButtons.options.MaxCoconutsLabel.text);
-            winConditions.Options.coconutsChance = float.Parse(editorButtons.options.CoconutsChanceLabel.text);
-            winConditions.Options.maxChests = int.Parse(editorButtons.options.ChestsMaxLabel.text);
-            winConditions.Options.chestsChance = float.Parse(editorButtons.options.ChestsChanceLabel.text);
-            winConditions.Options.chestsMineStartNumber = int.Parse(editorButtons.options.ChestMineLabel.text);
-            winConditions.Options.chestsStoneMaxStack = int.Parse(editorButtons.options.ChestStoneLabel.text);
-            winConditions.Options.maxPearls = int.Parse(editorButtons.options.MaxPearlsLabel.text);
-            winConditions.Options.pearlsChance = float.Parse(editorButtons.options.PearlsChanceLabel.text);
-            winConditions.Options.maxTiki = int.Parse(editorButtons.options.MaxTikiLabel.text);
-            winConditions.Options.tikiChance = float.Parse(editorButtons.options.TikiChanceLabel.text);
-            winConditions.Options.maxOyster = int.Parse(editorButtons.options.MaxOysterLabel.text);
-            winConditions.Options.oysterChance = float.Parse(editorButtons.options.OysterChanceLabel.text);
-            winConditions.Options.maxTurtle = int.Parse(editorButtons.options.MaxTurtleLabel.text);
-            winConditions.Options.turtleChance = float.Parse(editorButtons.options.TurtleChanceLabel.text);
+            winConditions.Options.maxMines = int.Parse(editorButtons.options.MaxMinesLabel.text, NumberStyles.AllowThousands);
+            winConditions.Options.mineChance = float.Parse(editorButtons.options.MinesChanceLabel.text, CultureInfo.InvariantCulture);
+            winConditions.Options.mineStart = int.Parse(editorButtons.options.MinesStartLabel.text, NumberStyles.AllowThousands);
+            winConditions.Options.plus5TimeBoundary = int.Parse(editorButtons.options.Plus5TimeLabel.text, NumberStyles.AllowThousands);
+            winConditions.Options.plus5Chance = float.Parse(editorButtons.options.Plus5ChanceLabel.text, CultureInfo.InvariantCulture);
+            winConditions.Options.maxCrabs = int.Parse(editorButtons.options.MaxCrabsLabel.text, NumberStyles.AllowThousands);
+            winConditions.Options.crabsChance = float.Parse(editorButtons.options.CrabsChanceLabel.text, CultureInfo.InvariantCulture);
+            winConditions.Options.maxCoconuts = int.Parse(editorButtons.options.MaxCoconutsLabel.text, NumberStyles.AllowThousands);
+            winConditions.Options.coconutsChance = float.Parse(editorButtons.options.CoconutsChanceLabel.text, CultureInfo.InvariantCulture);
+            winConditions.Options.maxChests = int.Parse(editorButtons.options.ChestsMaxLabel.text, NumberStyles.AllowThousands);
+            winConditions.Options.chestsChance = float.Parse(editorButtons.options.ChestsChanceLabel.text, CultureInfo.InvariantCulture);
+            winConditions.Options.chestsMineStartNumber = int.Parse(editorButtons.options.ChestMineLabel.text, NumberStyles.AllowThousands);
+            winConditions.Options.chestsStoneMaxStack = int.Parse(editorButtons.options.ChestStoneLabel.text, NumberStyles.AllowThousands);
+            winConditions.Options.maxPearls = int.Parse(editorButtons.options.MaxPearlsLabel.text, NumberStyles.AllowThousands);
+            winConditions.Options.pearlsChance = float.Parse(editorButtons.options.PearlsChanceLabel.text, CultureInfo.InvariantCulture);
+            winConditions.Options.maxTiki = int.Parse(editorButtons.options.MaxTikiLabel.text, NumberStyles.AllowThousands);
+            winConditions.Options.tikiChance = float.Parse(editorButtons.options.TikiChanceLabel.text, CultureInfo.InvariantCulture);
+            winConditions.Options.maxOyster = int.Parse(editorButtons.options.MaxOysterLabel.text, NumberStyles.AllowThousands);
+            winConditions.Options.oysterChance = float.Parse(editorButtons.options.OysterChanceLabel.text, CultureInfo.InvariantCulture);
+            winConditions.Options.maxTurtle = int.Parse(editorButtons.options.MaxTurtleLabel.text, NumberStyles.AllowThousands);
+            winConditions.Options.turtleChance = float.Parse(editorButtons.options.TurtleChanceLabel.text, CultureInfo.InvariantCulture);
         }
 
         ScoreManager.Instance.scoreAnimator.SetStarScores(winConditions.TargetScores.OneStar, winConditions.TargetScores.TwoStars,winConditions.TargetScores.ThreeStars, winConditions.TargetScores.ScoreBarLimit);
@@ -472,13 +472,13 @@ public partial class GridManager : Singleton<GridManager> {
                 winConditions.Collection.ItemsRequired[3] = int.Parse(editorButtons.targetCollection.CollectAmountFour.text, NumberStyles.AllowThousands);
             }
 
-            winConditions.Collection.maxCollectables = int.Parse(editorButtons.targetCollection.maxCollectablesLabel.text);
-            winConditions.Collection.chanceToSpawn = float.Parse(editorButtons.targetCollection.chanceLabel.text);
+            winConditions.Collection.maxCollectables = int.Parse(editorButtons.targetCollection.maxCollectablesLabel.text, NumberStyles.AllowThousands);
+            winConditions.Collection.chanceToSpawn = float.Parse(editorButtons.targetCollection.chanceLabel.text, CultureInfo.InvariantCulture);
         }
         else if(SelectedGameMode == eGameModes.TugOWar)
         {
-            winConditions.TugOWar.DeclineRatePerSecond = float.Parse(editorButtons.tugOWarConditions.declineRateLabel.text);
-            winConditions.TugOWar.BoostPerMatch = float.Parse(editorButtons.tugOWarConditions.matchBoostLabel.text);
+            winConditions.TugOWar.DeclineRatePerSecond = float.Parse(editorButtons.tugOWarConditions.declineRateLabel.text, CultureInfo.InvariantCulture);
+            winConditions.TugOWar.BoostPerMatch = float.Parse(editorButtons.tugOWarConditions.matchBoostLabel.text, CultureInfo.InvariantCulture);
         }
     }
 
@@ -493,7 +493,7 @@ public partial class GridManager : Singleton<GridManager> {
         {
             if(InputMesh.text.Length > 0 && !excludeFormatOnActiveText)
             {
-                InputMesh.text = float.Parse(InputMesh.text).ToString();
+                InputMesh.text = float.Parse(InputMesh.text, nfi).ToString(nfi);
             }
         }
         else

@@ -186,7 +186,7 @@ public partial class GridManager : Singleton<GridManager>
     
     private bool PortalBlocking(int x, int y)
     {
-        if(x >= 0 && x < gridWidth - 1 && y + 1 >= 0 && y < gridHeight - 1)
+        if(x >= 0 && x < gridWidth && y + 1 >= 0 && y < gridHeight - 1)
         {
             // portals are always checked from top to bottom
             Cell aboveCell = GetCellForCoordinates(x, y + 1);
@@ -196,7 +196,7 @@ public partial class GridManager : Singleton<GridManager>
         }
         
         // `current y` is `below y + 1`
-        if(y - 1 >= 0 && y < gridHeight - 1)
+        if(y - 1 >= 0 && y < gridHeight)
         {
             Cell belowCell = GetCellForCoordinates(x, y - 1);
             if(belowCell != null && belowCell.HasOutPortal() && belowCell.GetPortalDirection() == Cell.Direction.DOWN){
@@ -481,9 +481,6 @@ public partial class GridManager : Singleton<GridManager>
             return;
         }
 
-        // track usage
-        Singleton<Analytics>.Instance.RecordBoosterUsed(activeBoost, Singleton<GridManager>.Instance.CurrentLevel);
-
         switch (activeBoost) {
         case eInLevelBoostType.RemoveSingleShell:
 
@@ -584,7 +581,7 @@ public partial class GridManager : Singleton<GridManager>
                             continue;
                         }
 
-                        if(p.PieceType == piece.PieceType && !piece.isBomb && !piece.isLineRemover){
+                        if(p.PieceType == piece.PieceType && !p.isBomb && !p.isLineRemover){
                             Vector3 effectPosition = p.transform.position;
                             effectPosition.z = effectPosition.z + .02f; // place in front
                             GameObject effect = GameObject.Instantiate(beachBallEffect, effectPosition, Quaternion.identity) as GameObject;
@@ -614,6 +611,9 @@ public partial class GridManager : Singleton<GridManager>
 
                 break;
         }
+
+        // track usage
+        Singleton<Analytics>.Instance.RecordBoosterUsed(activeBoost, Singleton<GridManager>.Instance.CurrentLevel);
 
         DeactivateBoosts (true);
     }

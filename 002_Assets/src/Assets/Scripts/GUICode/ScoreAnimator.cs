@@ -48,6 +48,8 @@ public class ScoreAnimator : MonoBehaviour
 
     private int[] scores = new int[3];
 
+    private IEnumerator fixPieces;
+
 	void Awake()
 	{
 		TorriRo.Singleton<ScoreManager>.Instance.scoreAnimator = this;
@@ -83,12 +85,12 @@ public class ScoreAnimator : MonoBehaviour
         {
             iTween.RotateTo(this.piece1, parameters);
         }
-        else if (Mathf.Abs(finalAngle) > 90 && Mathf.Abs(finalAngle) < 180)
+        else if (Mathf.Abs(finalAngle) >= 90 && Mathf.Abs(finalAngle) < 180)
         {
             iTween.RotateTo(this.piece1, parameters);
             iTween.RotateTo(this.piece2, parameters);
         }
-        else if (Mathf.Abs(finalAngle) > 180 && Mathf.Abs(finalAngle) <= 270)
+        else if (Mathf.Abs(finalAngle) >= 180 && Mathf.Abs(finalAngle) <= 270)
         {
             iTween.RotateTo(this.piece1, parameters);
             iTween.RotateTo(this.piece2, parameters);
@@ -112,11 +114,13 @@ public class ScoreAnimator : MonoBehaviour
                 )
                 );
 
-        StopCoroutine("FixPieces");
+        if (fixPieces != null)
+            StopCoroutine(fixPieces);
 
         if (gameObject.activeInHierarchy == true)
         {
-            StartCoroutine(FixPieces(0.55f, score, finalAngle));
+            fixPieces = FixPieces(0.55f, score, finalAngle);
+            StartCoroutine(fixPieces);
         }
     }
 
@@ -135,12 +139,12 @@ public class ScoreAnimator : MonoBehaviour
         {
             piece1.transform.localEulerAngles = new Vector3(0f, 0f, finalAngle);
         }
-        else if (Mathf.Abs(finalAngle) > 90 && Mathf.Abs(finalAngle) < 180)
+        else if (Mathf.Abs(finalAngle) >= 90 && Mathf.Abs(finalAngle) < 180)
         {
             piece1.transform.localEulerAngles = new Vector3(0f, 0f, finalAngle);
             piece2.transform.localEulerAngles = new Vector3(0f, 0f, finalAngle);
         }
-        else if (Mathf.Abs(finalAngle) > 180 && Mathf.Abs(finalAngle) <= 270)
+        else if (Mathf.Abs(finalAngle) >= 180 && Mathf.Abs(finalAngle) <= 270)
         {
             piece1.transform.localEulerAngles = new Vector3(0f, 0f, finalAngle);
             piece2.transform.localEulerAngles = new Vector3(0f, 0f, finalAngle);

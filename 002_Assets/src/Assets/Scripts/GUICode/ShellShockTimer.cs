@@ -34,7 +34,7 @@ public class ShellShockTimer : MonoBehaviour
             return;
         }
 
-        this.timeToWait -= (Time.deltaTime / Time.timeScale);
+        this.timeToWait -= Time.unscaledDeltaTime;
 
         if (this.timeToWait <= 0)
         {

@@ -80,7 +80,7 @@ public class LivesHandler : TorriRo.Singleton<LivesHandler>
     
     public void AddLiveForEndOfLevel()
     {
-        if(Lives == livesAtLastConsume || Lives <= MaxLives)
+        if(Lives == livesAtLastConsume || Lives < MaxLives)
         {
             AddLives (1);     
         }

@@ -45,11 +45,6 @@ public class MapLevelIcon : MonoBehaviour {
     {
         button.UIItem.OnClick += OnDidClickLevel;
 
-        LevelNumberMesh.text = LevelNumber.ToString();
-        transform.localEulerAngles = new Vector3(330, 0, 0);
-
-        SetEnabled(IsEnabled);
-
         List<MapLevelIcon> icons = new List<MapLevelIcon>(FindObjectsOfType<MapLevelIcon>());
 
         foreach (MapLevelIcon icon in icons)
@@ -62,6 +57,11 @@ public class MapLevelIcon : MonoBehaviour {
                 }
             }
         }
+
+        LevelNumberMesh.text = LevelNumber.ToString();
+        transform.localEulerAngles = new Vector3(330, 0, 0);
+
+        SetEnabled(IsEnabled);
     }
 
     public void SetEnabled(bool enabled)
@@ -430,6 +430,7 @@ public class MapLevelIcon : MonoBehaviour {
     public void RemoveAllFriendPins()
     {
         friendPinTransformsSet = false;
+        friendAnimationInProgress = 0;
         if (FriendPinsList != null)
         {
             for (int i = 0; i < FriendPinsList.Count; i++)

@@ -135,7 +135,7 @@ public class LevelFailedPopup : BaseMenu
 		AViTween.FadeFrom(FadeLayer.gameObject, 0, 1, 0.4f, 0);
 		
 		LevelNumber.text = string.Format(Language.Translate("GameOver.LevelNumber"),_levelNum);
-		LevelScore.text = _score.ToString("#,#", CultureInfo.CurrentCulture.NumberFormat);
+		LevelScore.text = _score.ToString("#,0", CultureInfo.CurrentCulture.NumberFormat);
 		
 		Singleton<GameData>.Instance.AutoShowLevelOnMap = _levelNum;
 		

@@ -238,10 +238,13 @@ public class MenuMap : BaseMenu
 
         FirstPurchaseRewardButton.gameObject.SetActive(!Singleton<GameData>.Instance.HasReceivedFirstPurchaseReward() && Singleton<GameData>.Instance.LevelProgress > 0);
 
+        Singleton<GameData>.Instance.InboxMessagesUpdatedHandler -= UpdateUserInbox;
         Singleton<GameData>.Instance.InboxMessagesUpdatedHandler += UpdateUserInbox;
+        Singleton<GameData>.Instance.OnPremiumCurrencyValueChanged -= UpdateGoldAmount;
         Singleton<GameData>.Instance.OnPremiumCurrencyValueChanged += UpdateGoldAmount;
 
         ShowCachedFriendPins();
+        Singleton<GameData>.Instance.FriendLevelProgressUpdateHandler -= ShowCachedFriendPins;
         Singleton<GameData>.Instance.FriendLevelProgressUpdateHandler += ShowCachedFriendPins;
         friendPinActionHandlerAdded = true;
 
@@ -676,10 +679,10 @@ public class MenuMap : BaseMenu
     IEnumerator AutoShowLevel(int level, bool delayForAnimate, float extraDelay = 0)
         { //If the level number is valid it will display the level and allow it to be clicked
 
-        isAutoShowing = true;
         if (level > 275) {
             yield break;
         }
+        isAutoShowing = true;
 
         MapLevelIcon iconInstance = MapIcons.GetMapLevelIconAtIndex(level - 1);
         MapLevelIcon icon = iconInstance;
@@ -957,16 +960,18 @@ public class MenuMap : BaseMenu
                 if (profilePic != null) {
                     fp.SpriteMesh.material.mainTexture = profilePic;
                 } else {
+                    Action unsubscribe = null;
                     Action<Texture2D> setTextureAction = delegate(Texture2D downloadedTex) {
                         if (fp != null) {
                             fp.SpriteMesh.material.mainTexture = downloadedTex;
                         }
-                        OnDestroyAction = null;
+                        OnDestroyAction -= unsubscribe;
                     };
                     friend.OnProfilePictureDownloaded += setTextureAction;
-                    OnDestroyAction += delegate {
+                    unsubscribe = delegate {
                         friend.OnProfilePictureDownloaded -= setTextureAction;
                     };
+                    OnDestroyAction += unsubscribe;
                 }
             } 
             

@@ -5,7 +5,7 @@ public class LeaderboardTextFadeOut : MonoBehaviour {
 
 	public TextMesh NameText;
 	
-	float lastAlpha = 0f;
+	float lastAlpha = -1f;
 	float leftFadeOutPos = -7f;
 	float rightFadeOutPos = 4.5f;
 	float buffer = 0.5f;

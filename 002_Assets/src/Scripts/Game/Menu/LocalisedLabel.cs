@@ -44,7 +44,7 @@ public class LocalisedLabel : MonoBehaviour {
         }
         set
         {
-            key = options[value];
+            key = options.ContainsKey(value) ? options[value] : value;
             if (label == null)
                 label = GetComponent<tk2dTextMesh>();
         }

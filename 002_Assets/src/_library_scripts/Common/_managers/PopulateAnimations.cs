@@ -114,13 +114,13 @@ public class PopulateAnimations
 		case ePopulateAnimationTypes.CenterToOutside :
 			for(int i = 0; i < delayTimes.Length; i++)
 			{
-				delayTimes[i] = maxTime * (Vector2.Distance(new Vector2(cellArray[i].transform.position.x, cellArray[i].transform.position.y), Vector2.zero) / diagonal);
+				delayTimes[i] = maxTime * (Vector2.Distance(new Vector2(cellArray[i].transform.position.x, cellArray[i].transform.position.y), Vector2.zero) / (diagonal * 0.5f));
 			}
 			break;
 		case ePopulateAnimationTypes.OutsideToCenter :
 			for(int i = 0; i < delayTimes.Length; i++)
 			{
-				delayTimes[i] = maxTime - (maxTime * (Vector2.Distance(new Vector2(cellArray[i].transform.position.x, cellArray[i].transform.position.y), Vector2.zero) / diagonal));
+				delayTimes[i] = maxTime - (maxTime * (Vector2.Distance(new Vector2(cellArray[i].transform.position.x, cellArray[i].transform.position.y), Vector2.zero) / (diagonal * 0.5f)));
 			}
 			break;
 		case ePopulateAnimationTypes.DualSpiralInwards :

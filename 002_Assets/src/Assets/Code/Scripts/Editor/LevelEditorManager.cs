@@ -77,7 +77,8 @@ public class LevelEditorManager : Singleton<LevelEditorManager>
         Singleton<GridManager>.Instance.SetSpawnersVisible(true);
         Singleton<StoryManager>.Instance.PauseStory();
         parent.SetActive(true);
-		MenuHud.SetActive (false);
+		if ( MenuHud != null )
+			MenuHud.SetActive (false);
         foreach( tk2dCamera c in topCameras )
         {
             c.CameraSettings.rect = new Rect(0, 0.2f, 1, 1);
@@ -96,7 +97,8 @@ public class LevelEditorManager : Singleton<LevelEditorManager>
         Singleton<GridManager>.Instance.StopEditorMode();
         Singleton<StoryManager>.Instance.ResumeStory();
         parent.SetActive(false);
-		MenuHud.SetActive (true);
+		if ( MenuHud != null )
+			MenuHud.SetActive (true);
         foreach ( tk2dCamera c  in topCameras )
         {
             c.CameraSettings.rect = new Rect(0, 0, 1, 1);

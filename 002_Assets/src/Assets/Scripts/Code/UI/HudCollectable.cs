@@ -16,6 +16,8 @@ public class HudCollectable : MonoBehaviour
     public void SetCollectableType(eCollectableTypes t, int toCollect)
     {
         finishedCollecting = false;
+        tick.gameObject.SetActive(false);
+        label.gameObject.SetActive(true);
 		LeftToCollect = toCollect;
         Type = t;
         sprite.gameObject.SetActive(true);

@@ -70,12 +70,13 @@ public class LevelsContainer : MonoBehaviour
                 }
             }
 
-            LevelIconHeights.Add(AllLevelIcons[thisLevel].transform.localPosition.y);
-
-
             if (AllLevelIcons[thisLevel] == null)
             {
                 AVDebug.LogError("LevelsContainer.Auto Add Level Icons. Level " + (thisLevel + 1)+" is missing!");
+            }
+            else
+            {
+                LevelIconHeights.Add(AllLevelIcons[thisLevel].transform.localPosition.y);
             }
         }
     }

@@ -91,6 +91,7 @@ public class ShellShockDisplay : MonoBehaviour {
 
 	void ConvertPieces() {
 		if (ShellShockDismissed != null) ShellShockDismissed();
+		ShellShockDismissed = null;
 	}
 
 	public void DismissShellShockTutorial() {
@@ -98,6 +99,7 @@ public class ShellShockDisplay : MonoBehaviour {
 		tapCount++;
 		if (tapCount==1) {
 			if (ShellShockDismissed != null) ShellShockDismissed();
+			ShellShockDismissed = null;
 		}
 		if (tapCount>=3) ForceDismissShellShockTutorial();
 	}

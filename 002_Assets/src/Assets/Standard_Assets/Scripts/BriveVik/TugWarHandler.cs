@@ -104,7 +104,7 @@ public class TugWarHandler : MonoBehaviour
 			
 			TiledRope.transform.localPosition = new Vector3(newPos, 0,0);
 
-			if ( currentValue <= 0f ) {
+			if ( currentValue <= 0f && !hasHitEndCondition ) {
 				isRunning = false;
 				hasHitEndCondition = true;
 				conditionSuccess = false;

@@ -145,6 +145,11 @@ public class ServerInterface : Singleton<ServerInterface>
 							OnLoginHandler = null;
 						}
 					}
+					else if (OnLoginHandler != null) // the reply could not be read
+					{
+						OnLoginHandler (false);
+						OnLoginHandler = null;
+					}
 				}
 				else
 				{
@@ -172,11 +177,7 @@ public class ServerInterface : Singleton<ServerInterface>
 							}
 							else
 							{
-								if (OnLoginHandler != null)
-								{
-									OnLoginHandler (true);
-									OnLoginHandler = null;
-								}
+								LoginToServer (MenuTimedReward.ReceivedCanOpenUpdate);
 							}
 						});
 					}
@@ -280,10 +281,9 @@ public class ServerInterface : Singleton<ServerInterface>
 			
 			MakeServerRequest (jsonData, (bool success, string response) =>
 			                               {
-				if (success) 
+				if (success && ValidateResponse ("user/create", response) == ResponseType.Success) 
 				{
 					failedLoginAttempts = 0;
-					ValidateResponse ("user/create", response);
 					m_HasSuccessfullyLoggedIn = true;
 					
 					// callback to report new user
@@ -316,17 +316,13 @@ public class ServerInterface : Singleton<ServerInterface>
 						{
 							if (msgBoxResp == AVMsgBoxResponse.YES)
 							{
-								if (OnLoginHandler != null)
-								{
-									OnLoginHandler (false);
-									OnLoginHandler = null;
-								}
+								CreateNewUser (email, gender, timezone, name, locale, csvPlayingFacebookFriends);
 							}
 							else
 							{
 								if (OnLoginHandler != null)
 								{
-									OnLoginHandler (true);
+									OnLoginHandler (false);
 									OnLoginHandler = null;
 								}
 							}
@@ -388,7 +384,7 @@ public class ServerInterface : Singleton<ServerInterface>
 			if (success)
 			{
                 Debug.Log("response = " + response);
-				double serverTime = double.Parse(response);
+				double serverTime = ParseResponse ("static/time", response).AsDouble;
 				double deviceUTCTime = (DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0)).TotalSeconds;
 				GameData.Instance.TimeOffset = serverTime - deviceUTCTime;
 				GameData.Instance.IsOnline = true;

@@ -50,7 +50,7 @@ public class LevelDataStruct
 		
 		sb.Append("Spawners:");
 
-		for (int i = this.GridWidth - 1; i > 0; i--)
+		for (int i = this.GridWidth - 1; i >= 0; i--)
 		{
 			sb.Append(this.SpawnersEnabled[i] + ", ");
 		}
@@ -58,9 +58,9 @@ public class LevelDataStruct
 		sb.AppendLine();
 		
 		sb.AppendLine("Pieces:");
-		for (int i = this.GridHeight - 1; i > 0; i--)
+		for (int i = this.GridHeight - 1; i >= 0; i--)
 		{
-			for (int j = this.GridWidth - 1; j > 0; j--)
+			for (int j = this.GridWidth - 1; j >= 0; j--)
 			{
 				int index = j + i * this.GridWidth;
 				string val = this.PiecesRawDefinition[index];
@@ -86,9 +86,9 @@ public class LevelDataStruct
 		if (this.PieceHazardData != null)
 		{
 			sb.AppendLine("Piece-Hazards:");
-			for (int i = this.GridHeight - 1; i > 0; i--)
+			for (int i = this.GridHeight - 1; i >= 0; i--)
 			{
-				for (int j = this.GridWidth - 1; j > 0; j--)
+				for (int j = this.GridWidth - 1; j >= 0; j--)
 				{
 					int index = j + i * this.GridWidth;
 					
@@ -101,9 +101,9 @@ public class LevelDataStruct
 		
 		
 		sb.AppendLine("Hazards:");
-		for (int i = this.GridHeight - 1; i > 0; i--)
+		for (int i = this.GridHeight - 1; i >= 0; i--)
 		{
-			for (int j = this.GridWidth - 1; j > 0; j--)
+			for (int j = this.GridWidth - 1; j >= 0; j--)
 			{
 				int index = j + i * this.GridWidth;
 				

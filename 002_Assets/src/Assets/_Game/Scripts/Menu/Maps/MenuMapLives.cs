@@ -135,6 +135,11 @@ public class MenuMapLives : BaseSubMenu{
 		}
 	}
 	
+	void OnDestroy(){
+		if(AVUnityAdManager.HasInstance())
+			AVUnityAdManager.Instance.OnRewardVideoFinished -= OnRewardVideoFinished;
+	}
+
 	void SetIncreaseMaxLivesPurchased(){
 		PermamentPurchasedObj.SetActive(true);
 		PermanentCostText.color = new Color(0.5f, 0.5f, 0.5f);
