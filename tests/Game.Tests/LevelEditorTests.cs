@@ -120,9 +120,13 @@ namespace Game.Tests
 			Type(KeyCode.Alpha4, KeyCode.Alpha5, KeyCode.Alpha0, KeyCode.Alpha0, KeyCode.Return);
 			Assert.Equal("4,500", Text("TargetLabelOne"));
 			Assert.Equal(4500, Grid.GetComponent<LevelCompleteCheck>().winConditions.TargetScores.OneStar);
+			Tap("MaxMinesButton");
+			Type(KeyCode.Alpha1, KeyCode.Alpha0, KeyCode.Alpha0, KeyCode.Alpha0, KeyCode.Return);
+			Assert.Equal("1,000", Text("MaxMinesLabel"));
 
 			Tap("SaveLevelButton");
 			Assert.Equal(12, Grid.GetComponent<LevelCompleteCheck>().winConditions.Moves.NumberOfMoves);
+			Assert.Equal(1000, Grid.GetComponent<LevelCompleteCheck>().winConditions.Options.maxMines);
 			Tap("LoadLevelButton");
 			Tap("CloseButton");
 			Assert.False(Grid.LevelEditorMode);
@@ -132,6 +136,20 @@ namespace Game.Tests
 			Assert.Equal(12, Grid.GetComponent<LevelCompleteCheck>().winConditions.Moves.NumberOfMoves);
 			Assert.Equal(4500, Grid.GetComponent<LevelCompleteCheck>().winConditions.TargetScores.OneStar);
 			Assert.Equal("12", ((MenuLevelHud)MenuManager.Instance.GetCurrentMenu()).MoveCounter.GetComponentInChildren<tk2dTextMesh>().text);
+			NoErrors();
+		}
+
+		[Fact]
+		public void EachTapOnACollectionTypeButtonShowsTheTypeItNowSets()
+		{
+			OpenEditor("EditorPlainLevel");
+			eCollectableTypes[] types = Grid.GetComponent<LevelCompleteCheck>().winConditions.Collection.ItemTypes;
+			types[0] = eCollectableTypes.None;
+			Tap("CollectTypeOne");
+			Assert.Equal(eCollectableTypes.BottomCollectable1, types[0]);
+			Assert.Equal("Icecream01", Find("CollectTypeSprOne").GetComponent<tk2dSprite>().CurrentSprite.name);
+			Tap("CollectTypeOne");
+			Assert.Equal("Icecream02", Find("CollectTypeSprOne").GetComponent<tk2dSprite>().CurrentSprite.name);
 			NoErrors();
 		}
 

@@ -194,6 +194,18 @@ namespace Game.Tests
 			Do("resume", "wait 1");
 			Assert.Equal(5, Lives.Lives);
 			Assert.Equal("Full", Text("LifeCounterText"));
+
+			// The life a level takes comes back while it is played: winning it gives none beyond the maximum
+			Do("tap Level2", "wait 2", "tap PlayButton", "wait 8", "pause");
+			AVPrefs.SetDateTimeSecure(Guest + "avprefs_nextlifetime", DateTime.Now.AddSeconds(-1));
+			Do("resume", "wait 1");
+			Assert.Equal(5, Lives.Lives);
+			Singleton<ScoreManager>.Instance.AddFixedValueToScore(50000);
+			UnityEngine.Object.FindObjectOfType<LevelCompleteCheck>().AddMoveBonus(-int.Parse(Text("Moves/CounterText")));
+			Singleton<GridManager>.Instance.InvokeEndConditions();
+			Do("wait 12");
+			Assert.IsType<LevelCompletePopup>(Panel<BaseSubMenu>());
+			Assert.Equal(5, Lives.Lives);
 			NoErrors();
 		}
 
@@ -206,6 +218,7 @@ namespace Game.Tests
 			Do("tap LivesButton", "wait 2", "tap RefillButton", "wait 2");
 			Assert.Equal(5, Lives.Lives);
 			Assert.Equal(111, Data.PremiumCurrency);
+			Assert.Null(AVUnityAdManager.Instance.OnRewardVideoFinished);  // the closed panel no longer waits for a video
 			Do("tap LivesButton", "wait 2", "tap PermanentlyIncreaseButton", "wait 2");
 			Assert.Equal(8, Lives.Lives);
 			Assert.Equal(12, Data.PremiumCurrency);
@@ -395,7 +408,11 @@ namespace Game.Tests
 			Do("tap LivesButton", "wait 2", "tap PermanentlyIncreaseButton", "wait 2", "key Escape", "wait 2");
 			Assert.IsType<MenuMapLives>(Panel<BaseSubMenu>());
 
-			Do("key Escape", "wait 2", "key Escape");
+			// A tap beside the panels closes them all: the back key then closes the next panel, reopening none of them
+			Do("tap PermanentlyIncreaseButton", "wait 2", "tap FadeLayer", "wait 2", "tap SettingsButton", "wait 2", "key Escape", "wait 2");
+			Assert.Null(Panel<BaseSubMenu>());
+
+			Do("key Escape");
 			Assert.Contains("[dialog] Quit: Are you sure you want to quit? [1 YES | 2 NO]", console.ToString());
 			Do("send AVMsgBox DialogResponse NO", "wait 1");
 			Assert.IsType<MenuMap>(MenuManager.Instance.GetCurrentMenu());
