@@ -50,5 +50,17 @@ namespace Game.Tests
 			Assert.True(marshmallow.isMarshmallow);
 			Assert.Equal(eCollectableTypes.MarshmallowPink, marshmallow.collectableType);
 		}
+
+		// The random fill rerolls a shell that would complete a row and a column away from both their colours, in either order
+		[Fact]
+		public void AShellRerolledAwayFromTwoColoursGetsNeither()
+		{
+			PieceObject piece = ((GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Pieces/PiecePrefab"))).GetComponent<PieceObject>();
+			for (int i = 0; i < 50; i++)
+			{
+				piece.RandomizeType(PieceObject.ePieceType.Green, PieceObject.ePieceType.Blue, 5);
+				Assert.True(piece.PieceType != PieceObject.ePieceType.Green && piece.PieceType != PieceObject.ePieceType.Blue, piece.PieceType.ToString());
+			}
+		}
 	}
 }

@@ -324,6 +324,14 @@ namespace Game.Tests
 			Assert.False(Gone(turtle));
 			Row(1, 2);
 			Assert.True(Gone(turtle));
+
+			// A turtle made into another piece (a new shell that drew a turtle, then a tiki) keeps nothing of the turtle
+			PieceObject tiki = P(3, 4);
+			tiki.ConvertToTurtleHazard();
+			tiki.ConvertToTowerHazard();
+			Do("wait 0.1");
+			Assert.True(tiki.isTowerHazard && !tiki.isTurtleHazard);
+			Assert.DoesNotContain(tiki.GetComponentsInChildren<Transform>(), t => t.name.StartsWith("TurtleBody") || t.name.StartsWith("Layer"));
 			NoErrors();
 		}
 
@@ -414,6 +422,18 @@ namespace Game.Tests
 				Assert.Equal(coins, Data.PremiumCurrency);
 				Assert.Equal("2", Text(boosters[i] + "/countLabel"));
 			}
+
+			// The beach ball on a line remover also takes every shell of that colour
+			Settle();
+			Paint();
+			PieceObject lineRemover = P(3, 3);
+			lineRemover.ConvertToLineRemover(Line.Horizontal);
+			PieceObject[] sameColour = OfColour(lineRemover.PieceType).Where(p => p != lineRemover).ToArray();
+			Do("wait 1", "tap BoostBeachBall", "wait 0.5");
+			Tap(3, 3);
+			Assert.True(sameColour.All(p => p.willBeRemovedByBeachBall));
+			Do("wait 4");
+			Assert.True(sameColour.All(Gone));
 			NoErrors();
 		}
 

@@ -473,6 +473,18 @@ namespace Game.Tests
 			Assert.True(Data.IsLevelPayWallBlocked(36));
 		}
 
+		[Fact]
+		public void Rules_AFadedMenuChangeAskedForDuringAnotherFadeHappensAfterIt()
+		{
+			Start(12);
+			int done = 0;
+			MenuManager.Instance.PushMenu(eMenus.LevelFailedScreen, true, () => done++);
+			MenuManager.Instance.PopMenu(true, true, () => done++);
+			Do("wait 2");
+			Assert.Equal(2, done);
+			Assert.IsType<MenuMap>(MenuManager.Instance.GetCurrentMenu());
+		}
+
 		#endregion
 
 		// ---- the player ----

@@ -92,6 +92,7 @@ namespace Game.Tests
 			Assert.Equal(40, GameData.Instance.PremiumCurrency);
 			Assert.Equal(800, GameData.Instance.GetHighScore(2));
 			Assert.DoesNotContain(GameData.Instance.LocalInboxMessages, m => m.LocalType == UserAidMessage.LocalMessageType.FacebookReward);
+			Assert.True(GameData.Instance.IsOnline && Math.Abs(GameData.Instance.TimeOffset) < 60);  // the server's time was read
 			NoErrorsNorFailedReplies();
 		}
 
@@ -108,7 +109,46 @@ namespace Game.Tests
 			OnMenu<MenuTitle>();
 			Assert.Null(SubMenu());
 			Assert.False(AVFacebook.Instance.IsLoggedIn());
+
+			// Retry, with the server back, logs in
+			Tap("FrontFacebookLogin");
+			Run(3f);
+			StartServer();
+			Answer("Unable to Connect", "CUSTOM_BUTTON_TWO");
+			Run(3f);
+			Assert.True(ServerInterface.IsLoggedIn());
+			Assert.True(server.Call("user/recover", Me)["o"].GetValue<bool>());
 			NoErrorsNorFailedReplies();
+		}
+
+		[Fact]
+		public void P2_AServerReplyThatCannotBeReadEndsTheLoginOnTheTitle()
+		{
+			using (HttpListener notTheServer = new HttpListener())
+			{
+				notTheServer.Prefixes.Add("http://127.0.0.1:" + OnlineTestSetting.Port + "/");
+				notTheServer.Start();
+				notTheServer.BeginGetContext(Reply, notTheServer);
+				Boot();
+				Tap("FrontFacebookLogin");
+				Run(3f);
+			}
+			OnMenu<MenuTitle>();
+			Assert.Null(SubMenu());  // not left loading
+			Assert.False(AVFacebook.Instance.IsLoggedIn());
+		}
+
+		// Every request gets a page that is not the server's reply
+		static void Reply(IAsyncResult request)
+		{
+			HttpListener listener = (HttpListener)request.AsyncState;
+			if (!listener.IsListening)
+				return;
+			HttpListenerContext context = listener.EndGetContext(request);
+			listener.BeginGetContext(Reply, listener);
+			byte[] page = System.Text.Encoding.UTF8.GetBytes("<html>Please sign in to the network</html>");
+			context.Response.OutputStream.Write(page, 0, page.Length);
+			context.Response.Close();
 		}
 
 		#endregion
@@ -179,6 +219,31 @@ namespace Game.Tests
 
 			// This device's higher score goes to the board at login
 			Assert.Equal(9000, (int)server.Users()[Me]["Scores"]["2"]);
+			NoErrorsNorFailedReplies();
+		}
+
+		[Fact]
+		public void P3_AFirstFacebookLoginOnADeviceKeptForAnotherPlayerStartsANewProfileFromNothing()
+		{
+			StartServer();
+			const string Other = "100000000000009";
+			AVPrefs.SetString("avprefs_dpaid", Other);
+			AVPrefs.SetBool(Other + "avprefs_profileused", true);
+			AVPrefs.SetInt(Other + "avprefs_levelprogress", 40);
+			AVPrefs.SetInt(Other + "avprefs_levelstars1", 3);
+			AVPrefs.SetBool(Other + "avprefs_paywalllevels0", true);
+			PlayAsGuest(40);
+			Assert.Equal(3, GameData.Instance.TotalNumberOfStars);
+
+			Tap("SettingsButton");
+			Run(1f);
+			Tap("FacebookConnectToggle");
+			Run(3f);
+			Assert.True(ServerInterface.IsLoggedIn());
+			Assert.Equal(1, GameData.Instance.LevelProgress);
+			Assert.Equal(0, GameData.Instance.TotalNumberOfStars);
+			Assert.Equal(0, AVPrefs.GetInt(Me + "avprefs_levelstars1", -1));
+			Assert.False(AVPrefs.GetBool(Me + "avprefs_paywalllevels0", true));
 			NoErrorsNorFailedReplies();
 		}
 
