@@ -116,7 +116,6 @@ public static class GameServer
 	static void Handle(HttpListenerContext context)
 	{
 		int status = 200;
-		string contentType = "application/json";
 		string body = "{\"data\":false}";
 		string names = "";
 		try
@@ -165,7 +164,7 @@ public static class GameServer
 		{
 			byte[] bytes = Encoding.UTF8.GetBytes(body);
 			context.Response.StatusCode = status;
-			context.Response.ContentType = contentType + "; charset=utf-8";
+			context.Response.ContentType = "application/json; charset=utf-8";
 			context.Response.ContentLength64 = bytes.Length;
 			context.Response.OutputStream.Write(bytes, 0, bytes.Length);
 			context.Response.Close();

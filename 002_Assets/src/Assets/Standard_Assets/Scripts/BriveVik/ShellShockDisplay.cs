@@ -98,8 +98,7 @@ public class ShellShockDisplay : MonoBehaviour {
 		if (!UserCanInteract) return;
 		tapCount++;
 		if (tapCount==1) {
-			if (ShellShockDismissed != null) ShellShockDismissed();
-			ShellShockDismissed = null;
+			ConvertPieces();
 		}
 		if (tapCount>=3) ForceDismissShellShockTutorial();
 	}
