@@ -498,7 +498,7 @@ public class PieceObject : MonoBehaviour {
                     i++;
                     if(portalSprite == null)
                     {
-                        portalSprite = (tk2dSprite)Instantiate(portalSpritePrefab);
+                        portalSprite = Instantiate(portalSpritePrefab);
                         portalSprite.transform.parent = spriteObject.transform;
                         portalSprite.SetSprite(spriteObject.spriteId);   
                         if(isTimeBonus && portalSprite.transform.childCount > 0)
@@ -951,7 +951,7 @@ public class PieceObject : MonoBehaviour {
 
     public tk2dSprite  getCopyOfPortalSprite()
     {
-        tk2dSprite tempCopy = (tk2dSprite)Instantiate(portalSpritePrefab);
+        tk2dSprite tempCopy = Instantiate(portalSpritePrefab);
         tempCopy.SetSprite(spriteObject.spriteId); 
         if(isTimeBonus && tempCopy.transform.childCount > 0)
         {
@@ -999,7 +999,7 @@ public class PieceObject : MonoBehaviour {
 
         if(portalSprite2 == null)
         {
-            portalSprite2 = (tk2dSprite)Instantiate(portalSpritePrefab);
+            portalSprite2 = Instantiate(portalSpritePrefab);
             if (exit.GetPortalDirection() == Cell.Direction.UP)
             {
                 portalSprite2.transform.parent = transform;
@@ -1552,7 +1552,7 @@ public class PieceObject : MonoBehaviour {
     private void IteratePieceType()
     {
         PieceType = PieceType + 1;
-        if ((ePieceType)pieceType >= ePieceType.PieceCOUNT)
+        if (pieceType >= ePieceType.PieceCOUNT)
         {
             PieceType = ePieceType.Red;
         }
@@ -1581,7 +1581,7 @@ public class PieceObject : MonoBehaviour {
         PieceType = ePieceType.Unmatching;
         BaseScore = 0;
 
-        meltedGameObject = Instantiate(meltedPrefab) as GameObject;
+        meltedGameObject = Instantiate(meltedPrefab);
         meltedGameObject.transform.parent = transform;
         meltedGameObject.transform.localPosition = new Vector3(0,0,.01f);
         meltedGameObject.SetActive(false);
@@ -1781,11 +1781,11 @@ public class PieceObject : MonoBehaviour {
         HasBeenMatched = false;
         PieceType = ePieceType.Unmatching;
 
-        colorRemoverEffect = Instantiate(colorRemoverEffectPrefab) as GameObject;
+        colorRemoverEffect = Instantiate(colorRemoverEffectPrefab);
         colorRemoverEffect.transform.parent = transform;
         colorRemoverEffect.transform.localPosition = new Vector3(0, 0, 0.02f);
 
-        colorRemoverSparkleEffect = Instantiate(Singleton<ParticleManager>.Instance.pieceEffects.comboShellEffect) as ParticleSystem;
+        colorRemoverSparkleEffect = Instantiate(Singleton<ParticleManager>.Instance.pieceEffects.comboShellEffect);
         colorRemoverSparkleEffect.transform.parent = transform;
         colorRemoverSparkleEffect.transform.localPosition = new Vector3(0, 0, -3);
 
@@ -1867,12 +1867,12 @@ public class PieceObject : MonoBehaviour {
         BaseScore = 100;
         HasBeenMatched = false;
 
-        starburstEffect = Instantiate(starburstEffectPrefab) as GameObject;
+        starburstEffect = Instantiate(starburstEffectPrefab);
         starburstEffect.transform.parent = transform;
         starburstEffect.transform.localPosition = new Vector3(0, 0, 0.02f);
         starburstEffect.GetComponent<ExplosionStarburstController>().SetColor(StarburstColorForType(PieceType));
 
-        bombSparkleParticleEffect = Instantiate(Singleton<ParticleManager>.Instance.pieceEffects.comboShellEffect) as ParticleSystem;
+        bombSparkleParticleEffect = Instantiate(Singleton<ParticleManager>.Instance.pieceEffects.comboShellEffect);
         bombSparkleParticleEffect.transform.parent = transform;
         bombSparkleParticleEffect.transform.localPosition = new Vector3(0, 0, -3);
         switch (PieceType)
@@ -1987,7 +1987,7 @@ public class PieceObject : MonoBehaviour {
 
         Singleton<GridManager>.Instance.HandleMatchedPieces(
             new List<PieceObject>() { this }, 
-            (ePieceType)ePieceType.Unmatching);
+            ePieceType.Unmatching);
     }
 
     public void ExplodeBoost()
@@ -2108,7 +2108,7 @@ public class PieceObject : MonoBehaviour {
         
         Singleton<GridManager>.Instance.HandleMatchedPieces(
             new List<PieceObject>() { this }, 
-            (ePieceType)ePieceType.Unmatching);
+            ePieceType.Unmatching);
     }
 
 	void CreateTentacle(float yOffset)
@@ -2127,7 +2127,7 @@ public class PieceObject : MonoBehaviour {
 		tentacleSpawnPos.x = -(screenWidth/2)-3f;
 		tentacleSpawnPos.y += yOffset;
 		tentacleSpawnPos.z -= 0.6f;
-		GameObject tentacleObject = (GameObject)Instantiate(tentaclePrefab, tentacleSpawnPos, Quaternion.identity);
+		GameObject tentacleObject = Instantiate(tentaclePrefab, tentacleSpawnPos, Quaternion.identity);
 
 		Vector3 rightCellPosition = Singleton<GridManager>.Instance.GetCellPositionForCoordinates(Singleton<GridManager>.Instance.GridWidth-1,GridCoords.y);
 		tentacle = tentacleObject.GetComponent<TentacleExtender>();
@@ -2261,7 +2261,7 @@ public class PieceObject : MonoBehaviour {
         BaseScore = 50;
         HasBeenMatched = false;
 
-        lineEffect = Instantiate(lineEffectPrefab) as GameObject;
+        lineEffect = Instantiate(lineEffectPrefab);
         lineEffect.transform.parent = transform;
         lineEffect.transform.localPosition = new Vector3(0, 0, 0.02f);
         lineEffect.GetComponent<LineEffectController>().SetColor(StarburstColorForType(PieceType));
@@ -2271,7 +2271,7 @@ public class PieceObject : MonoBehaviour {
             lineEffect.transform.Rotate(new Vector3(0f, 0f, 90f));
         }
 
-        lineSparkleParticleEffect = Instantiate(Singleton<ParticleManager>.Instance.pieceEffects.comboShellEffect) as ParticleSystem;
+        lineSparkleParticleEffect = Instantiate(Singleton<ParticleManager>.Instance.pieceEffects.comboShellEffect);
         lineSparkleParticleEffect.transform.parent = transform;
         lineSparkleParticleEffect.transform.localPosition = new Vector3(0, 0, -3);
         switch (PieceType)
@@ -2414,7 +2414,7 @@ public class PieceObject : MonoBehaviour {
         PieceType = ePieceType.Unmatching;
         BaseScore = 0;
 
-        toastedObject = Instantiate(toastedPrefab) as GameObject;
+        toastedObject = Instantiate(toastedPrefab);
         toastedObject.transform.parent = transform;
         toastedObject.transform.localPosition = new Vector3(0, 0, 0.01f);
         toastedObject.SetActive(false);
@@ -2443,7 +2443,7 @@ public class PieceObject : MonoBehaviour {
             Singleton<GridManager>.Instance.CollectPiece(collectableType);
             countedForLevelCompleation = true;
         }
-        Singleton<GridManager>.Instance.HandleMatchedPieces(new List<PieceObject>() { this }, (ePieceType)ePieceType.Unmatching);
+        Singleton<GridManager>.Instance.HandleMatchedPieces(new List<PieceObject>() { this }, ePieceType.Unmatching);
     }
 
     private void SetMarshmallowSprite()
@@ -2539,7 +2539,7 @@ public class PieceObject : MonoBehaviour {
         if(isBasic || isColorRemover || isSwappingHazard )
         {
             isColorRemover = false; //To stop it playing a sound when the sparkles disappear
-            Singleton<GridManager>.Instance.HandleMatchedPieces(new List<PieceObject>() { this }, (ePieceType)ePieceType.Unmatching);
+            Singleton<GridManager>.Instance.HandleMatchedPieces(new List<PieceObject>() { this }, ePieceType.Unmatching);
         }
         else if(isLineRemover || isBomb)
         {
@@ -2551,7 +2551,7 @@ public class PieceObject : MonoBehaviour {
             Cell cell = Singleton<GridManager>.Instance.GetCellForCoordinates(GridCoords.x, GridCoords.y);
 
             
-            GameObject shovel = Instantiate(shovelPrefab) as GameObject;
+            GameObject shovel = Instantiate(shovelPrefab);
             shovel.transform.parent = cell.transform;
             shovel.transform.localPosition = new Vector3(0,0,-2.6f);
         }
@@ -2564,7 +2564,7 @@ public class PieceObject : MonoBehaviour {
     private IEnumerator MatchScoopedPieceAfterDelay(float delay)
     {
         yield return new WaitForSeconds(delay);
-        Singleton<GridManager>.Instance.HandleMatchedPieces(new List<PieceObject>() { this }, (ePieceType)ePieceType.Unmatching);
+        Singleton<GridManager>.Instance.HandleMatchedPieces(new List<PieceObject>() { this }, ePieceType.Unmatching);
     }
 
     private bool RemoveScoopedPiece()
@@ -2610,7 +2610,7 @@ public class PieceObject : MonoBehaviour {
         
         Singleton<GridManager>.Instance.HandleMatchedPieces(
             new List<PieceObject>() { this }, 
-            (ePieceType)ePieceType.Unmatching);
+            ePieceType.Unmatching);
     }
 
     void CreateJellyFish(float xOffset, float yOffset)
@@ -2755,7 +2755,7 @@ public class PieceObject : MonoBehaviour {
             Singleton<SoundController>.Instance.PlayNonStackedSoundClip(SoundController.ClipName.FireIgnited, 0.1f);
 
             isLit = true;
-            fire = Instantiate(firePrefab) as GameObject;
+            fire = Instantiate(firePrefab);
             fire.transform.parent = transform;
             fire.transform.localPosition = new Vector3(0, .2f, -0.1f);
             BaseScore = 0;
@@ -2816,17 +2816,17 @@ public class PieceObject : MonoBehaviour {
 
     private void CreateSpawningPiecePrefabs()
     {
-        spawningPieceUpper = Instantiate(spawningPieceUpperPrefab) as GameObject;
+        spawningPieceUpper = Instantiate(spawningPieceUpperPrefab);
         spawningPieceUpper.transform.parent = gameObject.transform;
         spawningPieceUpper.transform.localPosition = new Vector3(0f, 0f, -0.02f);
         spawningPieceUpperAnim = spawningPieceUpper.GetComponent<AnimationParent>();
 
-        spawningPieceMiddle = Instantiate(spawningPieceMiddlePrefab) as GameObject;
+        spawningPieceMiddle = Instantiate(spawningPieceMiddlePrefab);
         spawningPieceMiddle.transform.parent = gameObject.transform;
         spawningPieceMiddle.transform.localPosition = new Vector3(0f, 0f, -0.03f);
         spawningPieceMiddleAnim = spawningPieceMiddle.GetComponent<AnimationParent>();
 
-        spawningPieceLower = Instantiate(spawningPieceLowerPrefab) as GameObject;
+        spawningPieceLower = Instantiate(spawningPieceLowerPrefab);
         spawningPieceLower.transform.parent = gameObject.transform;
         spawningPieceLower.transform.localPosition = new Vector3(0f, 0f, -0.01f);
         spawningPieceLowerAnim = spawningPieceLower.GetComponent<AnimationParent>();
@@ -3063,14 +3063,14 @@ public class PieceObject : MonoBehaviour {
     void SetBreakingHazardSprites()
     {
         SpriteObject.SetSprite("coconut-full");
-        breakingPieceUpper = Instantiate(breakingPieceUpperPrefab) as GameObject;
+        breakingPieceUpper = Instantiate(breakingPieceUpperPrefab);
         breakingPieceUpper.transform.parent = spriteObject.gameObject.transform;
         breakingPieceUpper.transform.localPosition = new Vector3(0f, 0f, -0.02f);
         upperPiece = breakingPieceUpper.GetComponent<AnimationParent>();
         breakingPieceUpper.gameObject.SetActive(false);
 
 
-        breakingPieceLower = Instantiate(breakingPieceLowerPrefab) as GameObject;
+        breakingPieceLower = Instantiate(breakingPieceLowerPrefab);
         breakingPieceLower.transform.parent = spriteObject.gameObject.transform;
         breakingPieceLower.transform.localPosition = new Vector3(0f, 0f, -0.01f);
         lowerPiece = breakingPieceLower.GetComponent<AnimationParent>();
@@ -3124,7 +3124,7 @@ public class PieceObject : MonoBehaviour {
         isSwappingHazard = true;
         HasBeenMatched = false;
 
-        swappingHazardTop = Instantiate(swappingHazardTopPrefab) as GameObject;
+        swappingHazardTop = Instantiate(swappingHazardTopPrefab);
         swappingHazardTop.transform.parent = SpriteObject.gameObject.transform;
         
         swappingHazardTop.transform.localPosition = new Vector3(0, 0, -0.1f);
@@ -3342,7 +3342,7 @@ public class PieceObject : MonoBehaviour {
         spreadingHazardRotation = UnityEngine.Random.Range(0,4) * 90;
         
         if(!instantConvert) {
-            spread = Instantiate(spreadPrefab) as GameObject;
+            spread = Instantiate(spreadPrefab);
             spread.transform.parent = gameObject.transform;
             spread.transform.localPosition = new Vector3(0f, 0f, 0.01f);
             spread.transform.localEulerAngles = new Vector3(0,0,spreadingHazardRotation);
@@ -3426,7 +3426,7 @@ public class PieceObject : MonoBehaviour {
         BaseScore = 0;
 
         SpriteObject.SetSprite("goo-pipe");
-        generator = Instantiate(generatorPrefab) as GameObject;
+        generator = Instantiate(generatorPrefab);
         generator.transform.parent = SpriteObject.transform.parent;
         generator.transform.localPosition = new Vector3(0,0,0.01f);
     }
@@ -3544,7 +3544,7 @@ public class PieceObject : MonoBehaviour {
         PieceType = ePieceType.Unmatching;
         BaseScore = 0;
         SpriteObject.SetSprite("mine");
-        moveDisplay = Instantiate(moveDisplayPrefab) as GameObject;
+        moveDisplay = Instantiate(moveDisplayPrefab);
         Vector3 pos = moveDisplay.transform.localPosition;
         moveDisplay.transform.parent = spriteObject.transform;
         moveDisplay.transform.localPosition = pos;
@@ -3662,12 +3662,12 @@ public class PieceObject : MonoBehaviour {
 
     private void CreateColorSpawningPiecePrefabs()
     {
-        colorSpawningPieceUpper = Instantiate(colorSpawningPieceUpperPrefab) as GameObject;
+        colorSpawningPieceUpper = Instantiate(colorSpawningPieceUpperPrefab);
         colorSpawningPieceUpper.transform.parent = gameObject.transform;
         colorSpawningPieceUpper.transform.localPosition = new Vector3(0f, 0f, -0.02f);
         colorSpawningPieceUpperAnim = colorSpawningPieceUpper.GetComponent<AnimationParent>();
 
-        colorSpawningPieceLower = Instantiate(colorSpawningPieceLowerPrefab) as GameObject;
+        colorSpawningPieceLower = Instantiate(colorSpawningPieceLowerPrefab);
         colorSpawningPieceLower.transform.parent = gameObject.transform;
         colorSpawningPieceLower.transform.localPosition = new Vector3(0f, 0f, -0.01f);
         colorSpawningPieceLowerAnim = colorSpawningPieceLower.GetComponent<AnimationParent>();
@@ -3798,7 +3798,7 @@ public class PieceObject : MonoBehaviour {
     private void CreateColorChangingPrefabs()
     {
         SpriteObject.renderer.enabled = false;
-        colorChanger = Instantiate(colorChangingHazardPrefab) as GameObject;
+        colorChanger = Instantiate(colorChangingHazardPrefab);
         colorChanger.transform.parent = spriteObject.gameObject.transform;
         colorChanger.transform.localPosition = new Vector3(0f, 0f, -0.01f);
         colorChangingHazardController = colorChanger.GetComponent<ColorChangingHazardController>();
@@ -3877,7 +3877,7 @@ public class PieceObject : MonoBehaviour {
         for (int i = 0; i < 4; i++) 
         {
 
-            GameObject temp = Instantiate(stackableHazardPrefab) as GameObject;
+            GameObject temp = Instantiate(stackableHazardPrefab);
             temp.name = "Stackable" + i;
             temp.transform.parent = spriteObject.gameObject.transform;
             temp.transform.localPosition = new Vector3(0, 0, -0.1f*(i+1));
@@ -4098,11 +4098,11 @@ public class PieceObject : MonoBehaviour {
     {
         SpriteObject.renderer.enabled = false;
 
-        turtleBody = Instantiate(turtleBodyPrefab) as GameObject;
+        turtleBody = Instantiate(turtleBodyPrefab);
         turtleBody.transform.parent = spriteObject.gameObject.transform;
         turtleBody.transform.localPosition = new Vector3(0, 0, 0);
 
-        GameObject head = Instantiate(turtleHeadPrefab) as GameObject;
+        GameObject head = Instantiate(turtleHeadPrefab);
         turtleHead = head.GetComponent<AnimationParent>();
         turtleHead.transform.parent = spriteObject.gameObject.transform;
         turtleHead.transform.localPosition = new Vector3(0, -0.34f, -0.02f);
