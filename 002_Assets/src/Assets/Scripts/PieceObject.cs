@@ -263,7 +263,7 @@ public class PieceObject : MonoBehaviour {
     [SerializeField]private GameObject colorChangingHazardPrefab;
     private GameObject colorChanger;
     private ColorChangingHazardController colorChangingHazardController;
-    private ePieceType nextNextColor;
+    private ePieceType nextColor;
 
     [Header("Stones")]
 	public GameObject stackableHazardPrefab;
@@ -931,8 +931,8 @@ public class PieceObject : MonoBehaviour {
                 Cell exitPortal = Singleton<GridManager>.Instance.FindExitPortal(thisCell.getPortalID());
                 if (exitPortal != null)
                 {
-                    PieceObject exitCell = Singleton<GridManager>.Instance.GetPieceForCoordinates(exitPortal.GridCoordinates.x, exitPortal.GridCoordinates.y);
-                    if (exitCell != null)
+                    PieceObject pieceAtExit = Singleton<GridManager>.Instance.GetPieceForCoordinates(exitPortal.GridCoordinates.x, exitPortal.GridCoordinates.y);
+                    if (pieceAtExit != null)
                     {
                         return false;
                     }
@@ -1016,10 +1016,10 @@ public class PieceObject : MonoBehaviour {
         Vector3 currentPortalPosition = spriteObject.transform.position;
         hidePortalSpritePosition = spriteObject.transform.position;
         hidePortalSpritePosition.y -= Singleton<GridManager>.Instance.GetCellSpacing();
-        int indexOne = Singleton<GridManager>.Instance.GetIndexFromCoordinates(entrance.GridCoordinates);
-        int indexTwo = Singleton<GridManager>.Instance.GetIndexFromCoordinates(exit.GridCoordinates);
+        int entranceIndex = Singleton<GridManager>.Instance.GetIndexFromCoordinates(entrance.GridCoordinates);
+        int exitIndex = Singleton<GridManager>.Instance.GetIndexFromCoordinates(exit.GridCoordinates);
 
-        Singleton<GridManager>.Instance.MovePieceIntoEmptyIndex(indexOne, indexTwo);
+        Singleton<GridManager>.Instance.MovePieceIntoEmptyIndex(entranceIndex, exitIndex);
 
         GridCoords = exit.GridCoordinates;
         gameObject.transform.localPosition = newPosition;
@@ -1040,16 +1040,16 @@ public class PieceObject : MonoBehaviour {
         Singleton<GridManager>.Instance.SetBoardIsDirty();
     }
 
-    private IEnumerator StartMeFall(Vector3 posOne, GridPosition gridCoords)
+    private IEnumerator StartMeFall(Vector3 targetPos, GridPosition gridCoords)
     {
         yield return new WaitForEndOfFrame();
-        StartFallingWithTarget(posOne, gridCoords);
+        StartFallingWithTarget(targetPos, gridCoords);
     }
     
-    private IEnumerator StartMeMove(Vector3 posOne, GridPosition gridCoords, Cell.Direction dir)
+    private IEnumerator StartMeMove(Vector3 targetPos, GridPosition gridCoords, Cell.Direction dir)
     {
         yield return new WaitForEndOfFrame();
-        StartMovingWithTarget(posOne, gridCoords, dir);
+        StartMovingWithTarget(targetPos, gridCoords, dir);
     }
 
     public void StartMovingWithTarget(Vector2 targetPos, GridPosition newPos, Cell.Direction dir)
@@ -1389,26 +1389,26 @@ public class PieceObject : MonoBehaviour {
 
     private eMoveDirection CorrectDirectionForOrientation(eMoveDirection dir)
     {
-        OrientationManager.eDeviceOrientation device = Singleton<OrientationManager>.Instance.GetOrientation();
-        if (device == OrientationManager.eDeviceOrientation.Portrait)
+        OrientationManager.eDeviceOrientation orientation = Singleton<OrientationManager>.Instance.GetOrientation();
+        if (orientation == OrientationManager.eDeviceOrientation.Portrait)
         {
             return dir;
         }
-        else if (device == OrientationManager.eDeviceOrientation.LandscapeLeft)
+        else if (orientation == OrientationManager.eDeviceOrientation.LandscapeLeft)
         {
             if (dir == eMoveDirection.Down) return eMoveDirection.Right;
             if (dir == eMoveDirection.Left) return eMoveDirection.Down;
             if (dir == eMoveDirection.Right) return eMoveDirection.Up;
             if (dir == eMoveDirection.Up) return eMoveDirection.Left;
         }
-        else if (device == OrientationManager.eDeviceOrientation.LandscapeRight)
+        else if (orientation == OrientationManager.eDeviceOrientation.LandscapeRight)
         {
             if (dir == eMoveDirection.Down) return eMoveDirection.Left;
             if (dir == eMoveDirection.Left) return eMoveDirection.Up;
             if (dir == eMoveDirection.Right) return eMoveDirection.Down;
             if (dir == eMoveDirection.Up) return eMoveDirection.Right;
         }
-        else if (device == OrientationManager.eDeviceOrientation.PortraitUpsideDown)
+        else if (orientation == OrientationManager.eDeviceOrientation.PortraitUpsideDown)
         {
             if (dir == eMoveDirection.Down) return eMoveDirection.Up;
             if (dir == eMoveDirection.Left) return eMoveDirection.Right;
@@ -2669,14 +2669,14 @@ public class PieceObject : MonoBehaviour {
     public void TriggerVerticalLineBoost()
     {
         GridPosition clickLoc = GridCoords;
-        for (int y = -(range/2); y <= (range/2); y++)
+        for (int x = -(range/2); x <= (range/2); x++)
         {
-            int xPos = clickLoc.x + y;
-            for (int x = 0; x < Singleton<GridManager>.Instance.GridHeight; x++)
+            int xPos = clickLoc.x + x;
+            for (int y = 0; y < Singleton<GridManager>.Instance.GridHeight; y++)
             {
-                if (xPos >= 0 && xPos < Singleton<GridManager>.Instance.GridWidth && x >= 0 && x < Singleton<GridManager>.Instance.GridHeight)
+                if (xPos >= 0 && xPos < Singleton<GridManager>.Instance.GridWidth && y >= 0 && y < Singleton<GridManager>.Instance.GridHeight)
                 {
-                    PieceObject p = Singleton<GridManager>.Instance.GetPieceForCoordinates(xPos, x);
+                    PieceObject p = Singleton<GridManager>.Instance.GetPieceForCoordinates(xPos, y);
                     if (p != null)
                     {
                         Vector3 position = p.transform.position;
@@ -2890,12 +2890,12 @@ public class PieceObject : MonoBehaviour {
 
         if (spawningHazardType == SpawningHazardType.Good)
         {            
-            eCollectableTypes randomObject = Singleton<GridManager>.Instance.GetRandomCollectableType();            
-            bool collectableItem = Utility.SharedRandom.NextDouble() < 0.6f;
+            eCollectableTypes randomCollectable = Singleton<GridManager>.Instance.GetRandomCollectableType();            
+            bool spawnCollectable = Utility.SharedRandom.NextDouble() < 0.6f;
 
-            if (randomObject != eCollectableTypes.None && collectableItem)
+            if (randomCollectable != eCollectableTypes.None && spawnCollectable)
             {
-                switch (randomObject)
+                switch (randomCollectable)
                 {
                     case eCollectableTypes.BottomCollectable1:
                         ConvertToBottomCollectableSetDirty(eCollectableTypes.BottomCollectable1);
@@ -3803,8 +3803,8 @@ public class PieceObject : MonoBehaviour {
         colorChanger.transform.localPosition = new Vector3(0f, 0f, -0.01f);
         colorChangingHazardController = colorChanger.GetComponent<ColorChangingHazardController>();
 
-        nextNextColor = GetNextColor(PieceType);
-        colorChangingHazardController.ChangeToColor(PieceType, nextNextColor);
+        nextColor = GetNextColor(PieceType);
+        colorChangingHazardController.ChangeToColor(PieceType, nextColor);
     }
 
     private bool OnTouchDownColorChangingHazard()
@@ -3843,10 +3843,10 @@ public class PieceObject : MonoBehaviour {
     
     public void ChangeColor()
     {
-        ePieceType currentColor = nextNextColor;
-        nextNextColor = GetNextColor(currentColor);
+        ePieceType currentColor = nextColor;
+        nextColor = GetNextColor(currentColor);
         pieceType = currentColor;
-        colorChangingHazardController.ChangeToColor(currentColor, nextNextColor);
+        colorChangingHazardController.ChangeToColor(currentColor, nextColor);
     }
 
 
@@ -3877,15 +3877,15 @@ public class PieceObject : MonoBehaviour {
         for (int i = 0; i < 4; i++) 
         {
 
-            GameObject temp = Instantiate(stackableHazardPrefab);
-            temp.name = "Stackable" + i;
-            temp.transform.parent = spriteObject.gameObject.transform;
-            temp.transform.localPosition = new Vector3(0, 0, -0.1f*(i+1));
-            temp.layer = LayerMask.NameToLayer("Grid");
-            AnimationParent a = temp.GetComponent<AnimationParent>();
+            GameObject stone = Instantiate(stackableHazardPrefab);
+            stone.name = "Stackable" + i;
+            stone.transform.parent = spriteObject.gameObject.transform;
+            stone.transform.localPosition = new Vector3(0, 0, -0.1f*(i+1));
+            stone.layer = LayerMask.NameToLayer("Grid");
+            AnimationParent a = stone.GetComponent<AnimationParent>();
             a.sprite.SetSprite("stone01");
             a.gameObject.transform.localEulerAngles = new Vector3(0, 0, UnityEngine.Random.Range(-30f, 30));
-            temp.SetActive(false);
+            stone.SetActive(false);
             hazardStack[i] = a;
         }
 
