@@ -351,7 +351,7 @@ public class PieceObject : MonoBehaviour {
         button = spriteObject.GetComponent<TorriRo.AVtk2dButton>();
         HasSettled = true;
         SetPieceSprite();
-        BaseScore = 25;
+        BaseScore = GameConstants.Scoring.PieceScore;
         button.UIItem.OnDown += OnTouchDown;
     }
 
@@ -622,7 +622,7 @@ public class PieceObject : MonoBehaviour {
         }
         SetPieceSprite();
         HasBeenScored = false;
-        BaseScore = 25;
+        BaseScore = GameConstants.Scoring.PieceScore;
         isBasic = false;
         ConvertFromBomb();
         ConvertFromLineRemover();
@@ -1579,7 +1579,7 @@ public class PieceObject : MonoBehaviour {
         isBottomCollectable = true;
         HasBeenMatched = false;
         PieceType = ePieceType.Unmatching;
-        BaseScore = 0;
+        BaseScore = GameConstants.Scoring.CollectableBaseScore;
 
         meltedGameObject = Instantiate(meltedPrefab);
         meltedGameObject.transform.parent = transform;
@@ -1752,7 +1752,7 @@ public class PieceObject : MonoBehaviour {
 
         Vector2 position = transform.position;
         Color color = ColorForType(ePieceType.Blue);
-        Singleton<ScoreManager>.Instance.AddFixedValueToScoreAndAnimate(5000, position, color);
+        Singleton<ScoreManager>.Instance.AddFixedValueToScoreAndAnimate(GameConstants.Scoring.BottomCollectableCollectionScore, position, color);
         if (!countedForLevelCompleation)
         {
             Singleton<GridManager>.Instance.CollectPiece(collectableType);
@@ -1776,7 +1776,7 @@ public class PieceObject : MonoBehaviour {
 
         Singleton<SoundController>.Instance.PlayNonStackedSoundClip(SoundController.ClipName.RainbowShellCreated, 0.1f);
 
-        BaseScore = 250;
+        BaseScore = GameConstants.Scoring.ColorRemoverScore;
         isColorRemover = true;
         HasBeenMatched = false;
         PieceType = ePieceType.Unmatching;
@@ -1864,7 +1864,7 @@ public class PieceObject : MonoBehaviour {
 
         Singleton<SoundController>.Instance.PlayNonStackedSoundClip(SoundController.ClipName.BombShellCreated, 0.1f);
         isBomb = true;
-        BaseScore = 100;
+        BaseScore = GameConstants.Scoring.BombScore;
         HasBeenMatched = false;
 
         starburstEffect = Instantiate(starburstEffectPrefab);
@@ -2258,7 +2258,7 @@ public class PieceObject : MonoBehaviour {
         Singleton<SoundController>.Instance.PlayNonStackedSoundClip(SoundController.ClipName.SpikedShellCreated, 0.1f);
         direction = d;
         isLineRemover = true;
-        BaseScore = 50;
+        BaseScore = GameConstants.Scoring.LineRemoverScore;
         HasBeenMatched = false;
 
         lineEffect = Instantiate(lineEffectPrefab);
@@ -2412,7 +2412,7 @@ public class PieceObject : MonoBehaviour {
         isMarshmallow = true;
         HasBeenMatched = false;
         PieceType = ePieceType.Unmatching;
-        BaseScore = 0;
+        BaseScore = GameConstants.Scoring.CollectableBaseScore;
 
         toastedObject = Instantiate(toastedPrefab);
         toastedObject.transform.parent = transform;
@@ -2521,7 +2521,7 @@ public class PieceObject : MonoBehaviour {
     {
         Vector2 position = transform.position;
         Color color = ColorForType(ePieceType.Blue);
-        Singleton<ScoreManager>.Instance.AddFixedValueToScoreAndAnimate(5000, position, color);
+        Singleton<ScoreManager>.Instance.AddFixedValueToScoreAndAnimate(GameConstants.Scoring.MarshmallowCollectionScore, position, color);
         AnimationParent marshmallowSquare = toastedSprite;
         SharedAnimations.PopOff(marshmallowSquare.gameObject, marshmallowSquare.sprite.gameObject, marshmallowSquare.gameObject, marshmallowSquare.gameObject, marshmallowSquare.sprite, null, 2f, 0.5f, -1f, 0.8f, 2f, 1f);
         removeDelay = .5f;
@@ -2702,7 +2702,7 @@ public class PieceObject : MonoBehaviour {
         isBonfire = true;
         HasBeenMatched = false;
         PieceType = ePieceType.Unmatching;
-        BaseScore = 1000;
+        BaseScore = GameConstants.Scoring.LightBonfire;
         
         //Set the square to the correct sprite for unlit bonfires
         spriteObject.SetSprite("Campfire");
@@ -2790,7 +2790,7 @@ public class PieceObject : MonoBehaviour {
         isSpawningHazard = true;
         HasBeenMatched = false;
         PieceType = ePieceType.Unmatching;
-        BaseScore = 25;
+        BaseScore = GameConstants.Scoring.SpawningHazardScore;
         spawningHazardType = type;
 
         SpriteObject.renderer.enabled = false;
@@ -3043,7 +3043,7 @@ public class PieceObject : MonoBehaviour {
         isBreakingHazard = true;
         HasBeenMatched = false;
         PieceType = ePieceType.Unmatching;
-        BaseScore = 25;
+        BaseScore = GameConstants.Scoring.BreakingHazardScore;
         SetBreakingHazardSprites();
     }
 
@@ -3137,7 +3137,7 @@ public class PieceObject : MonoBehaviour {
         facingDirection = (eMoveDirection)enumValues.GetValue(1 + Utility.SharedRandom.Next(enumValues.Length - 1));
 
 
-        BaseScore = 25;
+        BaseScore = GameConstants.Scoring.CrabScore;
         StartCoroutine(SetEyesBasedOnFacingDirection());
     }
 
@@ -3336,7 +3336,7 @@ public class PieceObject : MonoBehaviour {
         isSpreadingHazard = true;
         HasBeenMatched = false;
         PieceType = ePieceType.Unmatching;
-        BaseScore = 25;
+        BaseScore = GameConstants.Scoring.SpreadingHazardScore;
 
         spriteObject.transform.localRotation = Quaternion.Euler(new Vector3(0, 0, 0));
         spreadingHazardRotation = UnityEngine.Random.Range(0,4) * 90;
@@ -3423,7 +3423,7 @@ public class PieceObject : MonoBehaviour {
         isSpreadingHazardGenerator = true;
         HasBeenMatched = false;
         PieceType = ePieceType.Unmatching;
-        BaseScore = 0;
+        BaseScore = GameConstants.Scoring.SpreadingHazardGeneratorScore;
 
         SpriteObject.SetSprite("goo-pipe");
         generator = Instantiate(generatorPrefab);
@@ -3542,7 +3542,7 @@ public class PieceObject : MonoBehaviour {
         movesUntilExplode = startCount;
         maxMoves = startCount;
         PieceType = ePieceType.Unmatching;
-        BaseScore = 0;
+        BaseScore = GameConstants.Scoring.ExplodingHazardScore;
         SpriteObject.SetSprite("mine");
         moveDisplay = Instantiate(moveDisplayPrefab);
         Vector3 pos = moveDisplay.transform.localPosition;
@@ -3642,7 +3642,7 @@ public class PieceObject : MonoBehaviour {
         isColorSpawningHazard = true;
         HasBeenMatched = false;
         PieceType = ePieceType.Unmatching;
-        BaseScore = 25;
+        BaseScore = GameConstants.Scoring.OysterScore;
 
         SpriteObject.renderer.enabled = false;
         CreateColorSpawningPiecePrefabs();
@@ -3722,7 +3722,7 @@ public class PieceObject : MonoBehaviour {
         isOysterPearlHazard = true;
         HasBeenMatched = false;
         PieceType = ePieceType.Unmatching;
-        BaseScore = 100;
+        BaseScore = GameConstants.Scoring.OysterPearlScore;
         SetOysterPearlSprites();
     }
 
@@ -3778,7 +3778,7 @@ public class PieceObject : MonoBehaviour {
 
         isColorChangingHazard = true;
         HasBeenMatched = false;
-        BaseScore = 25;
+        BaseScore = GameConstants.Scoring.ColorChangingHazardScore;
 
         CreateColorChangingPrefabs();
     }
@@ -3871,7 +3871,7 @@ public class PieceObject : MonoBehaviour {
         PieceType = ePieceType.Unmatching;
         spriteObject.enabled = false;
         
-        BaseScore = 25;
+        BaseScore = GameConstants.Scoring.StoneScore;
         RemainingInStack = height;
         hazardStack = new AnimationParent[4];
         for (int i = 0; i < 4; i++) 
@@ -3998,7 +3998,7 @@ public class PieceObject : MonoBehaviour {
 
         spriteObject.transform.localRotation = Quaternion.Euler(new Vector3(0, 0, 0));
         
-        BaseScore = 25;
+        BaseScore = GameConstants.Scoring.TowerHazardScore;
         SetTowerHazardSprites();
     }
 
@@ -4076,7 +4076,7 @@ public class PieceObject : MonoBehaviour {
         HasBeenMatched = false;
         PieceType = ePieceType.Unmatching;
 
-        BaseScore = 25;
+        BaseScore = GameConstants.Scoring.TurtleScore;
         SetTurtleSprites();
     }
 
