@@ -327,7 +327,7 @@ public class PieceObject : MonoBehaviour {
         PieceType = type;
         Init(x,y);
     }
-    public void InitRandom(int x, int y, int numberOfColors = 6)
+    public void InitRandom(int x, int y, int numberOfColors = GameConstants.Grid.MaxColors)
     {
         PieceType = GetRandomPieceType(numberOfColors);
         Init(x,y);
@@ -481,11 +481,11 @@ public class PieceObject : MonoBehaviour {
         float deltaTime = Time.deltaTime;
         if (Singleton<GridManager>.Instance.ShellShockModeActive)
         {
-            deltaTime = Time.deltaTime * 1f;
+            deltaTime = Time.deltaTime * GameConstants.GameDefaults.ShellShockGameSpeed;
         }
         else if (Singleton<GridManager>.Instance.ClearingSpecialsActive)
         {
-            deltaTime = Time.deltaTime * 1f;
+            deltaTime = Time.deltaTime * GameConstants.GameDefaults.ClearSpecialsGameSpeed;
         }
 
         if (portalIsOnPath)
@@ -1143,7 +1143,7 @@ public class PieceObject : MonoBehaviour {
             
             HasSettled = true;
 
-            int clipValue = 23 + UnityEngine.Random.Range(0, 4);
+            int clipValue = (int)SoundController.ClipName.ShellPop1 + UnityEngine.Random.Range(0, 4);
             SoundController.ClipName myClip = (SoundController.ClipName)clipValue;
             Singleton<SoundController>.Instance.PlayNonStackedSoundClip(myClip, 0.15f);
 
@@ -1422,7 +1422,7 @@ public class PieceObject : MonoBehaviour {
 
     private ePieceType GetRandomPieceType()
     {
-        return GetRandomPieceType(6);
+        return GetRandomPieceType(GameConstants.Grid.MaxColors);
     }
 
     private ePieceType GetRandomPieceType(int numberOfColors)
@@ -1641,20 +1641,20 @@ public class PieceObject : MonoBehaviour {
         meltedGameObject.transform.localScale = new Vector3(.73f, .73f, .73f);
 
 
-        iTween.ScaleTo(meltedGameObject, iTween.Hash("x", 1, "y", 1, "z", 1, "time", 0.4f, "easetype", iTween.EaseType.linear, "oncompletetarget", gameObject, "oncomplete", "FadeOutBottomCollectable"));
-        iTween.ScaleTo(spriteObject.gameObject, iTween.Hash("x", 0.9f, "y", 0.9f, "z", 0.9f, "easetype", iTween.EaseType.linear, "time", 0.4f));
+        iTween.ScaleTo(meltedGameObject, iTween.Hash("x", 1, "y", 1, "z", 1, "time", GameConstants.Collectables.IceCreamScaleTime, "easetype", iTween.EaseType.linear, "oncompletetarget", gameObject, "oncomplete", "FadeOutBottomCollectable"));
+        iTween.ScaleTo(spriteObject.gameObject, iTween.Hash("x", 0.9f, "y", 0.9f, "z", 0.9f, "easetype", iTween.EaseType.linear, "time", GameConstants.Collectables.IceCreamScaleTime));
     }
 
     private void FadeOutBottomCollectable()
     {
-        iTween.ValueTo(gameObject, iTween.Hash("delay", RemoveDefaultTime, "from", 1, "to", 0, "easetype", iTween.EaseType.linear, "time", 0.2f, "onupdate", (System.Action<object>)((alpha) =>
+        iTween.ValueTo(gameObject, iTween.Hash("delay", RemoveDefaultTime, "from", 1, "to", 0, "easetype", iTween.EaseType.linear, "time", GameConstants.Collectables.IceCreamFadeOutTime, "onupdate", (System.Action<object>)((alpha) =>
         {
             Color color = spriteObject.color;
             color.a = (float)alpha;
             spriteObject.color = color;
         })));
 
-        iTween.ValueTo(gameObject, iTween.Hash("delay", RemoveDefaultTime, "from", 1, "to", 0, "easetype", iTween.EaseType.linear, "time", 0.2f, "onupdate", (System.Action<object>)((alpha) =>
+        iTween.ValueTo(gameObject, iTween.Hash("delay", RemoveDefaultTime, "from", 1, "to", 0, "easetype", iTween.EaseType.linear, "time", GameConstants.Collectables.IceCreamFadeOutTime, "onupdate", (System.Action<object>)((alpha) =>
         {
             Color color = meltedSprite.color;
             color.a = (float)alpha;
@@ -2140,7 +2140,7 @@ public class PieceObject : MonoBehaviour {
         Singleton<SoundController>.Instance.PlayNonStackedSoundClip(SoundController.ClipName.SpikedShellUsed, 0.1f);
         for (int i = -(range / 2); i <= (range / 2); i++)
 		{
-			CreateTentacle(i * 1.57f);
+			CreateTentacle(i * GameConstants.Grid.GapBetweenCells);
 		}
 	}
 	
@@ -2464,7 +2464,7 @@ public class PieceObject : MonoBehaviour {
 
         if (isToasted)
         {
-            iTween.ValueTo(gameObject, iTween.Hash("from", 1, "to", 0, "time", 0.5f, "onupdate", (System.Action<object>)((alpha) =>
+            iTween.ValueTo(gameObject, iTween.Hash("from", 1, "to", 0, "time", GameConstants.Collectables.MarshmallowToastTime, "onupdate", (System.Action<object>)((alpha) =>
             {
                 Color color = spriteObject.color;
                 color.a = (float)alpha;
@@ -2579,16 +2579,16 @@ public class PieceObject : MonoBehaviour {
     #region Jellyfish
     private void RemoveLineBoost(PieceObject p, Vector3 position, float extraTime = 0)
     {
-        iTween.ShakeRotation(p.gameObject, new Vector3(0, 0, 20f), 0.8f);
+        iTween.ShakeRotation(p.gameObject, new Vector3(0, 0, GameConstants.Boosts.ShakeAmount), GameConstants.Boosts.ShakeTime);
         if ((p.isVerticalLineBoost || p.isHorizontalLineBoost || p.isBasic || p.isSwappingHazard || p.isBreakingHazard || p.isOysterPearlHazard || p.isColorChangingHazard || p.isTowerHazard || p.isSpreadingHazard) && !Singleton<GridManager>.Instance.HasFrontHazard(p))
         {
-            iTween.MoveTo(p.gameObject, iTween.Hash("delay", 0.8f + extraTime, "position", position, "time", 1f, "easetype", iTween.EaseType.linear));
+            iTween.MoveTo(p.gameObject, iTween.Hash("delay", GameConstants.Boosts.ShakeTime + extraTime, "position", position, "time", GameConstants.Boosts.LineRemoveTime, "easetype", iTween.EaseType.linear));
         }
 
         if (p.isBasic || p.isLineRemover || p.isBomb || p.isStackableHazard || p.isSwappingHazard || p.isBreakingHazard || p.isOysterPearlHazard || p.isSpawningHazard 
           || p.isColorChangingHazard || p.isTowerHazard || p.isExplodingHazard || p.isColorSpawningHazard || p.isBonfire || p.isTurtleHazard || p.isSpreadingHazard)
         {
-            p.StartCoroutine(p.MatchPieceAfterDelay(1.8f, true));
+            p.StartCoroutine(p.MatchPieceAfterDelay(GameConstants.Boosts.RemoveDelay, true));
         }
     }
 
@@ -2617,7 +2617,7 @@ public class PieceObject : MonoBehaviour {
     {
         Vector3 spawnPos = transform.position;
         spawnPos.x += xOffset;
-        spawnPos.y = -10 + yOffset; //spawn at bottom of screen
+        spawnPos.y = GameConstants.Boosts.JellyfishStartPosition + yOffset; //spawn at bottom of screen
         spawnPos.z = -0.5f;
         Instantiate(jellyfishPrefab, spawnPos, Quaternion.identity);
     }
@@ -2627,7 +2627,7 @@ public class PieceObject : MonoBehaviour {
         Singleton<SoundController>.Instance.PlayNonStackedSoundClip(SoundController.ClipName.SpikedShellUsed, 0.1f);
         for (int i = -(range / 2); i <= (range / 2); i++)
         {
-            CreateJellyFish(i * 1.57f, 0);
+            CreateJellyFish(i * GameConstants.Grid.GapBetweenCells, 0);
         }
     }
 
@@ -2680,7 +2680,7 @@ public class PieceObject : MonoBehaviour {
                     if (p != null)
                     {
                         Vector3 position = p.transform.position;
-                        position.y += 18;
+                        position.y += GameConstants.Boosts.JellyfishRemoveDistance;
                         RemoveLineBoost(p, position, 0);
                     }
                 }
@@ -2891,7 +2891,7 @@ public class PieceObject : MonoBehaviour {
         if (spawningHazardType == SpawningHazardType.Good)
         {            
             eCollectableTypes randomCollectable = Singleton<GridManager>.Instance.GetRandomCollectableType();            
-            bool spawnCollectable = Utility.SharedRandom.NextDouble() < 0.6f;
+            bool spawnCollectable = Utility.SharedRandom.NextDouble() < GameConstants.Hazards.ChanceToSpawnCollectableIfPresent;
 
             if (randomCollectable != eCollectableTypes.None && spawnCollectable)
             {
@@ -3348,7 +3348,7 @@ public class PieceObject : MonoBehaviour {
             spread.transform.localEulerAngles = new Vector3(0,0,spreadingHazardRotation);
 
             spread.transform.localScale = new Vector3(Single.Epsilon, Single.Epsilon, Single.Epsilon);
-            iTween.ScaleTo(spread, iTween.Hash("scale", Vector3.one, "time", 0.5f, "easetype", iTween.EaseType.easeInOutSine, "oncompletetarget",gameObject, "oncomplete", "FixSprites"));
+            iTween.ScaleTo(spread, iTween.Hash("scale", Vector3.one, "time", GameConstants.Hazards.GooSpreadTime, "easetype", iTween.EaseType.easeInOutSine, "oncompletetarget",gameObject, "oncomplete", "FixSprites"));
 
             AViTween.FadeTo(spriteObject.gameObject, 0, 0.4f, 0);
         }
@@ -3608,7 +3608,7 @@ public class PieceObject : MonoBehaviour {
 
     private bool RemoveExplodingHazard()
     {
-        IncrementCounter(3);
+        IncrementCounter(GameConstants.Hazards.MineIncreaseAmount);
         HasBeenScored = false;
         return false;
     }
