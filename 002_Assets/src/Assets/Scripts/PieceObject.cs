@@ -959,8 +959,7 @@ public class PieceObject : MonoBehaviour {
             timeBonusPortalLabel.SetActive(true);
         }
         tempCopy.gameObject.SetActive(true);
-        Vector3 currentPortalPosition = spriteObject.transform.position;
-        tempCopy.transform.position = currentPortalPosition;
+        tempCopy.transform.position = spriteObject.transform.position;
         return tempCopy;
     }
 
@@ -1144,8 +1143,7 @@ public class PieceObject : MonoBehaviour {
             HasSettled = true;
 
             int clipValue = (int)SoundController.ClipName.ShellPop1 + UnityEngine.Random.Range(0, 4);
-            SoundController.ClipName myClip = (SoundController.ClipName)clipValue;
-            Singleton<SoundController>.Instance.PlayNonStackedSoundClip(myClip, 0.15f);
+            Singleton<SoundController>.Instance.PlayNonStackedSoundClip((SoundController.ClipName)clipValue, 0.15f);
 
             if (!fellDiagonallyOnLastMovement && !isSwappingHazard)
             {
@@ -1220,7 +1218,7 @@ public class PieceObject : MonoBehaviour {
         }
 
         spriteBounce.StopBounce();
-        bool canBeRemovedFromGrid = true;
+        bool canBeRemovedFromGrid;
         removeDelay = RemoveDefaultTime;
         destroyDelay = DestroyDefaultTime;
         if(isTimeBonus)
@@ -1716,16 +1714,14 @@ public class PieceObject : MonoBehaviour {
     private bool HasBottomCollector()
     {
         Cell cell = Singleton<GridManager>.Instance.GetCellForCoordinates(GridCoords.x, GridCoords.y);
-        bool hasBottomCollector = cell.HasBottomCollector();
-        return hasBottomCollector;
+        return cell.HasBottomCollector();
     }
 
     public void CheckBottomCollectableRemoval()
     {
         if (isBottomCollectable && !isMelted)
         {
-            bool hasBottomCollector = HasBottomCollector();
-            if (hasBottomCollector)
+            if (HasBottomCollector())
             {
                 Singleton<GridManager>.Instance.HandleMatchedPieces(new List<PieceObject>() { this }, ePieceType.Unmatching);
             }
@@ -1736,8 +1732,7 @@ public class PieceObject : MonoBehaviour {
     {
         if (isBottomCollectable && !isMelted)
         {
-            bool hasBottomCollector = HasBottomCollector();
-            if(hasBottomCollector)
+            if(HasBottomCollector())
                 return true;
         }
         return false;
@@ -3837,8 +3832,7 @@ public class PieceObject : MonoBehaviour {
             ePieceType.Purple,
         };
         options.Remove(exclusion); 
-        ePieceType outputType = options[UnityEngine.Random.Range(0, options.Count())];
-        return outputType;
+        return options[UnityEngine.Random.Range(0, options.Count())];
     }
     
     public void ChangeColor()
