@@ -109,7 +109,7 @@ public partial class GridManager : Singleton<GridManager> {
 		for (int i = 0; i < spawnerArray.Count; i++) {
 			PieceSpawner spawner = spawnerArray [i];
 			if (spawner == null) {
-				spawner = (PieceSpawner)Instantiate (spawnerPrefab);
+				spawner = Instantiate (spawnerPrefab);
 				spawner.Init ();
 				spawner.name = "Spawner " + (i + 1);
 				spawner.transform.parent = spawnersObject.transform;
@@ -118,7 +118,7 @@ public partial class GridManager : Singleton<GridManager> {
 		}
 
 		while (spawnerArray.Count < gridWidth) {
-			PieceSpawner spawner = (PieceSpawner)Instantiate (spawnerPrefab);
+			PieceSpawner spawner = Instantiate (spawnerPrefab);
 			spawner.Init ();
 			spawner.name = "Spawner " + (spawnerArray.Count + 1);
 			spawner.transform.parent = spawnersObject.transform;
@@ -351,7 +351,7 @@ public partial class GridManager : Singleton<GridManager> {
 
 			//generate all the columns
 			for (int j = 0; j < gridWidth; j++) {
-				Cell cell = (Cell)Instantiate (cellPrefab, transform.position, Quaternion.identity);
+				Cell cell = Instantiate (cellPrefab, transform.position, Quaternion.identity);
 				cell.CreateBackgroundCell (rowObjects [i], j, i, gridWidth, gridHeight, ref pieceVerticalSpacing);
 				cell.transform.parent = cell.BackgroundCell.transform;
 				cell.transform.localPosition = Vector3.zero;
@@ -360,7 +360,7 @@ public partial class GridManager : Singleton<GridManager> {
 			}
 		}
 
-		topMask = Instantiate (topMaskPrefab) as GameObject;
+		topMask = Instantiate (topMaskPrefab);
 		topMask.transform.parent = this.transform;
 		float topMaskHeight = (((float)gridHeight) / 2f) * 1.57f;
 		topMask.transform.localPosition = new Vector3 (0f, topMaskHeight, -1.5f);
@@ -416,7 +416,7 @@ public partial class GridManager : Singleton<GridManager> {
 				} else {
 					//empty cell add a null placeholder!!!!!
 					pieceArray.Add (null);
-					GameObject depthMaskInstance = (GameObject)Instantiate (depthMask);
+					GameObject depthMaskInstance = Instantiate (depthMask);
 					GetCellForCoordinates (j, i).BackgroundCell.CellMask = depthMaskInstance;
 					depthMaskInstance.transform.position = GetCellPositionForCoordinates (j, i);
 					Vector3 depthMaskZ = depthMaskInstance.transform.localPosition;
@@ -432,7 +432,7 @@ public partial class GridManager : Singleton<GridManager> {
 
 	//generic methods for this class
 	private PieceObject GetPieceObjectFromPool () {
-		return (PieceObject)Instantiate (piecePrefab) as PieceObject;
+		return Instantiate (piecePrefab);
 	}
 
 	private void AddMaskToCell (BackgroundCell cell, int x, int y) {
@@ -440,7 +440,7 @@ public partial class GridManager : Singleton<GridManager> {
 			AVDebug.LogError ("Cell already has a mask attached to it. obj: " + cell.CellMask);
 			return;
 		}
-		GameObject mask = (GameObject)Instantiate (cellPrefab.depthMaskPrefab);
+		GameObject mask = Instantiate (cellPrefab.depthMaskPrefab);
 		cell.CellMask = mask;
 		mask.transform.position = GetCellPositionForCoordinates (x, y);
 		Vector3 maskPos = mask.transform.localPosition;
@@ -477,7 +477,7 @@ public partial class GridManager : Singleton<GridManager> {
 			}
 
 			if (y == 0) {
-				GameObject bc = Instantiate (bottomCollectorPrefab.gameObject) as GameObject;
+				GameObject bc = Instantiate (bottomCollectorPrefab.gameObject);
 				Vector3 pos = bc.transform.localPosition;
 				bc.transform.parent = cell.BackgroundCell.transform;
 				bc.transform.localPosition = pos;

@@ -551,7 +551,7 @@ public partial class GridManager : Singleton<GridManager>
 		{
 			PieceObject pieceObject = list[UnityEngine.Random.Range(0, list.Count)];
 			pieceObject.ConvertToSpreadingHazard(false);
-			ParticleSystem particleSystem = UnityEngine.Object.Instantiate(TorriRo.Singleton<ParticleManager>.Instance.pieceEffects.gooExplosion) as ParticleSystem;
+			ParticleSystem particleSystem = UnityEngine.Object.Instantiate(TorriRo.Singleton<ParticleManager>.Instance.pieceEffects.gooExplosion);
 			particleSystem.transform.parent = pieceObject.linkedSpreadGenerator.transform;
 			particleSystem.transform.localPosition = new Vector3(0f, 0f, -3f);
 		}

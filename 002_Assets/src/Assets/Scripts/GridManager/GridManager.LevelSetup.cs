@@ -419,7 +419,7 @@ public partial class GridManager : Singleton<GridManager>
     public float GetCellSpacing(){
         //we don't know the cell spacing until there is a piece
         if(gridSpacing == 0){
-            BackgroundCell backgroundCell = (BackgroundCell)GameObject.Instantiate(cellPrefab.backgroundCellPrefab);
+            BackgroundCell backgroundCell = GameObject.Instantiate(cellPrefab.backgroundCellPrefab);
             backgroundCell.transform.position = new Vector3(10000000f,0,10000000f);
             gridSpacing = backgroundCell.GetComponent<tk2dSprite>().renderer.bounds.size.y;
             Destroy(backgroundCell.gameObject);
@@ -584,7 +584,7 @@ public partial class GridManager : Singleton<GridManager>
                         if(p.PieceType == piece.PieceType && !p.isBomb && !p.isLineRemover){
                             Vector3 effectPosition = p.transform.position;
                             effectPosition.z = effectPosition.z + .02f; // place in front
-                            GameObject effect = GameObject.Instantiate(beachBallEffect, effectPosition, Quaternion.identity) as GameObject;
+                            GameObject effect = GameObject.Instantiate(beachBallEffect, effectPosition, Quaternion.identity);
                             AutoDestruct destruct = effect.AddComponent<AutoDestruct>();
                             destruct.timeToDeath = timeNeeded;
                             destruct.Reset();
@@ -594,7 +594,7 @@ public partial class GridManager : Singleton<GridManager>
                         }
                     }
 
-                    GameObject ball = GameObject.Instantiate(beachBall, startPos, Quaternion.identity) as GameObject;
+                    GameObject ball = GameObject.Instantiate(beachBall, startPos, Quaternion.identity);
 
                     iTween.MoveTo (ball, iTween.Hash ("time", timeNeeded, "x", piece.transform.position.x, 
                                                            "easetype", iTween.EaseType.linear,

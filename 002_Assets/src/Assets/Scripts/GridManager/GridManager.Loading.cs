@@ -407,7 +407,7 @@ public partial class GridManager : Singleton<GridManager>
 			{
                 UpdateAllPieceCounts();
 				
-				PieceObject piece = (PieceObject)Instantiate(piecePrefab);
+				PieceObject piece = Instantiate(piecePrefab);
 				piece.InitRandom(column, index/gridWidth, numberOfColorsEnabled);
 				piece.transform.parent = pieceParent.transform;
 				
@@ -589,7 +589,7 @@ public partial class GridManager : Singleton<GridManager>
 		}
 		
 		int index = GridManager.Instance.GetIndexFromCoordinates(x, y);
-		PieceObject piece = (PieceObject)Instantiate(piecePrefab);
+		PieceObject piece = Instantiate(piecePrefab);
 		piece.InitRandom(x, y, numberOfColorsEnabled);
 		piece.transform.position = GetCellPositionForCoordinates(x, y);
 		piece.transform.parent = allPieces.transform;

@@ -651,7 +651,7 @@ public partial class GridManager : Singleton<GridManager>
         Vector3 where = rainbowShell.transform.position;
         where.z -= 0.6f;
         var partSys = Singleton<ParticleManager>.Instance.pieceEffects.rainbowShellEffect;
-        ParticleSystem rainbowEffect = (Object.Instantiate(partSys) as ParticleSystem);
+        ParticleSystem rainbowEffect = Object.Instantiate(partSys);
         rainbowEffect.transform.position = where;
     }
 

@@ -874,7 +874,7 @@ public partial class GridManager : TorriRo.Singleton<GridManager>
         tutorialStartPosition = startingPosition;
         tutorialEndPosition = startingPosition;
 
-        tutorialFinger = Instantiate(tutorialFingerPrefab) as GameObject;
+        tutorialFinger = Instantiate(tutorialFingerPrefab);
         tutorialFinger.transform.parent = gameObject.transform;
         tutorialFinger.transform.localPosition = startingPosition;
 

@@ -567,7 +567,7 @@ public partial class GridManager : TorriRo.Singleton<GridManager>
 
 	void ShowShellShockNotification(Action completionHandler)
 	{
-		GameObject shellShockObj = Instantiate(shellShockDisplay) as GameObject;
+		GameObject shellShockObj = Instantiate(shellShockDisplay);
 		shellShockObj.transform.parent = transform;
 		shellShockObj.transform.position = new Vector3(0, 0, -1);
 		shellShockAnimation = shellShockObj.GetComponent<ShellShockDisplay>();
@@ -624,7 +624,7 @@ public partial class GridManager : TorriRo.Singleton<GridManager>
 
 		yield return new WaitForSeconds(0.2f);
 
-		GameObject goBanner = (GameObject)GameObject.Instantiate(levelEndMessage);
+		GameObject goBanner = GameObject.Instantiate(levelEndMessage);
 		goBanner.transform.parent = transform;
 		LevelEndBanner endbanner = goBanner.GetComponent<LevelEndBanner>();
 		endbanner.ShowEndMessageWithContinueHandler( () => 
