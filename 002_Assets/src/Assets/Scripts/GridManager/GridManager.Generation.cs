@@ -214,8 +214,7 @@ public partial class GridManager : Singleton<GridManager> {
 	private PieceObject GetRandomHazardshell () {
 		if (AmountOfColorChangingHazards > 0) {
 			int randomIndex = Random.Range (0, AmountOfColorChangingHazards);
-			PieceObject retPiece = colorChangingHazards [randomIndex];
-			return retPiece;
+			return colorChangingHazards [randomIndex];
 		}
 		return null;
 	}

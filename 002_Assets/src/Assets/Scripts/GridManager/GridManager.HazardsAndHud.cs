@@ -687,8 +687,7 @@ public partial class GridManager : Singleton<GridManager>
 	public eCollectableTypes GetRandomCollectableType()
 	{
 		HashSet<eCollectableTypes> collectablesNotYetCollected = GetCollectablesNotYetCollected();
-		eCollectableTypes result = collectablesNotYetCollected.ToArray()[UnityEngine.Random.Range(0, collectablesNotYetCollected.Count)];
-		return result;
+		return collectablesNotYetCollected.ToArray()[UnityEngine.Random.Range(0, collectablesNotYetCollected.Count)];
 	}
 
 	public string GetRandomBadChestContent()

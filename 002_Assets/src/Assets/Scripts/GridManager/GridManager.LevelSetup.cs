@@ -152,7 +152,7 @@ public partial class GridManager : Singleton<GridManager>
                 if(currentCell.CellIsEnabled() && !currentCell.IsBlocked() 
                     && currentPiece == null && PortalBlocking(column, row) == false){
                     int lookingRow = row;
-                    Cell lookingCell = null;
+                    Cell lookingCell;
                     int lookingIndex = currentIndex;
                     bool foundPiece = false;
                     bool blocked = false;
@@ -385,8 +385,7 @@ public partial class GridManager : Singleton<GridManager>
             ytotal += pieceScore.Position.y;
         }
         
-        Vector2 returnPosition = new Vector2(xtotal / matchedPieces.Count,ytotal / matchedPieces.Count);
-        return returnPosition;
+        return new Vector2(xtotal / matchedPieces.Count,ytotal / matchedPieces.Count);
     }
     
     private static Color GetModalColorOfMatches(List<PieceScore> matchedPieces){
@@ -632,8 +631,7 @@ public partial class GridManager : Singleton<GridManager>
         float distance = piece.transform.position.x;
         float xSection = (distance / (6.32f));
         float overflowWeight = xSection * .8f;
-        var totalTime = 1f + overflowWeight;
-        return totalTime;
+        return 1f + overflowWeight;
     }
 
     private void DeactivateBoosts(bool boosterWasUsed = false){

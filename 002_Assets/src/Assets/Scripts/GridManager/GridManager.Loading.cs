@@ -340,14 +340,12 @@ public partial class GridManager : Singleton<GridManager>
 			for (int x = 0; x < levelData.GridWidth; x++) 
 			{
 				int arrayIndex = GridManager.Instance.GetIndexFromCoordinates(x, y);
-				PieceObject pieceObject = GetPieceForCoordinates(x, y);		
 				Cell cellObject = GetCellForCoordinates(x, y);
 				if (cellObject.HasInPortal() || cellObject.HasOutPortal())
 				{
 					
 					
-					int id=levelData.PortalIDs[arrayIndex];
-					cellObject.SetPortalID(id);
+					cellObject.SetPortalID(levelData.PortalIDs[arrayIndex]);
 				}
 			}
 		}

@@ -344,7 +344,7 @@ public partial class GridManager : TorriRo.Singleton<GridManager>
 
         yield return new WaitForSeconds(swapMoveTime);
         bool hasCombo = CheckForCombo(swapper, swappee);
-        List<PieceObject> matchedPieces = null;
+        List<PieceObject> matchedPieces;
         if (hasCombo)
         {
             yield return new WaitForSeconds(matchDelay);
