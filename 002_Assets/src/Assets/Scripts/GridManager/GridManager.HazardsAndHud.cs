@@ -11,22 +11,22 @@ public partial class GridManager : Singleton<GridManager>
 {
 	private void SetLimboBarSprite()
 	{
-		int num = winConditions.Limbo.LimboBarRow;
-		if (num > gridHeight - 1)
+		int limboRow = winConditions.Limbo.LimboBarRow;
+		if (limboRow > gridHeight - 1)
 		{
-			num = gridHeight - 1;
-			winConditions.Limbo.LimboBarRow = num;
+			limboRow = gridHeight - 1;
+			winConditions.Limbo.LimboBarRow = limboRow;
 		}
-		else if (num < 1)
+		else if (limboRow < 1)
 		{
-			num = 1;
-			winConditions.Limbo.LimboBarRow = num;
+			limboRow = 1;
+			winConditions.Limbo.LimboBarRow = limboRow;
 		}
-		editorButtons.limboConditions.LimboRowLabel.text = num.ToString();
-		float num2 = (GetCellPositionForCoordinates(0, num).y + GetCellPositionForCoordinates(0, num - 1).y) * 0.5f;
-		Vector3 vector = editorButtons.limboConditions.LimboBar.transform.position;
-		vector.y = num2;
-		editorButtons.limboConditions.LimboBar.transform.position = vector;
+		editorButtons.limboConditions.LimboRowLabel.text = limboRow.ToString();
+		float limboBarY = (GetCellPositionForCoordinates(0, limboRow).y + GetCellPositionForCoordinates(0, limboRow - 1).y) * 0.5f;
+		Vector3 limboBarPosition = editorButtons.limboConditions.LimboBar.transform.position;
+		limboBarPosition.y = limboBarY;
+		editorButtons.limboConditions.LimboBar.transform.position = limboBarPosition;
 	}
 
 	private void UpdateScoreBarInfo()
@@ -264,61 +264,61 @@ public partial class GridManager : Singleton<GridManager>
 
 	private void UpdatePieceCounters(int x, int y)
 	{
-		Cell cellForCoordinates = GetCellForCoordinates(x, y);
-		AmountOfRearHazard += cellForCoordinates.AmountOfRearHazard();
-		AmountOfFrontHazard += cellForCoordinates.AmountOfFrontHazard();
-		PieceObject pieceForCoordinates = GetPieceForCoordinates(x, y);
-		if ((bool)pieceForCoordinates)
+		Cell cell = GetCellForCoordinates(x, y);
+		AmountOfRearHazard += cell.AmountOfRearHazard();
+		AmountOfFrontHazard += cell.AmountOfFrontHazard();
+		PieceObject piece = GetPieceForCoordinates(x, y);
+		if ((bool)piece)
 		{
-			pieceForCoordinates.willSwapWithSwappingHazard = false;
-			pieceForCoordinates.spreadingNeighboursChecked = false;
-			pieceForCoordinates.linkedSpreadGenerator = null;
-			if (pieceForCoordinates.isBottomCollectable)
+			piece.willSwapWithSwappingHazard = false;
+			piece.spreadingNeighboursChecked = false;
+			piece.linkedSpreadGenerator = null;
+			if (piece.isBottomCollectable)
 			{
 				AmountOfCollectables++;
-				if (pieceForCoordinates.collectableType == eCollectableTypes.BottomCollectable1)
+				if (piece.collectableType == eCollectableTypes.BottomCollectable1)
 				{
 					AmountOfBottomCollectable1++;
 				}
-				if (pieceForCoordinates.collectableType == eCollectableTypes.BottomCollectable2)
+				if (piece.collectableType == eCollectableTypes.BottomCollectable2)
 				{
 					AmountOfBottomCollectable2++;
 				}
-				if (pieceForCoordinates.collectableType == eCollectableTypes.BottomCollectable3)
+				if (piece.collectableType == eCollectableTypes.BottomCollectable3)
 				{
 					AmountOfBottomCollectable3++;
 				}
-				if (pieceForCoordinates.collectableType == eCollectableTypes.BottomCollectable4)
+				if (piece.collectableType == eCollectableTypes.BottomCollectable4)
 				{
 					AmountOfBottomCollectable4++;
 				}
-				bottomCollectables.Add(pieceForCoordinates);
+				bottomCollectables.Add(piece);
 			}
-			else if (pieceForCoordinates.isStackableHazard)
+			else if (piece.isStackableHazard)
 			{
 				AmountOfStackableHazard++;
-				stackableHazards.Add(pieceForCoordinates);
+				stackableHazards.Add(piece);
 			}
-			else if (pieceForCoordinates.isBonfire)
+			else if (piece.isBonfire)
 			{
 				AmountOfBonfires++;
-				bonfires.Add(pieceForCoordinates);
+				bonfires.Add(piece);
 			}
-			else if (pieceForCoordinates.isMarshmallow)
+			else if (piece.isMarshmallow)
 			{
 				AmountOfCollectables++;
 				AmountOfMarshmallows++;
-				if (pieceForCoordinates.collectableType == eCollectableTypes.MarshmallowPink)
+				if (piece.collectableType == eCollectableTypes.MarshmallowPink)
 				{
 					AmountOfPinkMarshmallows++;
 				}
-				if (pieceForCoordinates.collectableType == eCollectableTypes.MarshmallowWhite)
+				if (piece.collectableType == eCollectableTypes.MarshmallowWhite)
 				{
 					AmountOfWhiteMarshmallows++;
 				}
-				marshmallows.Add(pieceForCoordinates);
+				marshmallows.Add(piece);
 			}
-			else if (pieceForCoordinates.isSwappingHazard)
+			else if (piece.isSwappingHazard)
 			{
 				if (winConditions.Collection != null)
 				{
@@ -329,62 +329,62 @@ public partial class GridManager : Singleton<GridManager>
 					}
 				}
 				AmountOfSwappingHazards++;
-				swappingHazards.Add(pieceForCoordinates);
+				swappingHazards.Add(piece);
 			}
-			else if (pieceForCoordinates.isExplodingHazard)
+			else if (piece.isExplodingHazard)
 			{
 				AmountOfExplodingHazards++;
-				explodingHazards.Add(pieceForCoordinates);
+				explodingHazards.Add(piece);
 			}
-			else if (pieceForCoordinates.isBreakingHazard)
+			else if (piece.isBreakingHazard)
 			{
 				AmountOfBreakingHazards++;
-				breakingHazards.Add(pieceForCoordinates);
+				breakingHazards.Add(piece);
 			}
-			else if (pieceForCoordinates.isOysterPearlHazard)
+			else if (piece.isOysterPearlHazard)
 			{
 				AmountOfOysterPearls++;
-				oysterPearls.Add(pieceForCoordinates);
+				oysterPearls.Add(piece);
 			}
-			else if (pieceForCoordinates.isTurtleHazard)
+			else if (piece.isTurtleHazard)
 			{
 				AmountOfTurtleHazards++;
-				turtleHazards.Add(pieceForCoordinates);
+				turtleHazards.Add(piece);
 			}
-			else if (pieceForCoordinates.isSpawningHazard)
+			else if (piece.isSpawningHazard)
 			{
 				AmountOfSpawningHazards++;
-				spawningHazards.Add(pieceForCoordinates);
+				spawningHazards.Add(piece);
 			}
-			else if (pieceForCoordinates.isColorChangingHazard)
+			else if (piece.isColorChangingHazard)
 			{
 				AmountOfColorChangingHazards++;
-				colorChangingHazards.Add(pieceForCoordinates);
+				colorChangingHazards.Add(piece);
 			}
-			else if (pieceForCoordinates.isTowerHazard)
+			else if (piece.isTowerHazard)
 			{
 				AmountOfTowerHazards++;
-				towerHazards.Add(pieceForCoordinates);
+				towerHazards.Add(piece);
 			}
-			else if (pieceForCoordinates.isSpreadingHazard)
+			else if (piece.isSpreadingHazard)
 			{
 				AmountOfSpreadingHazards++;
-				spreadingHazards.Add(pieceForCoordinates);
+				spreadingHazards.Add(piece);
 			}
-			else if (pieceForCoordinates.isSpreadingHazardGenerator)
+			else if (piece.isSpreadingHazardGenerator)
 			{
 				AmountOfSpreadingHazardGenerators++;
-				spreadingHazardGenerators.Add(pieceForCoordinates);
+				spreadingHazardGenerators.Add(piece);
 			}
-			else if (pieceForCoordinates.isColorSpawningHazard)
+			else if (piece.isColorSpawningHazard)
 			{
 				AmountOfColorSpawningHazards++;
-				colorSpawningHazards.Add(pieceForCoordinates);
+				colorSpawningHazards.Add(piece);
 			}
 			else
 			{
 				AmountOfBasicPieces++;
-				basicPieces.Add(pieceForCoordinates);
+				basicPieces.Add(piece);
 			}
 		}
 	}
@@ -396,8 +396,8 @@ public partial class GridManager : Singleton<GridManager>
 			return false;
 		}
 		GridPosition gridCoords = p.GridCoords;
-		Cell cellForCoordinates = GetCellForCoordinates(gridCoords.x, gridCoords.y);
-		if (cellForCoordinates.IsBlocked())
+		Cell cell = GetCellForCoordinates(gridCoords.x, gridCoords.y);
+		if (cell.IsBlocked())
 		{
 			return true;
 		}
@@ -536,24 +536,24 @@ public partial class GridManager : Singleton<GridManager>
 
 	private void UpdateSpreadingHazardGenerators()
 	{
-		List<PieceObject> list = new List<PieceObject>();
+		List<PieceObject> spreadOptions = new List<PieceObject>();
 		foreach (PieceObject spreadingHazardGenerator in spreadingHazardGenerators)
 		{
-			List<PieceObject> list2 = new List<PieceObject>();
-			spreadingHazardGenerator.AddSpreadOptions(ref list2);
-			foreach (PieceObject item in list2)
+			List<PieceObject> generatorSpreadOptions = new List<PieceObject>();
+			spreadingHazardGenerator.AddSpreadOptions(ref generatorSpreadOptions);
+			foreach (PieceObject item in generatorSpreadOptions)
 			{
 				item.linkedSpreadGenerator = spreadingHazardGenerator;
 			}
-			list.AddRange(list2);
+			spreadOptions.AddRange(generatorSpreadOptions);
 		}
-		if (list.Count > 0)
+		if (spreadOptions.Count > 0)
 		{
-			PieceObject pieceObject = list[UnityEngine.Random.Range(0, list.Count)];
-			pieceObject.ConvertToSpreadingHazard(false);
-			ParticleSystem particleSystem = UnityEngine.Object.Instantiate(TorriRo.Singleton<ParticleManager>.Instance.pieceEffects.gooExplosion);
-			particleSystem.transform.parent = pieceObject.linkedSpreadGenerator.transform;
-			particleSystem.transform.localPosition = new Vector3(0f, 0f, -3f);
+			PieceObject spreadTarget = spreadOptions[UnityEngine.Random.Range(0, spreadOptions.Count)];
+			spreadTarget.ConvertToSpreadingHazard(false);
+			ParticleSystem gooExplosion = UnityEngine.Object.Instantiate(TorriRo.Singleton<ParticleManager>.Instance.pieceEffects.gooExplosion);
+			gooExplosion.transform.parent = spreadTarget.linkedSpreadGenerator.transform;
+			gooExplosion.transform.localPosition = new Vector3(0f, 0f, -3f);
 		}
 	}
 
@@ -569,20 +569,20 @@ public partial class GridManager : Singleton<GridManager>
 
 	public void CheckRearHazard(PieceObject p)
 	{
-		Cell cellForCoordinates = GetCellForCoordinates(p.GridCoords.x, p.GridCoords.y);
-		cellForCoordinates.RemoveRearHazardLayer();
+		Cell cell = GetCellForCoordinates(p.GridCoords.x, p.GridCoords.y);
+		cell.RemoveRearHazardLayer();
 	}
 
 	public bool CheckFrontHazard(PieceObject p)
 	{
-		Cell cellForCoordinates = GetCellForCoordinates(p.GridCoords.x, p.GridCoords.y);
-		return cellForCoordinates.RemoveFrontHazardLayer();
+		Cell cell = GetCellForCoordinates(p.GridCoords.x, p.GridCoords.y);
+		return cell.RemoveFrontHazardLayer();
 	}
 
 	public bool HasFrontHazard(PieceObject p)
 	{
-		Cell cellForCoordinates = GetCellForCoordinates(p.GridCoords.x, p.GridCoords.y);
-		return cellForCoordinates.AmountOfFrontHazard() > 0;
+		Cell cell = GetCellForCoordinates(p.GridCoords.x, p.GridCoords.y);
+		return cell.AmountOfFrontHazard() > 0;
 	}
 
 	private MenuLevelHud GetMenu()
@@ -637,8 +637,8 @@ public partial class GridManager : Singleton<GridManager>
 	public HashSet<eCollectableTypes> GetCollectablesNotYetCollected()
 	{
 		eCollectableTypes[] itemTypes = winConditions.Collection.ItemTypes;
-		HashSet<eCollectableTypes> hashSet = new HashSet<eCollectableTypes>(itemTypes);
-		hashSet.Remove(eCollectableTypes.None);
+		HashSet<eCollectableTypes> notYetCollected = new HashSet<eCollectableTypes>(itemTypes);
+		notYetCollected.Remove(eCollectableTypes.None);
 		MenuLevelHud menu = GetMenu();
 		if (menu != null)
 		{
@@ -646,42 +646,42 @@ public partial class GridManager : Singleton<GridManager>
 			for (int i = 0; i < itemTypes.Length; i++)
 			{
 				int amountOfCollectable = menu.GetAmountOfCollectable(itemTypes[i]);
-				int num = 0;
+				int amountOnBoard = 0;
 				switch (itemTypes[i])
 				{
 				case eCollectableTypes.BottomCollectable1:
-					num = Singleton<GridManager>.Instance.AmountOfBottomCollectable1;
+					amountOnBoard = Singleton<GridManager>.Instance.AmountOfBottomCollectable1;
 					break;
 				case eCollectableTypes.BottomCollectable2:
-					num = Singleton<GridManager>.Instance.AmountOfBottomCollectable2;
+					amountOnBoard = Singleton<GridManager>.Instance.AmountOfBottomCollectable2;
 					break;
 				case eCollectableTypes.BottomCollectable3:
-					num = Singleton<GridManager>.Instance.AmountOfBottomCollectable3;
+					amountOnBoard = Singleton<GridManager>.Instance.AmountOfBottomCollectable3;
 					break;
 				case eCollectableTypes.BottomCollectable4:
-					num = Singleton<GridManager>.Instance.AmountOfBottomCollectable4;
+					amountOnBoard = Singleton<GridManager>.Instance.AmountOfBottomCollectable4;
 					break;
 				case eCollectableTypes.MarshmallowPink:
-					num = Singleton<GridManager>.Instance.AmountOfPinkMarshmallows;
+					amountOnBoard = Singleton<GridManager>.Instance.AmountOfPinkMarshmallows;
 					break;
 				case eCollectableTypes.MarshmallowWhite:
-					num = Singleton<GridManager>.Instance.AmountOfWhiteMarshmallows;
+					amountOnBoard = Singleton<GridManager>.Instance.AmountOfWhiteMarshmallows;
 					break;
 				case eCollectableTypes.SwappingHazard:
-					num = Singleton<GridManager>.Instance.AmountOfSwappingHazards;
+					amountOnBoard = Singleton<GridManager>.Instance.AmountOfSwappingHazards;
 					break;
 				}
-				if (amountOfCollectable == 0 || num >= amountOfCollectable)
+				if (amountOfCollectable == 0 || amountOnBoard >= amountOfCollectable)
 				{
-					hashSet.Remove(itemTypes[i]);
+					notYetCollected.Remove(itemTypes[i]);
 				}
 			}
 		}
-		if (hashSet.Count == 0)
+		if (notYetCollected.Count == 0)
 		{
 			return new HashSet<eCollectableTypes> { eCollectableTypes.None };
 		}
-		return hashSet;
+		return notYetCollected;
 	}
 
 	public eCollectableTypes GetRandomCollectableType()
@@ -692,41 +692,41 @@ public partial class GridManager : Singleton<GridManager>
 
 	public string GetRandomBadChestContent()
 	{
-		List<string> list = new List<string>();
+		List<string> badContents = new List<string>();
 		if (winConditions.Options.chestsContainCrabs)
 		{
-			list.Add("Crab");
+			badContents.Add("Crab");
 		}
 		if (winConditions.Options.chestsContainCoconuts)
 		{
-			list.Add("Coconut");
+			badContents.Add("Coconut");
 		}
 		if (winConditions.Options.chestsContainGoo)
 		{
-			list.Add("Goo");
+			badContents.Add("Goo");
 		}
 		if (winConditions.Options.chestsContainOysters)
 		{
-			list.Add("Oyster");
+			badContents.Add("Oyster");
 		}
 		if (winConditions.Options.chestsContainTiki)
 		{
-			list.Add("Tiki");
+			badContents.Add("Tiki");
 		}
 		if (winConditions.Options.chestsMineStartNumber > 0)
 		{
-			list.Add("Mine");
+			badContents.Add("Mine");
 		}
 		if (winConditions.Options.chestsStoneMaxStack > 0)
 		{
-			list.Add("Stone");
+			badContents.Add("Stone");
 		}
-		if (list.Count == 0)
+		if (badContents.Count == 0)
 		{
 			AVDebug.LogError("No bad chest contents");
 			return null;
 		}
-		return list[UnityEngine.Random.Range(0, list.Count)];
+		return badContents[UnityEngine.Random.Range(0, badContents.Count)];
 	}
 
 	public int GetMineStartCount()
