@@ -144,8 +144,8 @@ public partial class GridManager : Singleton<GridManager>
                 return new int[] { -1, -1 };
             }
         }
-        int index2 = UnityEngine.Random.Range(0, potentialMovesSelect.Count);
-        return new int[] { potentialMovesSelect[index2], potentialMovesTarget[index2] };
+        int moveIndex = UnityEngine.Random.Range(0, potentialMovesSelect.Count);
+        return new int[] { potentialMovesSelect[moveIndex], potentialMovesTarget[moveIndex] };
     }
     private void AddPotentialSpecialMove(List<int> potentialMovesSelect, List<int> potentialMovesTarget)
     {
@@ -224,8 +224,8 @@ public partial class GridManager : Singleton<GridManager>
     #region Shuffling
     private void ShuffleBoard(float timeToShuffle)
     {
-        List<PieceObject> pieceArray2 = new List<PieceObject>();
-        List<GridPosition> list = new List<GridPosition>();
+        List<PieceObject> piecesToShuffle = new List<PieceObject>();
+        List<GridPosition> freePositions = new List<GridPosition>();
         for (int i = 0; i < gridHeight; i++)
         {
             for (int j = 0; j < gridWidth; j++)
@@ -234,23 +234,23 @@ public partial class GridManager : Singleton<GridManager>
                 Cell cell = GetCellForCoordinates(j, i);
                 if (cell.ShouldShuffle())
                 {
-                    PieceObject pieceForCoordinates = GetPieceForCoordinates(j, i);
-                    if (pieceForCoordinates != null)
+                    PieceObject piece = GetPieceForCoordinates(j, i);
+                    if (piece != null)
                     {
-                        pieceArray2.Add(pieceForCoordinates);
-                        list.Add(new GridPosition(j, i));
+                        piecesToShuffle.Add(piece);
+                        freePositions.Add(new GridPosition(j, i));
                         this.pieceArray[index] = null;
                     }
                 }
             }
         }
-        for (int i2 = 0; i2 < pieceArray2.Count; i2++)
+        for (int i = 0; i < piecesToShuffle.Count; i++)
         {
-            int num = Random.Range(0, list.Count);
-            GridPosition gridPosition = list[num];
-            pieceArray2[i2].ShuffleToPosition(gridPosition, GetCellPositionForCoordinates(gridPosition.x, gridPosition.y), timeToShuffle);
-            this.pieceArray[gridPosition.y * gridWidth + gridPosition.x] = pieceArray2[i2];
-            list.RemoveAt(num);
+            int positionIndex = Random.Range(0, freePositions.Count);
+            GridPosition gridPosition = freePositions[positionIndex];
+            piecesToShuffle[i].ShuffleToPosition(gridPosition, GetCellPositionForCoordinates(gridPosition.x, gridPosition.y), timeToShuffle);
+            this.pieceArray[gridPosition.y * gridWidth + gridPosition.x] = piecesToShuffle[i];
+            freePositions.RemoveAt(positionIndex);
         }
     }
     #endregion
@@ -432,21 +432,21 @@ public partial class GridManager : Singleton<GridManager>
                         FlagHorizontalMatch(centerPiece, horizontalMatches);
                         FlagHorizontalMatch(right1, horizontalMatches);
                         FlagHorizontalMatch(right2, horizontalMatches);
-                        int indexR = index + 3;
-                        bool greyTileMean = true;
-                        while (greyTileMean && indexR % gridWidth != 0)
+                        int chainIndex = index + 3;
+                        bool chainContinues = true;
+                        while (chainContinues && chainIndex % gridWidth != 0)
                         {
-                            PieceObject chain = pieceArray[indexR];
+                            PieceObject chain = pieceArray[chainIndex];
                             if (chain != null && myType == chain.PieceType && chain.HasSettled && !chain.HasBeenMatchedHorizontally && !chain.HasBeenMatched)
                             {
-                                greyTileMean = true;
+                                chainContinues = true;
                                 FlagHorizontalMatch(chain, horizontalMatches);
                             }
                             else
                             {
-                                greyTileMean = false;
+                                chainContinues = false;
                             }
-                            indexR++;
+                            chainIndex++;
                         }
                     }
                 }
@@ -463,21 +463,21 @@ public partial class GridManager : Singleton<GridManager>
                         FlagVerticalMatch(centerPiece, verticalMatches);
                         FlagVerticalMatch(below1, verticalMatches);
                         FlagVerticalMatch(below2, verticalMatches);
-                        int indexR = index + 3 * gridWidth;
-                        bool greyTileMean = true;
-                        while (greyTileMean && indexR < pieceArray.Count)
+                        int chainIndex = index + 3 * gridWidth;
+                        bool chainContinues = true;
+                        while (chainContinues && chainIndex < pieceArray.Count)
                         {
-                            PieceObject chain = pieceArray[indexR];
+                            PieceObject chain = pieceArray[chainIndex];
                             if (chain != null && myType == chain.PieceType && chain.HasSettled && !chain.HasBeenMatchedVertically && !chain.HasBeenMatched)
                             {
-                                greyTileMean = true;
+                                chainContinues = true;
                                 FlagVerticalMatch(chain, verticalMatches);
                             }
                             else
                             {
-                                greyTileMean = false;
+                                chainContinues = false;
                             }
-                            indexR += gridWidth;
+                            chainIndex += gridWidth;
                         }
                     }
                 }
