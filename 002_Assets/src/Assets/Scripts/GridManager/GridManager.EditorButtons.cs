@@ -277,8 +277,8 @@ public partial class GridManager : Singleton<GridManager> {
     {
         return () => {
             SetCollectionTypeSprite(targetSprite, ++winConditions.Collection.ItemTypes[identifier]);
-            var itemAmount = (int)winConditions.Collection.ItemTypes[identifier];
-            if(itemAmount >= (int)eCollectableTypes.Max) {
+            var itemTypeValue = (int)winConditions.Collection.ItemTypes[identifier];
+            if(itemTypeValue >= (int)eCollectableTypes.Max) {
                 winConditions.Collection.ItemTypes[identifier] = eCollectableTypes.None;
                 targetSprite.gameObject.SetActive(false);
             }

@@ -403,16 +403,16 @@ public partial class GridManager : Singleton<GridManager>
             }
         }
         
-        PieceObject.ePieceType numberToUse = PieceObject.ePieceType.Red;
+        PieceObject.ePieceType modalType = PieceObject.ePieceType.Red;
         int maximumSeen = 0;
         foreach(var element in colorFrequency){
             if(element.Value > maximumSeen){
-                numberToUse = element.Key;
+                modalType = element.Key;
                 maximumSeen = element.Value;
             }
         }
         
-        return PieceObject.ColorForType(numberToUse);
+        return PieceObject.ColorForType(modalType);
     }
 
     public float GetCellSpacing(){
@@ -778,11 +778,11 @@ public partial class GridManager : Singleton<GridManager>
                 if(!keepGoing || piecesToAnimateTime[i] <= totalTime)
                 {
                     piecesToAnimateTime[i] = -1f;
-                    PieceObject _p = pieceArray[i];
-                    if(_p != null)
+                    PieceObject piece = pieceArray[i];
+                    if(piece != null)
                     {
-                        _p.gameObject.SetActive(true);
-                        iTween.ScaleTo(_p.gameObject, hash);
+                        piece.gameObject.SetActive(true);
+                        iTween.ScaleTo(piece.gameObject, hash);
                     }
                 }
             }

@@ -692,9 +692,9 @@ public partial class GridManager : Singleton<GridManager>
 		}
 		LevelEditorMode = false;
 		SetGridCellsEditable(false);
-		foreach (var t in cellArray)
+		foreach (var cell in cellArray)
 		{
-			t.RemoveCollider();
+			cell.RemoveCollider();
 		}
 	}
 }

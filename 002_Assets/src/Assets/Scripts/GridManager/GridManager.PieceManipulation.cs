@@ -509,9 +509,9 @@ public partial class GridManager : TorriRo.Singleton<GridManager>
 				var cell = GridManager.Instance.GetCellForCoordinates(pieceArray[i].GridCoords.x, pieceArray[i].GridCoords.y);
 				if (cell != null)
 				{
-					Vector3 z = cell.transform.position;
-					z.z = pieceArray[i].transform.position.z;
-					pieceArray[i].transform.position =z;
+					Vector3 position = cell.transform.position;
+					position.z = pieceArray[i].transform.position.z;
+					pieceArray[i].transform.position =position;
 				}
 			}
 		}	
@@ -542,15 +542,15 @@ public partial class GridManager : TorriRo.Singleton<GridManager>
             TriggerGravityOnAbovePieces(cx, 0);
         }
 
-        bool featherMoved = false;
-        bool lampWasUpdated = UpdatePiecesNearBonfires();
+        bool spreadingHazardsSpread = false;
+        bool piecesNearBonfiresUpdated = UpdatePiecesNearBonfires();
 
         if (AmountOfSpreadingHazards > 0 && NumberOfMovesMade > 0)
         {
-            featherMoved = UpdateSpreadingHazards();
+            spreadingHazardsSpread = UpdateSpreadingHazards();
         }
         
-        if (!lampWasUpdated && !featherMoved)
+        if (!piecesNearBonfiresUpdated && !spreadingHazardsSpread)
         {
             ScoreManager.Instance.ResetMultiplier();
             InvokeEndConditions();
