@@ -136,7 +136,7 @@ public partial class GridManager : Singleton<GridManager> {
         };
         editorButtons.options.EndConditionButton.UIItem.OnClick += () => 
         {
-            SelectedEndCondition = (eGameEndCondition)(SelectedEndCondition == eGameEndCondition.Moves ? 1 : 0);
+            SelectedEndCondition = SelectedEndCondition == eGameEndCondition.Moves ? eGameEndCondition.Timed : eGameEndCondition.Moves;
             editorButtons.mainInterface.MovesObj.SetActive(SelectedEndCondition == eGameEndCondition.Moves);
             editorButtons.mainInterface.TimedObj.SetActive(SelectedEndCondition == eGameEndCondition.Timed);
         };
@@ -145,7 +145,7 @@ public partial class GridManager : Singleton<GridManager> {
         editorButtons.options.ColorsButton.UIItem.OnClick += () => 
         {
             var colorNumber = int.Parse(editorButtons.options.ColorsLabel.text);
-            colorNumber = colorNumber % 6;
+            colorNumber = colorNumber % GameConstants.Grid.MaxColors;
             colorNumber++;
             editorButtons.options.ColorsLabel.text = colorNumber.ToString();
             numberOfColorsEnabled = colorNumber;

@@ -200,10 +200,10 @@ public partial class GridManager : Singleton<GridManager> {
 			}
 			break;
 		case ePreLevelBoostType.ExtraMoves:
-			winConditions.Moves.NumberOfMoves += 5;
+			winConditions.Moves.NumberOfMoves += GameConstants.Boosts.ExtraMoves;
 			break;
 		case ePreLevelBoostType.ExtraTime:
-			winConditions.Timed.TimeAvailable += 15f;
+			winConditions.Timed.TimeAvailable += GameConstants.Boosts.ExtraTime;
 			break;
 		default:
 			break;
@@ -361,7 +361,7 @@ public partial class GridManager : Singleton<GridManager> {
 
 		topMask = Instantiate (topMaskPrefab);
 		topMask.transform.parent = this.transform;
-		float topMaskHeight = (((float)gridHeight) / 2f) * 1.57f;
+		float topMaskHeight = (gridHeight / 2f) * GameConstants.Grid.GapBetweenCells;
 		topMask.transform.localPosition = new Vector3 (0f, topMaskHeight, -1.5f);
 	}
 

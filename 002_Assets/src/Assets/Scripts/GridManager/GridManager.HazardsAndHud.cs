@@ -628,8 +628,7 @@ public partial class GridManager : Singleton<GridManager>
 		}
 		if (!(levelHud == null))
 		{
-			int num = (int)type;
-			eCollectableTypes typeToCollect = (eCollectableTypes)(8 + num);
+			eCollectableTypes typeToCollect = eCollectableTypes.ShellRed + (int)type;
 			levelHud.CollectPieceType(typeToCollect);
 		}
 	}

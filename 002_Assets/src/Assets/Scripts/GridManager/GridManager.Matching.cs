@@ -533,7 +533,7 @@ public partial class GridManager : Singleton<GridManager>
         if (swapper.isBomb && swappee.isBomb)
         {
             swapper.ConvertToBasic();   //The exploding xl bomb effect is preserved
-            swapper.BaseScore = 100;
+            swapper.BaseScore = GameConstants.Scoring.BombScore;
             swappee.explosionRadius = 2;
             MatchComboPieces(swapper, swappee);
             return true;
@@ -542,7 +542,7 @@ public partial class GridManager : Singleton<GridManager>
         if (swapper.isLineRemover && swappee.isLineRemover)
         {
             swapper.ConvertToBasic();
-            swapper.BaseScore = 50;
+            swapper.BaseScore = GameConstants.Scoring.LineRemoverScore;
             swappee.direction = PieceObject.eLineRemoverDirection.Vertical | PieceObject.eLineRemoverDirection.Horizontal;
             MatchComboPieces(swapper, swappee);
             return true;
@@ -598,7 +598,7 @@ public partial class GridManager : Singleton<GridManager>
             swapper.ConvertToBasic();
             swapper.BaseScore = 100;
             swappee.ConvertToLineRemover(direction);
-            swappee.range = 3;
+            swappee.range = GameConstants.Grid.LineRemoverBombComboRange;
             MatchComboPieces(swapper, swappee);
             HandleMatchedPieces(new List<PieceObject>() { swappee });
             return true;

@@ -14,7 +14,7 @@ public partial class GridManager : TorriRo.Singleton<GridManager>
     {
         List<PieceObject> newLines = new List<PieceObject>();
 
-        CheckForMatchOfLength(horizontalMatches, swap1, swap2, PieceObject.eLineRemoverDirection.Horizontal, 4, 
+        CheckForMatchOfLength(horizontalMatches, swap1, swap2, PieceObject.eLineRemoverDirection.Horizontal, GameConstants.Grid.ChainLengthForLineRemover, 
             delegate (PieceObject piece, List<PieceObject> piecesInMatch)
             {
                 if (piece != null)
@@ -27,7 +27,7 @@ public partial class GridManager : TorriRo.Singleton<GridManager>
                 MarkPiecesAsUsedInPowerup(piecesInMatch);
             });
 
-        CheckForMatchOfLength(verticalMatches, swap1, swap2, PieceObject.eLineRemoverDirection.Vertical, 4, 
+        CheckForMatchOfLength(verticalMatches, swap1, swap2, PieceObject.eLineRemoverDirection.Vertical, GameConstants.Grid.ChainLengthForLineRemover, 
             delegate (PieceObject piece, List<PieceObject> piecesInMatch)
             {
                 if (piece != null)
@@ -47,7 +47,7 @@ public partial class GridManager : TorriRo.Singleton<GridManager>
     {
         List<PieceObject> newColors = new List<PieceObject>();
 
-        CheckForMatchOfLength(horizontalMatches, swap1, swap2, PieceObject.eLineRemoverDirection.Horizontal, 5, 
+        CheckForMatchOfLength(horizontalMatches, swap1, swap2, PieceObject.eLineRemoverDirection.Horizontal, GameConstants.Grid.ChainLengthForColorRemovers, 
             delegate (PieceObject piece, List<PieceObject> piecesInMatch)
             {
                 if (piece != null)
@@ -61,7 +61,7 @@ public partial class GridManager : TorriRo.Singleton<GridManager>
                 }
             });
 
-        CheckForMatchOfLength(verticalMatches, swap1, swap2, PieceObject.eLineRemoverDirection.Vertical, 5, 
+        CheckForMatchOfLength(verticalMatches, swap1, swap2, PieceObject.eLineRemoverDirection.Vertical, GameConstants.Grid.ChainLengthForColorRemovers, 
             delegate (PieceObject piece, List<PieceObject> piecesInMatch)
             {
                 if (piece != null)
