@@ -268,7 +268,7 @@ public partial class GridManager : Singleton<GridManager>
 		AmountOfRearHazard += cell.AmountOfRearHazard();
 		AmountOfFrontHazard += cell.AmountOfFrontHazard();
 		PieceObject piece = GetPieceForCoordinates(x, y);
-		if ((bool)piece)
+		if (piece)
 		{
 			piece.willSwapWithSwappingHazard = false;
 			piece.spreadingNeighboursChecked = false;
@@ -587,7 +587,7 @@ public partial class GridManager : Singleton<GridManager>
 
 	private MenuLevelHud GetMenu()
 	{
-		if ((bool)MenuManager.Instance)
+		if (MenuManager.Instance)
 		{
 			MenuLevelHud menuLevelHud = MenuManager.Instance.GetCurrentMenu() as MenuLevelHud;
 			if (!menuLevelHud)
