@@ -490,9 +490,9 @@ public partial class GridManager : TorriRo.Singleton<GridManager>
 		}
 	}
 
-	IEnumerator ConvertPieces(int i)
+	IEnumerator ConvertPieces(int piecesToConvert)
 	{
-		if (i == 0)
+		if (piecesToConvert == 0)
 		{
 			yield return new WaitForSeconds(0.3f);
 			gameState = LevelCompleteCheck.GameState.LevelEndBonusInProgress;
@@ -500,7 +500,7 @@ public partial class GridManager : TorriRo.Singleton<GridManager>
 			yield break;
 		}
 
-		while (i > 0)
+		while (piecesToConvert > 0)
 		{
 			levelWinCheck.RemoveMoveOrSecond();
 			PieceObject p = GetRandomBasicPiece();
@@ -509,7 +509,7 @@ public partial class GridManager : TorriRo.Singleton<GridManager>
 			if (p != null)
 				p.StartCoroutine(p.ConvertToRandomBombOrLineRemover(true));
 
-			i--;
+			piecesToConvert--;
 			yield return new WaitForSeconds(0.2f);
 		}
 
