@@ -152,7 +152,7 @@ public partial class GridManager : Singleton<GridManager>
                 if(currentCell.CellIsEnabled() && !currentCell.IsBlocked() 
                     && currentPiece == null && PortalBlocking(column, row) == false){
                     int lookingRow = row;
-                    Cell lookingCell = null;
+                    Cell lookingCell;
                     int lookingIndex = currentIndex;
                     bool foundPiece = false;
                     bool blocked = false;
@@ -385,8 +385,7 @@ public partial class GridManager : Singleton<GridManager>
             ytotal += pieceScore.Position.y;
         }
         
-        Vector2 returnPosition = new Vector2(xtotal / matchedPieces.Count,ytotal / matchedPieces.Count);
-        return returnPosition;
+        return new Vector2(xtotal / matchedPieces.Count,ytotal / matchedPieces.Count);
     }
     
     private static Color GetModalColorOfMatches(List<PieceScore> matchedPieces){
@@ -404,22 +403,22 @@ public partial class GridManager : Singleton<GridManager>
             }
         }
         
-        PieceObject.ePieceType numberToUse = PieceObject.ePieceType.Red;
+        PieceObject.ePieceType modalType = PieceObject.ePieceType.Red;
         int maximumSeen = 0;
         foreach(var element in colorFrequency){
             if(element.Value > maximumSeen){
-                numberToUse = element.Key;
+                modalType = element.Key;
                 maximumSeen = element.Value;
             }
         }
         
-        return PieceObject.ColorForType(numberToUse);
+        return PieceObject.ColorForType(modalType);
     }
 
     public float GetCellSpacing(){
         //we don't know the cell spacing until there is a piece
         if(gridSpacing == 0){
-            BackgroundCell backgroundCell = (BackgroundCell)GameObject.Instantiate(cellPrefab.backgroundCellPrefab);
+            BackgroundCell backgroundCell = GameObject.Instantiate(cellPrefab.backgroundCellPrefab);
             backgroundCell.transform.position = new Vector3(10000000f,0,10000000f);
             gridSpacing = backgroundCell.GetComponent<tk2dSprite>().renderer.bounds.size.y;
             Destroy(backgroundCell.gameObject);
@@ -584,7 +583,7 @@ public partial class GridManager : Singleton<GridManager>
                         if(p.PieceType == piece.PieceType && !p.isBomb && !p.isLineRemover){
                             Vector3 effectPosition = p.transform.position;
                             effectPosition.z = effectPosition.z + .02f; // place in front
-                            GameObject effect = GameObject.Instantiate(beachBallEffect, effectPosition, Quaternion.identity) as GameObject;
+                            GameObject effect = GameObject.Instantiate(beachBallEffect, effectPosition, Quaternion.identity);
                             AutoDestruct destruct = effect.AddComponent<AutoDestruct>();
                             destruct.timeToDeath = timeNeeded;
                             destruct.Reset();
@@ -594,7 +593,7 @@ public partial class GridManager : Singleton<GridManager>
                         }
                     }
 
-                    GameObject ball = GameObject.Instantiate(beachBall, startPos, Quaternion.identity) as GameObject;
+                    GameObject ball = GameObject.Instantiate(beachBall, startPos, Quaternion.identity);
 
                     iTween.MoveTo (ball, iTween.Hash ("time", timeNeeded, "x", piece.transform.position.x, 
                                                            "easetype", iTween.EaseType.linear,
@@ -632,8 +631,7 @@ public partial class GridManager : Singleton<GridManager>
         float distance = piece.transform.position.x;
         float xSection = (distance / (6.32f));
         float overflowWeight = xSection * .8f;
-        var totalTime = 1f + overflowWeight;
-        return totalTime;
+        return 1f + overflowWeight;
     }
 
     private void DeactivateBoosts(bool boosterWasUsed = false){
@@ -780,11 +778,11 @@ public partial class GridManager : Singleton<GridManager>
                 if(!keepGoing || piecesToAnimateTime[i] <= totalTime)
                 {
                     piecesToAnimateTime[i] = -1f;
-                    PieceObject _p = pieceArray[i];
-                    if(_p != null)
+                    PieceObject piece = pieceArray[i];
+                    if(piece != null)
                     {
-                        _p.gameObject.SetActive(true);
-                        iTween.ScaleTo(_p.gameObject, hash);
+                        piece.gameObject.SetActive(true);
+                        iTween.ScaleTo(piece.gameObject, hash);
                     }
                 }
             }

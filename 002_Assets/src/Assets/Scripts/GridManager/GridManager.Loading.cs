@@ -340,14 +340,12 @@ public partial class GridManager : Singleton<GridManager>
 			for (int x = 0; x < levelData.GridWidth; x++) 
 			{
 				int arrayIndex = GridManager.Instance.GetIndexFromCoordinates(x, y);
-				PieceObject pieceObject = GetPieceForCoordinates(x, y);		
 				Cell cellObject = GetCellForCoordinates(x, y);
 				if (cellObject.HasInPortal() || cellObject.HasOutPortal())
 				{
 					
 					
-					int id=levelData.PortalIDs[arrayIndex];
-					cellObject.SetPortalID(id);
+					cellObject.SetPortalID(levelData.PortalIDs[arrayIndex]);
 				}
 			}
 		}
@@ -407,7 +405,7 @@ public partial class GridManager : Singleton<GridManager>
 			{
                 UpdateAllPieceCounts();
 				
-				PieceObject piece = (PieceObject)Instantiate(piecePrefab);
+				PieceObject piece = Instantiate(piecePrefab);
 				piece.InitRandom(column, index/gridWidth, numberOfColorsEnabled);
 				piece.transform.parent = pieceParent.transform;
 				
@@ -589,7 +587,7 @@ public partial class GridManager : Singleton<GridManager>
 		}
 		
 		int index = GridManager.Instance.GetIndexFromCoordinates(x, y);
-		PieceObject piece = (PieceObject)Instantiate(piecePrefab);
+		PieceObject piece = Instantiate(piecePrefab);
 		piece.InitRandom(x, y, numberOfColorsEnabled);
 		piece.transform.position = GetCellPositionForCoordinates(x, y);
 		piece.transform.parent = allPieces.transform;
@@ -694,9 +692,9 @@ public partial class GridManager : Singleton<GridManager>
 		}
 		LevelEditorMode = false;
 		SetGridCellsEditable(false);
-		foreach (var t in cellArray)
+		foreach (var cell in cellArray)
 		{
-			t.RemoveCollider();
+			cell.RemoveCollider();
 		}
 	}
 }

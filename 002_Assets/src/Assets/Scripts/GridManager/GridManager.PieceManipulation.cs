@@ -14,7 +14,7 @@ public partial class GridManager : TorriRo.Singleton<GridManager>
     {
         List<PieceObject> newLines = new List<PieceObject>();
 
-        CheckForMatchOfLength(horizontalMatches, swap1, swap2, PieceObject.eLineRemoverDirection.Horizontal, 4, 
+        CheckForMatchOfLength(horizontalMatches, swap1, swap2, PieceObject.eLineRemoverDirection.Horizontal, GameConstants.Grid.ChainLengthForLineRemover, 
             delegate (PieceObject piece, List<PieceObject> piecesInMatch)
             {
                 if (piece != null)
@@ -27,7 +27,7 @@ public partial class GridManager : TorriRo.Singleton<GridManager>
                 MarkPiecesAsUsedInPowerup(piecesInMatch);
             });
 
-        CheckForMatchOfLength(verticalMatches, swap1, swap2, PieceObject.eLineRemoverDirection.Vertical, 4, 
+        CheckForMatchOfLength(verticalMatches, swap1, swap2, PieceObject.eLineRemoverDirection.Vertical, GameConstants.Grid.ChainLengthForLineRemover, 
             delegate (PieceObject piece, List<PieceObject> piecesInMatch)
             {
                 if (piece != null)
@@ -47,7 +47,7 @@ public partial class GridManager : TorriRo.Singleton<GridManager>
     {
         List<PieceObject> newColors = new List<PieceObject>();
 
-        CheckForMatchOfLength(horizontalMatches, swap1, swap2, PieceObject.eLineRemoverDirection.Horizontal, 5, 
+        CheckForMatchOfLength(horizontalMatches, swap1, swap2, PieceObject.eLineRemoverDirection.Horizontal, GameConstants.Grid.ChainLengthForColorRemovers, 
             delegate (PieceObject piece, List<PieceObject> piecesInMatch)
             {
                 if (piece != null)
@@ -61,7 +61,7 @@ public partial class GridManager : TorriRo.Singleton<GridManager>
                 }
             });
 
-        CheckForMatchOfLength(verticalMatches, swap1, swap2, PieceObject.eLineRemoverDirection.Vertical, 5, 
+        CheckForMatchOfLength(verticalMatches, swap1, swap2, PieceObject.eLineRemoverDirection.Vertical, GameConstants.Grid.ChainLengthForColorRemovers, 
             delegate (PieceObject piece, List<PieceObject> piecesInMatch)
             {
                 if (piece != null)
@@ -344,7 +344,7 @@ public partial class GridManager : TorriRo.Singleton<GridManager>
 
         yield return new WaitForSeconds(swapMoveTime);
         bool hasCombo = CheckForCombo(swapper, swappee);
-        List<PieceObject> matchedPieces = null;
+        List<PieceObject> matchedPieces;
         if (hasCombo)
         {
             yield return new WaitForSeconds(matchDelay);
@@ -509,9 +509,9 @@ public partial class GridManager : TorriRo.Singleton<GridManager>
 				var cell = GridManager.Instance.GetCellForCoordinates(pieceArray[i].GridCoords.x, pieceArray[i].GridCoords.y);
 				if (cell != null)
 				{
-					Vector3 z = cell.transform.position;
-					z.z = pieceArray[i].transform.position.z;
-					pieceArray[i].transform.position =z;
+					Vector3 position = cell.transform.position;
+					position.z = pieceArray[i].transform.position.z;
+					pieceArray[i].transform.position =position;
 				}
 			}
 		}	
@@ -542,15 +542,15 @@ public partial class GridManager : TorriRo.Singleton<GridManager>
             TriggerGravityOnAbovePieces(cx, 0);
         }
 
-        bool featherMoved = false;
-        bool lampWasUpdated = UpdatePiecesNearBonfires();
+        bool spreadingHazardsSpread = false;
+        bool piecesNearBonfiresUpdated = UpdatePiecesNearBonfires();
 
         if (AmountOfSpreadingHazards > 0 && NumberOfMovesMade > 0)
         {
-            featherMoved = UpdateSpreadingHazards();
+            spreadingHazardsSpread = UpdateSpreadingHazards();
         }
         
-        if (!lampWasUpdated && !featherMoved)
+        if (!piecesNearBonfiresUpdated && !spreadingHazardsSpread)
         {
             ScoreManager.Instance.ResetMultiplier();
             InvokeEndConditions();
@@ -874,7 +874,7 @@ public partial class GridManager : TorriRo.Singleton<GridManager>
         tutorialStartPosition = startingPosition;
         tutorialEndPosition = startingPosition;
 
-        tutorialFinger = Instantiate(tutorialFingerPrefab) as GameObject;
+        tutorialFinger = Instantiate(tutorialFingerPrefab);
         tutorialFinger.transform.parent = gameObject.transform;
         tutorialFinger.transform.localPosition = startingPosition;
 

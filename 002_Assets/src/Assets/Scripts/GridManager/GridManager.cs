@@ -490,9 +490,9 @@ public partial class GridManager : TorriRo.Singleton<GridManager>
 		}
 	}
 
-	IEnumerator ConvertPieces(int i)
+	IEnumerator ConvertPieces(int piecesToConvert)
 	{
-		if (i == 0)
+		if (piecesToConvert == 0)
 		{
 			yield return new WaitForSeconds(0.3f);
 			gameState = LevelCompleteCheck.GameState.LevelEndBonusInProgress;
@@ -500,7 +500,7 @@ public partial class GridManager : TorriRo.Singleton<GridManager>
 			yield break;
 		}
 
-		while (i > 0)
+		while (piecesToConvert > 0)
 		{
 			levelWinCheck.RemoveMoveOrSecond();
 			PieceObject p = GetRandomBasicPiece();
@@ -509,7 +509,7 @@ public partial class GridManager : TorriRo.Singleton<GridManager>
 			if (p != null)
 				p.StartCoroutine(p.ConvertToRandomBombOrLineRemover(true));
 
-			i--;
+			piecesToConvert--;
 			yield return new WaitForSeconds(0.2f);
 		}
 
@@ -567,7 +567,7 @@ public partial class GridManager : TorriRo.Singleton<GridManager>
 
 	void ShowShellShockNotification(Action completionHandler)
 	{
-		GameObject shellShockObj = Instantiate(shellShockDisplay) as GameObject;
+		GameObject shellShockObj = Instantiate(shellShockDisplay);
 		shellShockObj.transform.parent = transform;
 		shellShockObj.transform.position = new Vector3(0, 0, -1);
 		shellShockAnimation = shellShockObj.GetComponent<ShellShockDisplay>();
@@ -624,7 +624,7 @@ public partial class GridManager : TorriRo.Singleton<GridManager>
 
 		yield return new WaitForSeconds(0.2f);
 
-		GameObject goBanner = (GameObject)GameObject.Instantiate(levelEndMessage);
+		GameObject goBanner = GameObject.Instantiate(levelEndMessage);
 		goBanner.transform.parent = transform;
 		LevelEndBanner endbanner = goBanner.GetComponent<LevelEndBanner>();
 		endbanner.ShowEndMessageWithContinueHandler( () => 
