@@ -141,7 +141,7 @@ public class GameData : Singleton<GameData>
     public int GetDefaultUserLevelProgress()
     {
         var id = AVPrefs.GetString("avprefs_dpaid", string.Empty);
-        string profile = string.Empty;
+        string profile;
         if (!string.IsNullOrEmpty(id))
             profile = id;
         else
@@ -1579,8 +1579,7 @@ public class GameData : Singleton<GameData>
 
     public string GetSaveDataAsString()
     {
-        JSONNode json = GenerateSaveDataJson();
-        return json.ToString();
+        return GenerateSaveDataJson().ToString();
     }
 
     public List<string> GetFriendsLivesSentToToday()
@@ -1840,8 +1839,7 @@ public class GameData : Singleton<GameData>
             List<int> scoresToSubmit = null;
             for (int level = 1; level <= maxLevelToTest; level++)
             {
-                int index = level;
-                if (!HighScoresSubmitted[index])
+                if (!HighScoresSubmitted[level])
                 {
                     if (levelsToSubmit == null)
                     {
@@ -1849,8 +1847,8 @@ public class GameData : Singleton<GameData>
                         scoresToSubmit = new List<int>();
                     }
                     
-                    int submitScore = HighScores[index];
-                    levelsToSubmit.Add(index);
+                    int submitScore = HighScores[level];
+                    levelsToSubmit.Add(level);
                     scoresToSubmit.Add(submitScore);
                 }
             }
@@ -1868,8 +1866,7 @@ public class GameData : Singleton<GameData>
         JSONArray array = (JSONArray)jsonContainer.json;
         for (int i = 0; i < array.Count; i++)
         {
-            var test = array[i];
-            int level = int.Parse(test);
+            int level = int.Parse(array[i]);
             if (HighScoresSubmitted.ContainsKey(level))
             {
                 HighScoresSubmitted[level] = true;
