@@ -76,9 +76,9 @@ public class GameData : Singleton<GameData>
     readonly int[] InLevelBoostersUnlockLevels = { 7, 12, 23, 37, 45 };
     readonly int[] PreLevelBoosterUnlockLevels = {28, 15, 10, 10};
     readonly int[] colorRemoveExcptions = { 164 };
-    readonly int[] colorExtraMoves = { };
-    readonly int[] colorExtraTime = { };
-    readonly int[] colorLineRemover = { };
+    readonly int[] extraMovesExceptions = { };
+    readonly int[] extraTimeExceptions = { };
+    readonly int[] lineRemoverExceptions = { };
 
     bool appJustLoadedForSendHelp = true;
     bool appJustloadedAdvertAllowAd = true;
@@ -629,9 +629,9 @@ public class GameData : Singleton<GameData>
 		//BOOSTER Extra Moves
 		if(type == ePreLevelBoostType.ExtraMoves)
 		{
-			for (int i = 0; i < colorExtraMoves.Length; i++) 
+			for (int i = 0; i < extraMovesExceptions.Length; i++) 
 			{
-				if(levelNum == colorExtraMoves[i])
+				if(levelNum == extraMovesExceptions[i])
 					return true;
 			}
 		}
@@ -639,9 +639,9 @@ public class GameData : Singleton<GameData>
 		//BOOSTER Extra Time
 		if(type == ePreLevelBoostType.ExtraTime)
 		{
-			for (int i = 0; i < colorExtraTime.Length; i++) 
+			for (int i = 0; i < extraTimeExceptions.Length; i++) 
 			{
-				if(levelNum == colorExtraTime[i])
+				if(levelNum == extraTimeExceptions[i])
 					return true;
 			}
 		}
@@ -649,9 +649,9 @@ public class GameData : Singleton<GameData>
 		//BOOSTER Line Remover
 		if(type == ePreLevelBoostType.LineRemover)
 		{
-			for (int i = 0; i < colorLineRemover.Length; i++) 
+			for (int i = 0; i < lineRemoverExceptions.Length; i++) 
 			{
-				if(levelNum == colorLineRemover[i])
+				if(levelNum == lineRemoverExceptions[i])
 					return true;
 			}
 		}
@@ -1587,8 +1587,8 @@ public class GameData : Singleton<GameData>
         DateTime lastSet = AVPrefs.GetDateTimeSecure(GetProfileKey("avprefs_livessentday"), DateTime.MinValue);
         if (lastSet.Date == DateTime.Today)
         {
-            string lastSendLifeKey = AVPrefs.GetString(GetProfileKey("avprefs_livessenttoday"), string.Empty);
-            FriendsLivesSentToToday = new List<string>(lastSendLifeKey.Split(','));
+            string friendIdsCsv = AVPrefs.GetString(GetProfileKey("avprefs_livessenttoday"), string.Empty);
+            FriendsLivesSentToToday = new List<string>(friendIdsCsv.Split(','));
         }
         else
         {
