@@ -67,7 +67,7 @@ public class GameData : Singleton<GameData>
     public DateTime nextInterstitialTime = new DateTime();
 
     //stars
-    int[] StarsForLevels = new int[275];
+    int[] StarsForLevels = new int[GameConstants.NumberOfLevels];
     int m_numberOfStars = 0;
 
     //boosters
@@ -229,7 +229,7 @@ public class GameData : Singleton<GameData>
 	}
 	
 	public void UpdateStarsForLevel(int level, int stars){
-		if(level < 0 || level > 275){
+		if(level < 0 || level > GameConstants.NumberOfLevels){
 			AVDebug.LogError("GameData.UpdateStarsForLevel - Level number exceeds bounds! (" + level + ")");
 			return;
 		}
@@ -451,7 +451,7 @@ public class GameData : Singleton<GameData>
         {
 
             Singleton<LivesHandler>.Instance.HandleLeavingTheApp();
-            if (LevelProgress >= 16 && ServerInterface.IsLoggedIn())
+            if (LevelProgress >= GameConstants.GameDefaults.SkullTimedRewardBonusLevelUnlock && ServerInterface.IsLoggedIn())
             {
                 TimeSpan timeSpan = MenuTimedReward.GetTimeUntilChestCanBeOpened();
                 if (timeSpan.TotalSeconds == 0)
@@ -763,7 +763,7 @@ public class GameData : Singleton<GameData>
         if (level == StoryManager.FinishedAllLevelsTutorial)
         {
             HasSeenGameFinishedTutorial = true;
-            AVPrefs.SetInt(GetProfileKey("avprefs_seenlastleveltutorial"), 275);
+            AVPrefs.SetInt(GetProfileKey("avprefs_seenlastleveltutorial"), GameConstants.NumberOfLevels);
             AVPrefs.Save();
             return;
         }
@@ -1135,9 +1135,9 @@ public class GameData : Singleton<GameData>
         PremiumCurrency = AVPrefs.GetInt(GetProfileKey("avprefs_pearls"), 25);
         LevelProgress = AVPrefs.GetInt(GetProfileKey("avprefs_levelprogress"), 1);
         
-        HasSeenGameFinishedTutorial = AVPrefs.GetInt(GetProfileKey("avprefs_seenlastleveltutorial"), 0) == 275;
+        HasSeenGameFinishedTutorial = AVPrefs.GetInt(GetProfileKey("avprefs_seenlastleveltutorial"), 0) == GameConstants.NumberOfLevels;
         
-        if (LevelProgress < 275)
+        if (LevelProgress < GameConstants.NumberOfLevels)
         {
             HasSeenGameFinishedTutorial = false;
         }
@@ -1163,7 +1163,7 @@ public class GameData : Singleton<GameData>
 		
 		m_numberOfStars = 0;
 		
-        for (int i = 0; i < 275; i++)
+        for (int i = 0; i < GameConstants.NumberOfLevels; i++)
         {
             int current = i+1;
             int levelHighScore = AVPrefs.GetInt(scorePrefsKey + current, 0);
@@ -1187,13 +1187,13 @@ public class GameData : Singleton<GameData>
         for (int i = 0; i < PreLevelBoosters.Length; i++)
         {
             //Start the player with three of each booster
-            PreLevelBoosters[i] = AVPrefs.GetInt(GetProfileKey("avprefs_prelevelboosters" + i), 3);
+            PreLevelBoosters[i] = AVPrefs.GetInt(GetProfileKey("avprefs_prelevelboosters" + i), GameConstants.GameDefaults.StartingBoosterAmount);
         }
         
         //InLevel Boosters
         for (int i = 0; i < InLevelBoosters.Length; i++)
         {
-            InLevelBoosters[i] = AVPrefs.GetInt(GetProfileKey("avprefs_inlevelboosters" + i), 3);
+            InLevelBoosters[i] = AVPrefs.GetInt(GetProfileKey("avprefs_inlevelboosters" + i), GameConstants.GameDefaults.StartingBoosterAmount);
         }
 
         //PAYWALL AREAS
@@ -1250,7 +1250,7 @@ public class GameData : Singleton<GameData>
 
         //CARROT
         if (!HasSetTreasureCarrotToday())
-            SetTreasureCarrotLevel(Math.Max(11, LevelProgress) + 5);
+            SetTreasureCarrotLevel(Math.Max(GameConstants.GameDefaults.CarrotUnlock, LevelProgress) + GameConstants.GameDefaults.CarrotDistance);
         else
             LoadTreasureCarrotLevel();
     }
@@ -1265,7 +1265,7 @@ public class GameData : Singleton<GameData>
         LevelProgress = 1;
 
         //Reset level scores
-        for (int i = 0; i < 275; i++)
+        for (int i = 0; i < GameConstants.NumberOfLevels; i++)
         {
             int current = i + 1;
             HighScores[current] = 0;
@@ -1308,7 +1308,7 @@ public class GameData : Singleton<GameData>
         string profileSubmitPrefix = GetProfileKey("avprefs_scoresubmitted");
 		string profileStarsPrefix = GetProfileKey("avprefs_levelstars");
         
-        for (int i = 0; i < 275; i++)
+        for (int i = 0; i < GameConstants.NumberOfLevels; i++)
         {
             int level = i+1;
             int score = HighScores[level];
@@ -1756,8 +1756,8 @@ public class GameData : Singleton<GameData>
 	{
         //Set a max pin value
         bool found = false;
-        if (lvlProgress > 275)
-            lvlProgress = 275;
+        if (lvlProgress > GameConstants.NumberOfLevels)
+            lvlProgress = GameConstants.NumberOfLevels;
 
         for (int i = 0; i < DownloadedFriendPins.Count; i++)
         {
@@ -1795,7 +1795,7 @@ public class GameData : Singleton<GameData>
                 AVFacebook.Instance.AddLocalUserScore(levelNum.ToString(), score);
         }
         
-        AutoShowLevelOnMap = Math.Min(levelNum + 1, 275);
+        AutoShowLevelOnMap = Math.Min(levelNum + 1, GameConstants.NumberOfLevels);
         if (LevelProgress < levelNum + 1)
         {
             LevelProgress = levelNum + 1;
@@ -1805,9 +1805,9 @@ public class GameData : Singleton<GameData>
                 AVFacebook.Instance.AddLocalUserScore((LevelProgress).ToString(), 0);
             }
             
-            if (LevelProgress >= 275)
+            if (LevelProgress >= GameConstants.NumberOfLevels)
             {
-                AutoShowLevelOnMap = 275;
+                AutoShowLevelOnMap = GameConstants.NumberOfLevels;
                 ShowUnlockLatestLevel = false; 
             }
 
@@ -1832,7 +1832,7 @@ public class GameData : Singleton<GameData>
     //Look at our local scores and post any that are not marked as submitted to the leaderboard
     public void SubmitUnsyncedScores()
     {
-        int maxLevelToTest = Math.Min(LevelProgress - 1, 275);
+        int maxLevelToTest = Math.Min(LevelProgress - 1, GameConstants.NumberOfLevels);
         if (ServerInterface.IsLoggedIn())
         {
             List<int> levelsToSubmit = null;
