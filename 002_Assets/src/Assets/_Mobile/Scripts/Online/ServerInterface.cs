@@ -214,7 +214,7 @@ public class ServerInterface : Singleton<ServerInterface>
 			                   {
 				if (success)
 				{
-					ResponseType dataStatus = ParseLoadUserData (response, true);
+					ParseLoadUserData (response, true);
 				}	
 			});
 		}
@@ -831,8 +831,7 @@ public class ServerInterface : Singleton<ServerInterface>
 				
 				for (int s = 0; s < users.Count; s++)
 				{
-					JSONNode node = (JSONNode)users[s];
-					scoreList.Add (node);
+					scoreList.Add (users[s]);
 				}
 				
 				if (GetScoresForLevelHandler != null)
@@ -1259,8 +1258,7 @@ public class ServerInterface : Singleton<ServerInterface>
 				return null;
 			}
 			
-			JSONNode responseData = responseNode["_functions"][funcName];
-			return responseData;
+			return responseNode["_functions"][funcName];
 		}
 		catch (System.Exception)
 		{
