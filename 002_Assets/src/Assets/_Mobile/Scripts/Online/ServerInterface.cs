@@ -638,20 +638,20 @@ public class ServerInterface : Singleton<ServerInterface>
 				jsonData["fId"] = m_FacebookUserId;
 				jsonData["fA"] = m_FacebookAccessToken;
 				
-				StringBuilder sb1 = new StringBuilder ();
-				StringBuilder sb2 = new StringBuilder ();
-				sb1.Append (levelNumbers[0].ToString ("000"));
-				sb2.Append (scores[0]);
+				StringBuilder levelsCsv = new StringBuilder ();
+				StringBuilder scoresCsv = new StringBuilder ();
+				levelsCsv.Append (levelNumbers[0].ToString ("000"));
+				scoresCsv.Append (scores[0]);
 				for (int i = 1; i < levelNumbers.Length && i < scores.Length; i++)
 				{
-					sb1.Append (",");
-					sb2.Append (",");
-					sb1.Append (levelNumbers[i].ToString ("000"));
-					sb2.Append (scores[i]);
+					levelsCsv.Append (",");
+					scoresCsv.Append (",");
+					levelsCsv.Append (levelNumbers[i].ToString ("000"));
+					scoresCsv.Append (scores[i]);
 				} 
 				
-				jsonData["l"] = sb1.ToString();
-				jsonData["s"] = sb2.ToString();
+				jsonData["l"] = levelsCsv.ToString();
+				jsonData["s"] = scoresCsv.ToString();
 								
 				MakeServerRequest (jsonData, (bool success, string response) =>
 				                                                     {
@@ -1079,14 +1079,14 @@ public class ServerInterface : Singleton<ServerInterface>
 	{
 		indicator.HasStartedServerRequest ();
 
-		WWWForm saveForm = new WWWForm ();
-		saveForm.AddField ("_jsonData", functionContainer.ToString ());
+		WWWForm form = new WWWForm ();
+		form.AddField ("_jsonData", functionContainer.ToString ());
 
-		WWW loadRequest = new WWW (apiURL, saveForm);
+		WWW request = new WWW (apiURL, form);
 
 		bool hasDisposed = false;
 
-		StartCoroutine (CustomWWWTimeout (loadRequest, ConnectionTimeoutTime, () =>
+		StartCoroutine (CustomWWWTimeout (request, ConnectionTimeoutTime, () =>
 		                                                    {
 			hasDisposed = true;
 			if (RequestAttemptFailed != null)
@@ -1097,13 +1097,13 @@ public class ServerInterface : Singleton<ServerInterface>
 			FinishServerRequest (functionContainer, false, canRetry, handler);
 		}));
 
-		yield return loadRequest;
+		yield return request;
 
 		if (!hasDisposed)
 		{
-			if (string.IsNullOrEmpty (loadRequest.error))
+			if (string.IsNullOrEmpty (request.error))
 			{
-				if (TryCatchRequestHandler (handler, true, loadRequest.text))
+				if (TryCatchRequestHandler (handler, true, request.text))
 				{
 					FinishServerRequest (functionContainer, true, canRetry);
 				}
@@ -1114,7 +1114,7 @@ public class ServerInterface : Singleton<ServerInterface>
 				{
 					RequestAttemptFailed ();
 				}
-				if (TryCatchRequestHandler (handler, false, loadRequest.error))
+				if (TryCatchRequestHandler (handler, false, request.error))
 				{
 					FinishServerRequest (functionContainer, false, canRetry, handler);
 				}
@@ -1166,16 +1166,16 @@ public class ServerInterface : Singleton<ServerInterface>
 	/// <returns>
 	/// True if successful.
 	/// </returns>
-	bool TryCatchRequestHandler (Action<bool, string> handler, bool param1, string param2)
+	bool TryCatchRequestHandler (Action<bool, string> handler, bool success, string response)
 	{
 		try
 		{
-			handler (param1, param2);
+			handler (success, response);
 		}
 		catch (System.Exception err)
 		{
 			AVDebug.LogError ("ServerInterface || Failed handling request response with error: " + err);
-			indicator.HasEndedServerRequest (true, param2);
+			indicator.HasEndedServerRequest (true, response);
 			return false;
 		}
 
