@@ -67,7 +67,7 @@ public class GameData : Singleton<GameData>
     public DateTime nextInterstitialTime = new DateTime();
 
     //stars
-    int[] StarsForLevels = new int[275];
+    int[] StarsForLevels = new int[GameConstants.NumberOfLevels];
     int m_numberOfStars = 0;
 
     //boosters
@@ -76,9 +76,9 @@ public class GameData : Singleton<GameData>
     readonly int[] InLevelBoostersUnlockLevels = { 7, 12, 23, 37, 45 };
     readonly int[] PreLevelBoosterUnlockLevels = {28, 15, 10, 10};
     readonly int[] colorRemoveExcptions = { 164 };
-    readonly int[] colorExtraMoves = { };
-    readonly int[] colorExtraTime = { };
-    readonly int[] colorLineRemover = { };
+    readonly int[] extraMovesExceptions = { };
+    readonly int[] extraTimeExceptions = { };
+    readonly int[] lineRemoverExceptions = { };
 
     bool appJustLoadedForSendHelp = true;
     bool appJustloadedAdvertAllowAd = true;
@@ -141,7 +141,7 @@ public class GameData : Singleton<GameData>
     public int GetDefaultUserLevelProgress()
     {
         var id = AVPrefs.GetString("avprefs_dpaid", string.Empty);
-        string profile = string.Empty;
+        string profile;
         if (!string.IsNullOrEmpty(id))
             profile = id;
         else
@@ -229,7 +229,7 @@ public class GameData : Singleton<GameData>
 	}
 	
 	public void UpdateStarsForLevel(int level, int stars){
-		if(level < 0 || level > 275){
+		if(level < 0 || level > GameConstants.NumberOfLevels){
 			AVDebug.LogError("GameData.UpdateStarsForLevel - Level number exceeds bounds! (" + level + ")");
 			return;
 		}
@@ -451,7 +451,7 @@ public class GameData : Singleton<GameData>
         {
 
             Singleton<LivesHandler>.Instance.HandleLeavingTheApp();
-            if (LevelProgress >= 16 && ServerInterface.IsLoggedIn())
+            if (LevelProgress >= GameConstants.GameDefaults.SkullTimedRewardBonusLevelUnlock && ServerInterface.IsLoggedIn())
             {
                 TimeSpan timeSpan = MenuTimedReward.GetTimeUntilChestCanBeOpened();
                 if (timeSpan.TotalSeconds == 0)
@@ -629,9 +629,9 @@ public class GameData : Singleton<GameData>
 		//BOOSTER Extra Moves
 		if(type == ePreLevelBoostType.ExtraMoves)
 		{
-			for (int i = 0; i < colorExtraMoves.Length; i++) 
+			for (int i = 0; i < extraMovesExceptions.Length; i++) 
 			{
-				if(levelNum == colorExtraMoves[i])
+				if(levelNum == extraMovesExceptions[i])
 					return true;
 			}
 		}
@@ -639,9 +639,9 @@ public class GameData : Singleton<GameData>
 		//BOOSTER Extra Time
 		if(type == ePreLevelBoostType.ExtraTime)
 		{
-			for (int i = 0; i < colorExtraTime.Length; i++) 
+			for (int i = 0; i < extraTimeExceptions.Length; i++) 
 			{
-				if(levelNum == colorExtraTime[i])
+				if(levelNum == extraTimeExceptions[i])
 					return true;
 			}
 		}
@@ -649,9 +649,9 @@ public class GameData : Singleton<GameData>
 		//BOOSTER Line Remover
 		if(type == ePreLevelBoostType.LineRemover)
 		{
-			for (int i = 0; i < colorLineRemover.Length; i++) 
+			for (int i = 0; i < lineRemoverExceptions.Length; i++) 
 			{
-				if(levelNum == colorLineRemover[i])
+				if(levelNum == lineRemoverExceptions[i])
 					return true;
 			}
 		}
@@ -763,7 +763,7 @@ public class GameData : Singleton<GameData>
         if (level == StoryManager.FinishedAllLevelsTutorial)
         {
             HasSeenGameFinishedTutorial = true;
-            AVPrefs.SetInt(GetProfileKey("avprefs_seenlastleveltutorial"), 275);
+            AVPrefs.SetInt(GetProfileKey("avprefs_seenlastleveltutorial"), GameConstants.NumberOfLevels);
             AVPrefs.Save();
             return;
         }
@@ -1135,9 +1135,9 @@ public class GameData : Singleton<GameData>
         PremiumCurrency = AVPrefs.GetInt(GetProfileKey("avprefs_pearls"), 25);
         LevelProgress = AVPrefs.GetInt(GetProfileKey("avprefs_levelprogress"), 1);
         
-        HasSeenGameFinishedTutorial = AVPrefs.GetInt(GetProfileKey("avprefs_seenlastleveltutorial"), 0) == 275;
+        HasSeenGameFinishedTutorial = AVPrefs.GetInt(GetProfileKey("avprefs_seenlastleveltutorial"), 0) == GameConstants.NumberOfLevels;
         
-        if (LevelProgress < 275)
+        if (LevelProgress < GameConstants.NumberOfLevels)
         {
             HasSeenGameFinishedTutorial = false;
         }
@@ -1163,7 +1163,7 @@ public class GameData : Singleton<GameData>
 		
 		m_numberOfStars = 0;
 		
-        for (int i = 0; i < 275; i++)
+        for (int i = 0; i < GameConstants.NumberOfLevels; i++)
         {
             int current = i+1;
             int levelHighScore = AVPrefs.GetInt(scorePrefsKey + current, 0);
@@ -1187,13 +1187,13 @@ public class GameData : Singleton<GameData>
         for (int i = 0; i < PreLevelBoosters.Length; i++)
         {
             //Start the player with three of each booster
-            PreLevelBoosters[i] = AVPrefs.GetInt(GetProfileKey("avprefs_prelevelboosters" + i), 3);
+            PreLevelBoosters[i] = AVPrefs.GetInt(GetProfileKey("avprefs_prelevelboosters" + i), GameConstants.GameDefaults.StartingBoosterAmount);
         }
         
         //InLevel Boosters
         for (int i = 0; i < InLevelBoosters.Length; i++)
         {
-            InLevelBoosters[i] = AVPrefs.GetInt(GetProfileKey("avprefs_inlevelboosters" + i), 3);
+            InLevelBoosters[i] = AVPrefs.GetInt(GetProfileKey("avprefs_inlevelboosters" + i), GameConstants.GameDefaults.StartingBoosterAmount);
         }
 
         //PAYWALL AREAS
@@ -1250,7 +1250,7 @@ public class GameData : Singleton<GameData>
 
         //CARROT
         if (!HasSetTreasureCarrotToday())
-            SetTreasureCarrotLevel(Math.Max(11, LevelProgress) + 5);
+            SetTreasureCarrotLevel(Math.Max(GameConstants.GameDefaults.CarrotUnlock, LevelProgress) + GameConstants.GameDefaults.CarrotDistance);
         else
             LoadTreasureCarrotLevel();
     }
@@ -1265,7 +1265,7 @@ public class GameData : Singleton<GameData>
         LevelProgress = 1;
 
         //Reset level scores
-        for (int i = 0; i < 275; i++)
+        for (int i = 0; i < GameConstants.NumberOfLevels; i++)
         {
             int current = i + 1;
             HighScores[current] = 0;
@@ -1308,7 +1308,7 @@ public class GameData : Singleton<GameData>
         string profileSubmitPrefix = GetProfileKey("avprefs_scoresubmitted");
 		string profileStarsPrefix = GetProfileKey("avprefs_levelstars");
         
-        for (int i = 0; i < 275; i++)
+        for (int i = 0; i < GameConstants.NumberOfLevels; i++)
         {
             int level = i+1;
             int score = HighScores[level];
@@ -1579,8 +1579,7 @@ public class GameData : Singleton<GameData>
 
     public string GetSaveDataAsString()
     {
-        JSONNode json = GenerateSaveDataJson();
-        return json.ToString();
+        return GenerateSaveDataJson().ToString();
     }
 
     public List<string> GetFriendsLivesSentToToday()
@@ -1588,8 +1587,8 @@ public class GameData : Singleton<GameData>
         DateTime lastSet = AVPrefs.GetDateTimeSecure(GetProfileKey("avprefs_livessentday"), DateTime.MinValue);
         if (lastSet.Date == DateTime.Today)
         {
-            string lastSendLifeKey = AVPrefs.GetString(GetProfileKey("avprefs_livessenttoday"), string.Empty);
-            FriendsLivesSentToToday = new List<string>(lastSendLifeKey.Split(','));
+            string friendIdsCsv = AVPrefs.GetString(GetProfileKey("avprefs_livessenttoday"), string.Empty);
+            FriendsLivesSentToToday = new List<string>(friendIdsCsv.Split(','));
         }
         else
         {
@@ -1757,8 +1756,8 @@ public class GameData : Singleton<GameData>
 	{
         //Set a max pin value
         bool found = false;
-        if (lvlProgress > 275)
-            lvlProgress = 275;
+        if (lvlProgress > GameConstants.NumberOfLevels)
+            lvlProgress = GameConstants.NumberOfLevels;
 
         for (int i = 0; i < DownloadedFriendPins.Count; i++)
         {
@@ -1796,7 +1795,7 @@ public class GameData : Singleton<GameData>
                 AVFacebook.Instance.AddLocalUserScore(levelNum.ToString(), score);
         }
         
-        AutoShowLevelOnMap = Math.Min(levelNum + 1, 275);
+        AutoShowLevelOnMap = Math.Min(levelNum + 1, GameConstants.NumberOfLevels);
         if (LevelProgress < levelNum + 1)
         {
             LevelProgress = levelNum + 1;
@@ -1806,9 +1805,9 @@ public class GameData : Singleton<GameData>
                 AVFacebook.Instance.AddLocalUserScore((LevelProgress).ToString(), 0);
             }
             
-            if (LevelProgress >= 275)
+            if (LevelProgress >= GameConstants.NumberOfLevels)
             {
-                AutoShowLevelOnMap = 275;
+                AutoShowLevelOnMap = GameConstants.NumberOfLevels;
                 ShowUnlockLatestLevel = false; 
             }
 
@@ -1833,15 +1832,14 @@ public class GameData : Singleton<GameData>
     //Look at our local scores and post any that are not marked as submitted to the leaderboard
     public void SubmitUnsyncedScores()
     {
-        int maxLevelToTest = Math.Min(LevelProgress - 1, 275);
+        int maxLevelToTest = Math.Min(LevelProgress - 1, GameConstants.NumberOfLevels);
         if (ServerInterface.IsLoggedIn())
         {
             List<int> levelsToSubmit = null;
             List<int> scoresToSubmit = null;
             for (int level = 1; level <= maxLevelToTest; level++)
             {
-                int index = level;
-                if (!HighScoresSubmitted[index])
+                if (!HighScoresSubmitted[level])
                 {
                     if (levelsToSubmit == null)
                     {
@@ -1849,8 +1847,8 @@ public class GameData : Singleton<GameData>
                         scoresToSubmit = new List<int>();
                     }
                     
-                    int submitScore = HighScores[index];
-                    levelsToSubmit.Add(index);
+                    int submitScore = HighScores[level];
+                    levelsToSubmit.Add(level);
                     scoresToSubmit.Add(submitScore);
                 }
             }
@@ -1868,8 +1866,7 @@ public class GameData : Singleton<GameData>
         JSONArray array = (JSONArray)jsonContainer.json;
         for (int i = 0; i < array.Count; i++)
         {
-            var test = array[i];
-            int level = int.Parse(test);
+            int level = int.Parse(array[i]);
             if (HighScoresSubmitted.ContainsKey(level))
             {
                 HighScoresSubmitted[level] = true;
