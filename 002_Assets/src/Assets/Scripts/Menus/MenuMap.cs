@@ -651,7 +651,7 @@ public class MenuMap : BaseMenu
     void ShowUnlockParticlesAtPosition(Vector3 pos)
     {
         hasShownUnlockedLevel = true;
-        GameObject temp = (GameObject)GameObject.Instantiate(LevelUnlockEmitter);
+        GameObject temp = GameObject.Instantiate(LevelUnlockEmitter);
         temp.transform.parent = MapIcons.transform.parent;
         pos.z--;
         temp.transform.localPosition = pos;
@@ -943,9 +943,9 @@ public class MenuMap : BaseMenu
 
         if (icon != null) {
             if (icon.HasRootFriendPin()) {
-                pinObj = (GameObject)GameObject.Instantiate(FriendCirclePrefab);
+                pinObj = GameObject.Instantiate(FriendCirclePrefab);
             } else {
-                pinObj = (GameObject)GameObject.Instantiate(FriendPinPrefab);
+                pinObj = GameObject.Instantiate(FriendPinPrefab);
             }
 
             //set pin stats
@@ -992,7 +992,7 @@ public class MenuMap : BaseMenu
         MapLevelIcon icon = MapIcons.GetMapLevelIconAtIndex(levelProg - 1);
 
         if (icon != null) {
-            GameObject pinObj = (GameObject)GameObject.Instantiate(FriendPinPrefab);
+            GameObject pinObj = GameObject.Instantiate(FriendPinPrefab);
             //set pin stats
             FriendPin fp = pinObj.GetComponent<FriendPin>();
             fp.PinInfo.FacebookId = "none";
@@ -1020,7 +1020,7 @@ public class MenuMap : BaseMenu
 		if(!Singleton<LivesHandler>.Instance.HasMaxLives())
 		{
 			int seconds = (int)Singleton<LivesHandler>.Instance.TimeUntilNextLife;
-			int Minutes = (int)(seconds/60);
+			int Minutes = seconds/60;
 			int secondsLeft = seconds % 60;
 			string temp = string.Format("{0}:{1}",Minutes.ToString(),secondsLeft.ToString("00"));
 			if(LifeCounterText.text != temp) {

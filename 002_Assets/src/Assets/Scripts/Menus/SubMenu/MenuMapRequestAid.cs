@@ -159,7 +159,7 @@ public class MenuMapRequestAid : BaseSubMenu
         RotatingParent.transform.rotation = Quaternion.identity;
         for (int i = 0; i < invitableFriends.Count; i += tilesInRow)
         {
-            GameObject rowTile = (GameObject)Instantiate(FriendRowTile);
+            GameObject rowTile = Instantiate(FriendRowTile);
             rowTile.transform.parent = MessageScrollArea.contentContainer.transform;
             rowTile.transform.localPosition = new Vector3(0, 0, -0.01f);
 
