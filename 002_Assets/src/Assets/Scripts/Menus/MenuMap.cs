@@ -558,7 +558,6 @@ public class MenuMap : BaseMenu
             if (icon != null) {
                 icon.AnimateUnlock();
                 ShowUnlockParticlesAtPosition(icon.transform.localPosition);
-                icon = null;
             }
             int carrotLevel = Singleton<GameData>.Instance.TreasureCarrotLevel;
             if (carrotLevel == autoLevel) {
@@ -570,7 +569,6 @@ public class MenuMap : BaseMenu
 
                     Singleton<SoundController>.Instance.PlayClipWithDelay(SoundController.ClipName.ShellSwap,1.5f);
                     iTween.ScaleTo(CarrotChest.gameObject, iTween.Hash("time",0.5f,"delay",1.5f,"scale", Vector3.zero, "easeType", "easeInBounce", "oncomplete", "AwardTreasureChest", "oncompletetarget", this.gameObject));
-                    carrotIcon = null;
                 }
             }
 
@@ -684,8 +682,7 @@ public class MenuMap : BaseMenu
         }
         isAutoShowing = true;
 
-        MapLevelIcon iconInstance = MapIcons.GetMapLevelIconAtIndex(level - 1);
-        MapLevelIcon icon = iconInstance;
+        MapLevelIcon icon = MapIcons.GetMapLevelIconAtIndex(level - 1);
         if (Singleton<GameData>.Instance.LevelProgress == level && level > 1) {
             if (delayForAnimate) {
                 yield return new WaitForSeconds(0.75f);
@@ -856,9 +853,7 @@ public class MenuMap : BaseMenu
             return;
         }
         
-        Transform tran = icon.transform;
-        
-        PulseObject.transform.parent = tran;
+        PulseObject.transform.parent = icon.transform;
         PulseObject.transform.localPosition = new Vector3(0f, -0.56f, 0f);
         PulseObject.SetActive(true);
     }
@@ -1128,12 +1123,11 @@ public class MenuMap : BaseMenu
 
     void ShowAdvertsIfNeeded()
     {
-        bool bypassAds = true;
-        bypassAds = Singleton<GameData>.Instance.LevelProgress > 15;
-        bypassAds = bypassAds && Singleton<GameData>.Instance.nextInterstitialTime < DateTime.Now;
-        bypassAds = bypassAds && !Singleton<GameData>.Instance.ShouldShowAdverts();
+        bool advertDue = Singleton<GameData>.Instance.LevelProgress > 15;
+        advertDue = advertDue && Singleton<GameData>.Instance.nextInterstitialTime < DateTime.Now;
+        advertDue = advertDue && !Singleton<GameData>.Instance.ShouldShowAdverts();
         
-        if (bypassAds) {
+        if (advertDue) {
             if (adCount != 1) {
                 AVInterstitialManager.Instance.ShowInterstitial();
                 shouldShowHouseAdAfterStory = false;
