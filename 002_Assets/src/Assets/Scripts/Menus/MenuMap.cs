@@ -419,7 +419,7 @@ public class MenuMap : BaseMenu
 
             IfActiveStoryHandler();
             return true;
-        } else if (Singleton<GameData>.Instance.LevelProgress > 275 && Singleton<StoryManager>.Instance.LevelHasNowUnlockedWillShowTutorial(StoryManager.FinishedAllLevelsTutorial)) {
+        } else if (Singleton<GameData>.Instance.LevelProgress > GameConstants.NumberOfLevels && Singleton<StoryManager>.Instance.LevelHasNowUnlockedWillShowTutorial(StoryManager.FinishedAllLevelsTutorial)) {
             IfActiveStoryHandler();
             return true;
         } 
@@ -458,7 +458,7 @@ public class MenuMap : BaseMenu
         Vector3 originalScale = new Vector3(1f,1f,1f);
         float time = 0.3f;
         Singleton<SoundController>.Instance.PlayClipImmediately(SoundController.ClipName.ShellSwap);
-        if (Singleton<GameData>.Instance.LevelProgress >= 16) {
+        if (Singleton<GameData>.Instance.LevelProgress >= GameConstants.GameDefaults.SkullTimedRewardBonusLevelUnlock) {
         iTween.ScaleTo(SkullTimedRewardButton.gameObject, iTween.Hash("time", time, "scale", originalScale, "easeType", iTween.EaseType.spring, "islocal", true));
         }
         else {
@@ -484,7 +484,7 @@ public class MenuMap : BaseMenu
 
     void CheckUnlockedSkullChest()
     {
-        if (!SkullTimedRewardButton.gameObject.activeSelf && Singleton<GameData>.Instance.LevelProgress >= 16) {
+        if (!SkullTimedRewardButton.gameObject.activeSelf && Singleton<GameData>.Instance.LevelProgress >= GameConstants.GameDefaults.SkullTimedRewardBonusLevelUnlock) {
             Vector3 smallScale = new Vector3(0.001f,0.001f,0.001f);
             Vector3 originalScale = new Vector3(1f,1f,1f);
             float time = 0.3f;
@@ -582,7 +582,7 @@ public class MenuMap : BaseMenu
                     return true;
                 }
             }
-        } else if (Singleton<GameData>.Instance.LevelProgress > 275 && Singleton<StoryManager>.Instance.LevelHasNowUnlockedWillShowTutorial(StoryManager.FinishedAllLevelsTutorial)) {
+        } else if (Singleton<GameData>.Instance.LevelProgress > GameConstants.NumberOfLevels && Singleton<StoryManager>.Instance.LevelHasNowUnlockedWillShowTutorial(StoryManager.FinishedAllLevelsTutorial)) {
             if(Singleton<StoryManager>.Instance.LevelHasNowUnlocked(StoryManager.FinishedAllLevelsTutorial, 2)) {
                 waitForStoryToEnd = true;
             }
@@ -649,16 +649,16 @@ public class MenuMap : BaseMenu
     void ShowUnlockParticlesAtPosition(Vector3 pos)
     {
         hasShownUnlockedLevel = true;
-        GameObject temp = GameObject.Instantiate(LevelUnlockEmitter);
-        temp.transform.parent = MapIcons.transform.parent;
+        GameObject emitterObject = GameObject.Instantiate(LevelUnlockEmitter);
+        emitterObject.transform.parent = MapIcons.transform.parent;
         pos.z--;
-        temp.transform.localPosition = pos;
-        StartCoroutine(HandleEmitterEmission(temp));
+        emitterObject.transform.localPosition = pos;
+        StartCoroutine(HandleEmitterEmission(emitterObject));
     }
 
-    IEnumerator HandleEmitterEmission(GameObject obj)
+    IEnumerator HandleEmitterEmission(GameObject emitterObject)
     {
-        var emitter = obj.GetComponent<ParticleSystem>();
+        var emitter = emitterObject.GetComponent<ParticleSystem>();
 
         emitter.Play();
         yield return new WaitForSeconds(0.5f);
@@ -667,7 +667,7 @@ public class MenuMap : BaseMenu
         emitter.Stop();
         yield return new WaitForSeconds(4.0f);
 
-        GameObject.Destroy(obj);
+        GameObject.Destroy(emitterObject);
     }
 
     public void TimedRewardWasGivenRecently()
@@ -677,7 +677,7 @@ public class MenuMap : BaseMenu
     IEnumerator AutoShowLevel(int level, bool delayForAnimate, float extraDelay = 0)
         { //If the level number is valid it will display the level and allow it to be clicked
 
-        if (level > 275) {
+        if (level > GameConstants.NumberOfLevels) {
             yield break;
         }
         isAutoShowing = true;
@@ -724,7 +724,7 @@ public class MenuMap : BaseMenu
                 MenuManager.Instance.GetCurrentMenu().PushSubMenu(eSubMenus.HouseAdPanel);
                 shouldShowHouseAdAfterStory = false;
             }
-        } else if (Singleton<GameData>.Instance.LevelProgress == 16 && !Singleton<GameData>.Instance.HasSeenTimedTreasureTutorial()) {
+        } else if (Singleton<GameData>.Instance.LevelProgress == GameConstants.GameDefaults.SkullTimedRewardBonusLevelUnlock && !Singleton<GameData>.Instance.HasSeenTimedTreasureTutorial()) {
             ShowSubMenu(eSubMenus.MapTimedRewardMenu);
             Singleton<GameData>.Instance.SetHasSeenTimedTreasureTutorial();
             if (shouldShowHouseAdAfterStory) {
@@ -842,8 +842,8 @@ public class MenuMap : BaseMenu
     void MoveLevelIndicator()
     {
         int levelProg = Singleton<GameData>.Instance.LevelProgress;
-        if (levelProg > 275) {
-            levelProg =  275;
+        if (levelProg > GameConstants.NumberOfLevels) {
+            levelProg =  GameConstants.NumberOfLevels;
         }
         MapLevelIcon icon = MapIcons.GetMapLevelIconAtIndex(levelProg - 1);
 
@@ -931,8 +931,8 @@ public class MenuMap : BaseMenu
         if (levelProg <= 0) {
             levelProg = 1;
         }
-        if (levelProg > 275) {
-            levelProg = 275;
+        if (levelProg > GameConstants.NumberOfLevels) {
+            levelProg = GameConstants.NumberOfLevels;
         }
         MapLevelIcon icon = MapIcons.GetMapLevelIconAtIndex(levelProg - 1);
 
@@ -981,8 +981,8 @@ public class MenuMap : BaseMenu
     void ShowLocalUserPinOnly()
     {
         int levelProg = Singleton<GameData>.Instance.LevelProgress;
-        if (levelProg > 275) {
-            levelProg =  275;
+        if (levelProg > GameConstants.NumberOfLevels) {
+            levelProg =  GameConstants.NumberOfLevels;
         }
         MapLevelIcon icon = MapIcons.GetMapLevelIconAtIndex(levelProg - 1);
 
@@ -1017,9 +1017,9 @@ public class MenuMap : BaseMenu
 			int seconds = (int)Singleton<LivesHandler>.Instance.TimeUntilNextLife;
 			int Minutes = seconds/60;
 			int secondsLeft = seconds % 60;
-			string temp = string.Format("{0}:{1}",Minutes.ToString(),secondsLeft.ToString("00"));
-			if(LifeCounterText.text != temp) {
-				LifeCounterText.text = temp;
+			string countdownText = string.Format("{0}:{1}",Minutes.ToString(),secondsLeft.ToString("00"));
+			if(LifeCounterText.text != countdownText) {
+				LifeCounterText.text = countdownText;
 			}
 		} else {
 			LifeCounterText.text = Language.Translate("Economy.LivesFull");
@@ -1028,13 +1028,13 @@ public class MenuMap : BaseMenu
 	}
 
     public void SaveNextLevelTransforms(int levelToPlay) {
-        float thisLevel = MapIcons.LevelIconHeights[levelToPlay - 1];
-        float nextHeight = thisLevel;
-        if (levelToPlay < 275) {
+        float thisHeight = MapIcons.LevelIconHeights[levelToPlay - 1];
+        float nextHeight = thisHeight;
+        if (levelToPlay < GameConstants.NumberOfLevels) {
             nextHeight = MapIcons.LevelIconHeights[levelToPlay];
         }
 
-        mapSegmentLoader.SetTransformsForNextLevel(thisLevel, nextHeight);
+        mapSegmentLoader.SetTransformsForNextLevel(thisHeight, nextHeight);
     }
 
     #endregion
