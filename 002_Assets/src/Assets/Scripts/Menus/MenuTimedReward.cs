@@ -82,9 +82,9 @@ public class MenuTimedReward : BaseSubMenu
         LoginButton.UIItem.OnClick += LoginToFacebook;
     }
 
-    public override void OnShow(BaseMenu m_map, float delay, System.Action onShowAction = null)
+    public override void OnShow(BaseMenu parent, float delay, System.Action onShowAction = null)
     {
-        base.OnShow(m_map, delay, onShowAction);
+        base.OnShow(parent, delay, onShowAction);
 
         claimButton.gameObject.SetActive(false);
         LoginButton.gameObject.SetActive(false);
@@ -326,18 +326,9 @@ public class MenuTimedReward : BaseSubMenu
         float riseByValue = 3.0f;
         float xSpeed = 6.0f;
         float ySpeed = 7.0f;
-        float index = riseByValue;
-        float xIndex = xSpeed;
-        float yIndex = ySpeed;
-        SharedAnimations.PopOff(chestTop.gameObject, chestTop.sprite.gameObject, chestTop.gameObject, chestTop.gameObject, chestTop.sprite, null, 2.0f, 0.0f, -1.0f, index, xIndex, yIndex);
-        yIndex = riseByValue;
-        xIndex = xSpeed;
-        index = ySpeed;
-        SharedAnimations.PopOff(chestBottom.gameObject, chestBottom.sprite.gameObject, chestBottom.gameObject, chestBottom.gameObject, chestBottom.sprite, null, 2.0f, 0.0f, -1.0f, yIndex, xIndex, index);
-        index = riseByValue;
-        xIndex = xSpeed;
-        yIndex = ySpeed;
-        SharedAnimations.PopOff(availabilitySprite.gameObject, availabilitySprite.sprite.gameObject, availabilitySprite.gameObject, availabilitySprite.gameObject, availabilitySprite.sprite, null, 2.0f, 0.0f, -1.0f, index, xIndex, yIndex);
+        SharedAnimations.PopOff(chestTop.gameObject, chestTop.sprite.gameObject, chestTop.gameObject, chestTop.gameObject, chestTop.sprite, null, 2.0f, 0.0f, -1.0f, riseByValue, xSpeed, ySpeed);
+        SharedAnimations.PopOff(chestBottom.gameObject, chestBottom.sprite.gameObject, chestBottom.gameObject, chestBottom.gameObject, chestBottom.sprite, null, 2.0f, 0.0f, -1.0f, riseByValue, xSpeed, ySpeed);
+        SharedAnimations.PopOff(availabilitySprite.gameObject, availabilitySprite.sprite.gameObject, availabilitySprite.gameObject, availabilitySprite.gameObject, availabilitySprite.sprite, null, 2.0f, 0.0f, -1.0f, riseByValue, xSpeed, ySpeed);
     }
 
     public static void ProcessReward(int rewardIndex, ref string frameName, ref string rewardName, bool giveReward)
