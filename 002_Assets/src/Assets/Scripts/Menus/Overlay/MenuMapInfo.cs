@@ -44,12 +44,12 @@ public class MenuMapInfo : BaseSubMenu
 		ShowPageNumber(currentPageNumber - 1);
 	}
 	
-	private void ShowPageNumber(int num)
+	private void ShowPageNumber(int pageNumber)
 	{
-		if(num > Pages.Length || num <= 0) 
+		if(pageNumber > Pages.Length || pageNumber <= 0) 
 			return;
 		
-		currentPageNumber = num;
+		currentPageNumber = pageNumber;
 		
 		PageNumber.text = currentPageNumber + "/" + Pages.Length;
 		
