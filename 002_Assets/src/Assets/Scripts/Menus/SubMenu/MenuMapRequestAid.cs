@@ -105,7 +105,7 @@ public class MenuMapRequestAid : BaseSubMenu
                 itemsToIgnore.Add(friendId);
         }
 
-        List<AVFacebookInvitableFriend> uninstalledFriends = new List<AVFacebookInvitableFriend>();
+        List<AVFacebookInvitableFriend> friendsToShow = new List<AVFacebookInvitableFriend>();
 
         for (int f = 0; f < fullFriendsList.Count; f++)
         {
@@ -121,15 +121,15 @@ public class MenuMapRequestAid : BaseSubMenu
 
              if (!ignore)
              {
-                 uninstalledFriends.Add(new AVFacebookInvitableFriend(fullFriendsList[f]));
+                 friendsToShow.Add(new AVFacebookInvitableFriend(fullFriendsList[f]));
               }
         }
 
-        uninstalledFriends = uninstalledFriends.OrderBy(friend => friend.Name).ToList();
+        friendsToShow = friendsToShow.OrderBy(friend => friend.Name).ToList();
         invitableFriends = invitableFriends.OrderBy(friend => friend.Name).ToList();
 
-        uninstalledFriends.AddRange(invitableFriends);
-        ShowFriendsList(uninstalledFriends);        
+        friendsToShow.AddRange(invitableFriends);
+        ShowFriendsList(friendsToShow);        
     }
 
     protected void ShowFriendsList(List<AVFacebookInvitableFriend> invitableFriends)

@@ -22,12 +22,12 @@ public class MenuMapSendLives : MenuMapRequestAid
 			{
 				if (friendTiles.Count > 0)
 				{
-					List<HelpFriendTile> friendsToRequestFrom = GetLimitedListOfFriends(false, 200, true);
-					string csvFormatted = GetCsvListOfFriends(friendsToRequestFrom, false);
+					List<HelpFriendTile> friendsToSendTo = GetLimitedListOfFriends(false, 200, true);
+					string csvFormatted = GetCsvListOfFriends(friendsToSendTo, false);
 
                     if (csvFormatted.Length > 0)
 					{
-                        string[] selectedIds = GetArrayOfFriends(friendsToRequestFrom, false);
+                        string[] selectedIds = GetArrayOfFriends(friendsToSendTo, false);
 
 						AVFacebook.Instance.SendInviteToFriends(selectedIds, Language.Translate("Facebook.NotificationTitle"), 
 						                                        Language.Translate("Facebook.LifeSentText"), (s) =>
