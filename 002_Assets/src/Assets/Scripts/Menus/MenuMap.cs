@@ -419,7 +419,7 @@ public class MenuMap : BaseMenu
 
             IfActiveStoryHandler();
             return true;
-        } else if (Singleton<GameData>.Instance.LevelProgress > 275 && Singleton<StoryManager>.Instance.LevelHasNowUnlockedWillShowTutorial(StoryManager.FinishedAllLevelsTutorial)) {
+        } else if (Singleton<GameData>.Instance.LevelProgress > GameConstants.NumberOfLevels && Singleton<StoryManager>.Instance.LevelHasNowUnlockedWillShowTutorial(StoryManager.FinishedAllLevelsTutorial)) {
             IfActiveStoryHandler();
             return true;
         } 
@@ -458,7 +458,7 @@ public class MenuMap : BaseMenu
         Vector3 originalScale = new Vector3(1f,1f,1f);
         float time = 0.3f;
         Singleton<SoundController>.Instance.PlayClipImmediately(SoundController.ClipName.ShellSwap);
-        if (Singleton<GameData>.Instance.LevelProgress >= 16) {
+        if (Singleton<GameData>.Instance.LevelProgress >= GameConstants.GameDefaults.SkullTimedRewardBonusLevelUnlock) {
         iTween.ScaleTo(SkullTimedRewardButton.gameObject, iTween.Hash("time", time, "scale", originalScale, "easeType", iTween.EaseType.spring, "islocal", true));
         }
         else {
@@ -484,7 +484,7 @@ public class MenuMap : BaseMenu
 
     void CheckUnlockedSkullChest()
     {
-        if (!SkullTimedRewardButton.gameObject.activeSelf && Singleton<GameData>.Instance.LevelProgress >= 16) {
+        if (!SkullTimedRewardButton.gameObject.activeSelf && Singleton<GameData>.Instance.LevelProgress >= GameConstants.GameDefaults.SkullTimedRewardBonusLevelUnlock) {
             Vector3 smallScale = new Vector3(0.001f,0.001f,0.001f);
             Vector3 originalScale = new Vector3(1f,1f,1f);
             float time = 0.3f;
@@ -558,7 +558,6 @@ public class MenuMap : BaseMenu
             if (icon != null) {
                 icon.AnimateUnlock();
                 ShowUnlockParticlesAtPosition(icon.transform.localPosition);
-                icon = null;
             }
             int carrotLevel = Singleton<GameData>.Instance.TreasureCarrotLevel;
             if (carrotLevel == autoLevel) {
@@ -570,7 +569,6 @@ public class MenuMap : BaseMenu
 
                     Singleton<SoundController>.Instance.PlayClipWithDelay(SoundController.ClipName.ShellSwap,1.5f);
                     iTween.ScaleTo(CarrotChest.gameObject, iTween.Hash("time",0.5f,"delay",1.5f,"scale", Vector3.zero, "easeType", "easeInBounce", "oncomplete", "AwardTreasureChest", "oncompletetarget", this.gameObject));
-                    carrotIcon = null;
                 }
             }
 
@@ -584,7 +582,7 @@ public class MenuMap : BaseMenu
                     return true;
                 }
             }
-        } else if (Singleton<GameData>.Instance.LevelProgress > 275 && Singleton<StoryManager>.Instance.LevelHasNowUnlockedWillShowTutorial(StoryManager.FinishedAllLevelsTutorial)) {
+        } else if (Singleton<GameData>.Instance.LevelProgress > GameConstants.NumberOfLevels && Singleton<StoryManager>.Instance.LevelHasNowUnlockedWillShowTutorial(StoryManager.FinishedAllLevelsTutorial)) {
             if(Singleton<StoryManager>.Instance.LevelHasNowUnlocked(StoryManager.FinishedAllLevelsTutorial, 2)) {
                 waitForStoryToEnd = true;
             }
@@ -651,16 +649,16 @@ public class MenuMap : BaseMenu
     void ShowUnlockParticlesAtPosition(Vector3 pos)
     {
         hasShownUnlockedLevel = true;
-        GameObject temp = (GameObject)GameObject.Instantiate(LevelUnlockEmitter);
-        temp.transform.parent = MapIcons.transform.parent;
+        GameObject emitterObject = GameObject.Instantiate(LevelUnlockEmitter);
+        emitterObject.transform.parent = MapIcons.transform.parent;
         pos.z--;
-        temp.transform.localPosition = pos;
-        StartCoroutine(HandleEmitterEmission(temp));
+        emitterObject.transform.localPosition = pos;
+        StartCoroutine(HandleEmitterEmission(emitterObject));
     }
 
-    IEnumerator HandleEmitterEmission(GameObject obj)
+    IEnumerator HandleEmitterEmission(GameObject emitterObject)
     {
-        var emitter = obj.GetComponent<ParticleSystem>();
+        var emitter = emitterObject.GetComponent<ParticleSystem>();
 
         emitter.Play();
         yield return new WaitForSeconds(0.5f);
@@ -669,7 +667,7 @@ public class MenuMap : BaseMenu
         emitter.Stop();
         yield return new WaitForSeconds(4.0f);
 
-        GameObject.Destroy(obj);
+        GameObject.Destroy(emitterObject);
     }
 
     public void TimedRewardWasGivenRecently()
@@ -679,13 +677,12 @@ public class MenuMap : BaseMenu
     IEnumerator AutoShowLevel(int level, bool delayForAnimate, float extraDelay = 0)
         { //If the level number is valid it will display the level and allow it to be clicked
 
-        if (level > 275) {
+        if (level > GameConstants.NumberOfLevels) {
             yield break;
         }
         isAutoShowing = true;
 
-        MapLevelIcon iconInstance = MapIcons.GetMapLevelIconAtIndex(level - 1);
-        MapLevelIcon icon = iconInstance;
+        MapLevelIcon icon = MapIcons.GetMapLevelIconAtIndex(level - 1);
         if (Singleton<GameData>.Instance.LevelProgress == level && level > 1) {
             if (delayForAnimate) {
                 yield return new WaitForSeconds(0.75f);
@@ -727,7 +724,7 @@ public class MenuMap : BaseMenu
                 MenuManager.Instance.GetCurrentMenu().PushSubMenu(eSubMenus.HouseAdPanel);
                 shouldShowHouseAdAfterStory = false;
             }
-        } else if (Singleton<GameData>.Instance.LevelProgress == 16 && !Singleton<GameData>.Instance.HasSeenTimedTreasureTutorial()) {
+        } else if (Singleton<GameData>.Instance.LevelProgress == GameConstants.GameDefaults.SkullTimedRewardBonusLevelUnlock && !Singleton<GameData>.Instance.HasSeenTimedTreasureTutorial()) {
             ShowSubMenu(eSubMenus.MapTimedRewardMenu);
             Singleton<GameData>.Instance.SetHasSeenTimedTreasureTutorial();
             if (shouldShowHouseAdAfterStory) {
@@ -845,8 +842,8 @@ public class MenuMap : BaseMenu
     void MoveLevelIndicator()
     {
         int levelProg = Singleton<GameData>.Instance.LevelProgress;
-        if (levelProg > 275) {
-            levelProg =  275;
+        if (levelProg > GameConstants.NumberOfLevels) {
+            levelProg =  GameConstants.NumberOfLevels;
         }
         MapLevelIcon icon = MapIcons.GetMapLevelIconAtIndex(levelProg - 1);
 
@@ -856,9 +853,7 @@ public class MenuMap : BaseMenu
             return;
         }
         
-        Transform tran = icon.transform;
-        
-        PulseObject.transform.parent = tran;
+        PulseObject.transform.parent = icon.transform;
         PulseObject.transform.localPosition = new Vector3(0f, -0.56f, 0f);
         PulseObject.SetActive(true);
     }
@@ -936,16 +931,16 @@ public class MenuMap : BaseMenu
         if (levelProg <= 0) {
             levelProg = 1;
         }
-        if (levelProg > 275) {
-            levelProg = 275;
+        if (levelProg > GameConstants.NumberOfLevels) {
+            levelProg = GameConstants.NumberOfLevels;
         }
         MapLevelIcon icon = MapIcons.GetMapLevelIconAtIndex(levelProg - 1);
 
         if (icon != null) {
             if (icon.HasRootFriendPin()) {
-                pinObj = (GameObject)GameObject.Instantiate(FriendCirclePrefab);
+                pinObj = GameObject.Instantiate(FriendCirclePrefab);
             } else {
-                pinObj = (GameObject)GameObject.Instantiate(FriendPinPrefab);
+                pinObj = GameObject.Instantiate(FriendPinPrefab);
             }
 
             //set pin stats
@@ -986,13 +981,13 @@ public class MenuMap : BaseMenu
     void ShowLocalUserPinOnly()
     {
         int levelProg = Singleton<GameData>.Instance.LevelProgress;
-        if (levelProg > 275) {
-            levelProg =  275;
+        if (levelProg > GameConstants.NumberOfLevels) {
+            levelProg =  GameConstants.NumberOfLevels;
         }
         MapLevelIcon icon = MapIcons.GetMapLevelIconAtIndex(levelProg - 1);
 
         if (icon != null) {
-            GameObject pinObj = (GameObject)GameObject.Instantiate(FriendPinPrefab);
+            GameObject pinObj = GameObject.Instantiate(FriendPinPrefab);
             //set pin stats
             FriendPin fp = pinObj.GetComponent<FriendPin>();
             fp.PinInfo.FacebookId = "none";
@@ -1020,11 +1015,11 @@ public class MenuMap : BaseMenu
 		if(!Singleton<LivesHandler>.Instance.HasMaxLives())
 		{
 			int seconds = (int)Singleton<LivesHandler>.Instance.TimeUntilNextLife;
-			int Minutes = (int)(seconds/60);
+			int Minutes = seconds/60;
 			int secondsLeft = seconds % 60;
-			string temp = string.Format("{0}:{1}",Minutes.ToString(),secondsLeft.ToString("00"));
-			if(LifeCounterText.text != temp) {
-				LifeCounterText.text = temp;
+			string countdownText = string.Format("{0}:{1}",Minutes.ToString(),secondsLeft.ToString("00"));
+			if(LifeCounterText.text != countdownText) {
+				LifeCounterText.text = countdownText;
 			}
 		} else {
 			LifeCounterText.text = Language.Translate("Economy.LivesFull");
@@ -1033,13 +1028,13 @@ public class MenuMap : BaseMenu
 	}
 
     public void SaveNextLevelTransforms(int levelToPlay) {
-        float thisLevel = MapIcons.LevelIconHeights[levelToPlay - 1];
-        float nextHeight = thisLevel;
-        if (levelToPlay < 275) {
+        float thisHeight = MapIcons.LevelIconHeights[levelToPlay - 1];
+        float nextHeight = thisHeight;
+        if (levelToPlay < GameConstants.NumberOfLevels) {
             nextHeight = MapIcons.LevelIconHeights[levelToPlay];
         }
 
-        mapSegmentLoader.SetTransformsForNextLevel(thisLevel, nextHeight);
+        mapSegmentLoader.SetTransformsForNextLevel(thisHeight, nextHeight);
     }
 
     #endregion
@@ -1128,12 +1123,11 @@ public class MenuMap : BaseMenu
 
     void ShowAdvertsIfNeeded()
     {
-        bool bypassAds = true;
-        bypassAds = Singleton<GameData>.Instance.LevelProgress > 15;
-        bypassAds = bypassAds && Singleton<GameData>.Instance.nextInterstitialTime < DateTime.Now;
-        bypassAds = bypassAds && !Singleton<GameData>.Instance.ShouldShowAdverts();
+        bool advertDue = Singleton<GameData>.Instance.LevelProgress > 15;
+        advertDue = advertDue && Singleton<GameData>.Instance.nextInterstitialTime < DateTime.Now;
+        advertDue = advertDue && !Singleton<GameData>.Instance.ShouldShowAdverts();
         
-        if (bypassAds) {
+        if (advertDue) {
             if (adCount != 1) {
                 AVInterstitialManager.Instance.ShowInterstitial();
                 shouldShowHouseAdAfterStory = false;
