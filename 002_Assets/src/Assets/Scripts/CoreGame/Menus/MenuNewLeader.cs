@@ -88,25 +88,25 @@ public class MenuNewLeader : BaseSubMenu
         RightCrownObject.SetActive(false);
 
         //We need to do a bit of a jiggle with them now
-        AVFacebookFriend localUser = null, otherUser = null;
+        AVFacebookFriend formerLeader, newLeader;
         AVFacebookFriend player = AVFacebook.Instance.GetLocalUser();
 
         if (IsGainingTheLead)
         {
-            localUser = FriendFacebook;
-            otherUser = player;
+            formerLeader = FriendFacebook;
+            newLeader = player;
         }
         else
         {
-            localUser = player;
-            otherUser = FriendFacebook;
+            formerLeader = player;
+            newLeader = FriendFacebook;
         }
 
-        LeftFriendNameText.text = localUser.Name;
-		LeftFriendScoreText.text = localUser.LeaderboardScores[LevelOfLeaderboard.ToString()].ToString("#,0", CultureInfo.CurrentCulture.NumberFormat);
-        if (localUser.ProfilePicture != null)
+        LeftFriendNameText.text = formerLeader.Name;
+		LeftFriendScoreText.text = formerLeader.LeaderboardScores[LevelOfLeaderboard.ToString()].ToString("#,0", CultureInfo.CurrentCulture.NumberFormat);
+        if (formerLeader.ProfilePicture != null)
         {
-            tk2dSprite sprite = AVtk2dSprite.CreateTk2dSprite(localUser.ProfilePicture);
+            tk2dSprite sprite = AVtk2dSprite.CreateTk2dSprite(formerLeader.ProfilePicture);
 
             sprite.transform.parent = LeftFriendSprite.transform.parent;
             sprite.transform.position = LeftFriendSprite.transform.position;
@@ -117,11 +117,11 @@ public class MenuNewLeader : BaseSubMenu
             LeftFriendSprite = sprite;
         }
 
-        RightFriendNameText.text = otherUser.Name;
-		RightFriendScoreText.text = otherUser.LeaderboardScores[LevelOfLeaderboard.ToString()].ToString("#,0", CultureInfo.CurrentCulture.NumberFormat);
-        if (otherUser.ProfilePicture != null)
+        RightFriendNameText.text = newLeader.Name;
+		RightFriendScoreText.text = newLeader.LeaderboardScores[LevelOfLeaderboard.ToString()].ToString("#,0", CultureInfo.CurrentCulture.NumberFormat);
+        if (newLeader.ProfilePicture != null)
         {
-            tk2dSprite sprite = AVtk2dSprite.CreateTk2dSprite(otherUser.ProfilePicture);
+            tk2dSprite sprite = AVtk2dSprite.CreateTk2dSprite(newLeader.ProfilePicture);
 
             sprite.transform.parent = RightFriendSprite.transform.parent;
             sprite.transform.position = RightFriendSprite.transform.position;
