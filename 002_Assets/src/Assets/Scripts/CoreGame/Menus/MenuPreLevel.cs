@@ -97,7 +97,7 @@ public class MenuPreLevel : BaseSubMenu
 					{
 						Singleton<Analytics>.Instance.RecordLevelAttempt(levelNumber);
 						
-						GameObject obj = (GameObject)GameObject.Instantiate(Resources.Load("Prefabs/LevelManagers/LevelManager"));
+						GameObject levelManager = (GameObject)GameObject.Instantiate(Resources.Load("Prefabs/LevelManagers/LevelManager"));
 						
 						Singleton<GridManager>.Instance.StartWithLevel(levelNumber, PreLevelBoosts);
 					});
@@ -196,46 +196,46 @@ public class MenuPreLevel : BaseSubMenu
 
         if (CurrentLevelIcon.EndCondition == eGameEndCondition.TotalScore)
         {
-            PreLevelBoosts[2].gameObject.SetActive(true);
-            PreLevelBoosts[3].gameObject.SetActive(false);
+            PreLevelBoosts[(int)ePreLevelBoostType.ExtraMoves].gameObject.SetActive(true);
+            PreLevelBoosts[(int)ePreLevelBoostType.ExtraTime].gameObject.SetActive(false);
         }
         else if (CurrentLevelIcon.EndCondition == eGameEndCondition.Timed)
         {
-            PreLevelBoosts[2].gameObject.SetActive(false);
-            PreLevelBoosts[3].gameObject.SetActive(true);
+            PreLevelBoosts[(int)ePreLevelBoostType.ExtraMoves].gameObject.SetActive(false);
+            PreLevelBoosts[(int)ePreLevelBoostType.ExtraTime].gameObject.SetActive(true);
         }
 
 	    if (CurrentLevelIcon.GameMode == eGameModes.TugOWar)
 	    {
-		    PreLevelBoosts[2].SetUnlocked(false, true);
-		    PreLevelBoosts[3].SetUnlocked(false, true);
+		    PreLevelBoosts[(int)ePreLevelBoostType.ExtraMoves].SetUnlocked(false, true);
+		    PreLevelBoosts[(int)ePreLevelBoostType.ExtraTime].SetUnlocked(false, true);
 	    }
 
 
         if (SaveBoosters)
         {
-            bool local1 = lastBooster1Enabled;
-            bool local2 = lastBooster2Enabled;
-            bool local3 = lastBooster3Enabled;
-            bool local4 = lastBooster4Enabled;
+            bool booster1WasEnabled = lastBooster1Enabled;
+            bool booster2WasEnabled = lastBooster2Enabled;
+            bool booster3WasEnabled = lastBooster3Enabled;
+            bool booster4WasEnabled = lastBooster4Enabled;
             lastBooster1Enabled = false;
             lastBooster2Enabled = false;
             lastBooster3Enabled = false;
             lastBooster4Enabled = false;
 
-            if (local1)
+            if (booster1WasEnabled)
             {
                 PreLevelBoosts[0].ToggleBoost(false);
             }
-            if (local2)
+            if (booster2WasEnabled)
             {
                 PreLevelBoosts[1].ToggleBoost(false);
             }
-            if (local3)
+            if (booster3WasEnabled)
             {
                 PreLevelBoosts[2].ToggleBoost(false);
             }
-            if (local4)
+            if (booster4WasEnabled)
             {
                 PreLevelBoosts[3].ToggleBoost(false);
             }
@@ -298,7 +298,7 @@ public class MenuPreLevel : BaseSubMenu
                 {
                     if (facebookFriend.FbProfileSprite != null && facebookFriend.SpriteHasBeenReplaced)
                     {
-                        GameObject newIcon = ((GameObject)GameObject.Instantiate(facebookFriend.FbProfileSprite.gameObject));
+                        GameObject newIcon = GameObject.Instantiate(facebookFriend.FbProfileSprite.gameObject);
                         tk2dSprite sprite = newIcon.GetComponent<tk2dSprite>();
 						AVtk2dSprite.ReplaceSpriteWithSprite(ref TargetIcon, sprite, true);
 						TargetIcon.scale = new Vector3(1f, 1f, 1f);
