@@ -40,12 +40,12 @@ public class FriendLeaderboardPanel : MonoBehaviour
 	public void InitializeWithLevel(int level, GameObject parent)
     {
         // create leaderboard board as sibling object
-        boardObj = (GameObject)Instantiate(LeaderboardPrefab);
+        boardObj = Instantiate(LeaderboardPrefab);
         boardObj.transform.parent = parent.transform;
         boardObj.transform.localPosition = doesSlideIn ? new Vector3(0, -2f, 0.1f) : new Vector3(0, -6.9f, 0.1f);
 
         // create arrows as child of the board
-        arrowsObject = (GameObject)Instantiate(LeaderboardArrowsPrefab);
+        arrowsObject = Instantiate(LeaderboardArrowsPrefab);
         arrowsObject.transform.parent = boardObj.transform;
         arrowsObject.transform.localPosition = Vector3.zero;
         arrowsObject.SetActive(false);
@@ -153,7 +153,7 @@ public class FriendLeaderboardPanel : MonoBehaviour
         // create a leaderboard cell with the appropriate text & picture for each friend
         for (int i = 0; i < topFriends.Count; i++)
         {
-            GameObject scoreObj = (GameObject)Instantiate(friendPrefab);
+            GameObject scoreObj = Instantiate(friendPrefab);
             scoreObj.transform.parent = FriendsContentPanel.contentContainer.transform;
             scoreObj.transform.localPosition = new Vector3(0, 0, -0.05f); // slightly in front of background
 
@@ -197,7 +197,7 @@ public class FriendLeaderboardPanel : MonoBehaviour
         }
 
         // always put invite friend button at end of list
-        GameObject inviteObj = (GameObject)Instantiate(inviteFriendPrefab);
+        GameObject inviteObj = Instantiate(inviteFriendPrefab);
         inviteObj.transform.parent = FriendsContentPanel.contentContainer.transform;
         inviteObj.transform.localPosition = new Vector3(0, 0, -0.05f); // slightly in front of background
 
@@ -254,7 +254,7 @@ public class FriendLeaderboardPanel : MonoBehaviour
         arrowsObject.SetActive(false);
 
         // create a board cell with these text elements
-        GameObject loginObj = (GameObject)Instantiate(facebookLoginPrefab);
+        GameObject loginObj = Instantiate(facebookLoginPrefab);
         loginObj.transform.parent = FriendsContentPanel.transform;
         loginObj.transform.localPosition = new Vector3(0, 0, -0.05f); // slightly in front of background
 
