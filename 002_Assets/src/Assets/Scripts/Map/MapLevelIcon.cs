@@ -80,10 +80,10 @@ public class MapLevelIcon : MonoBehaviour {
 
             if (AVFacebook.Instance.IsLoggedIn())
             {
-                AVFacebookFriend AVFBUser = AVFacebook.Instance.GetFriendHighScoreForLevel(LevelNumber.ToString());
-                if (AVFBUser != null)
+                AVFacebookFriend topScorer = AVFacebook.Instance.GetFriendHighScoreForLevel(LevelNumber.ToString());
+                if (topScorer != null)
                 {
-                    if (AVFBUser.ID == AVFacebook.Instance.GetCurrentUserId())
+                    if (topScorer.ID == AVFacebook.Instance.GetCurrentUserId())
                     {
                         showCrown = true;
                     }
