@@ -49,16 +49,16 @@ public class MapScrolling : MonoBehaviour
 
     public static float GetCameraPositionForLevelPosition(float pos)
     {
-        const int uf = 7;
-        float finalPosition = pos - uf;
+        const int levelToCameraOffset = 7;
+        float finalPosition = pos - levelToCameraOffset;
         finalPosition = Mathf.Max(finalPosition, -6.5f);
         return finalPosition;
     }
 
     public void CenterCameraOnLocalPosition(float height)
     {
-        const int uf = 7;
-        float finalPosition = height - uf;
+        const int levelToCameraOffset = 7;
+        float finalPosition = height - levelToCameraOffset;
         finalPosition = Mathf.Max(finalPosition, -6.5f);
 
         Vector3 p = CameraRail.transform.localPosition;
@@ -126,20 +126,20 @@ public class MapScrolling : MonoBehaviour
     {
         float distance = 0;
 
-        OrientationManager.eDeviceOrientation oM = Singleton<OrientationManager>.Instance.GetOrientation();
-        if (oM == OrientationManager.eDeviceOrientation.Portrait)
+        OrientationManager.eDeviceOrientation orientation = Singleton<OrientationManager>.Instance.GetOrientation();
+        if (orientation == OrientationManager.eDeviceOrientation.Portrait)
         {
             distance = touchCurrentPosition.y - touchStartPosition.y;
         }
-        else if (oM == OrientationManager.eDeviceOrientation.PortraitUpsideDown)
+        else if (orientation == OrientationManager.eDeviceOrientation.PortraitUpsideDown)
         {
             distance = touchStartPosition.y - touchCurrentPosition.y;
         }
-        else if (oM == OrientationManager.eDeviceOrientation.LandscapeLeft)
+        else if (orientation == OrientationManager.eDeviceOrientation.LandscapeLeft)
         {
             distance = touchCurrentPosition.x - touchStartPosition.x;
         }
-        else if (oM == OrientationManager.eDeviceOrientation.LandscapeRight)
+        else if (orientation == OrientationManager.eDeviceOrientation.LandscapeRight)
         {
             distance = touchStartPosition.x - touchCurrentPosition.x;
         }   
@@ -179,8 +179,8 @@ public class MapScrolling : MonoBehaviour
 
     float AverageDistance()
     {
-        float avg = lastDistance[0] + lastDistance[1] + lastDistance[2];
-        return avg / 3.0f;
+        float sum = lastDistance[0] + lastDistance[1] + lastDistance[2];
+        return sum / 3.0f;
     }
 
     void BeginTouch(Vector3 startPos)
