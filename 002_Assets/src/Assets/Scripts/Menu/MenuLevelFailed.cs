@@ -46,8 +46,8 @@ public class LevelFailedPopup : BaseMenu
 				Singleton<GridManager>.Instance.ResumeLevelWithMoreTimeMoves();
 				MenuManager.Instance.PopMenu();
 			}else{
-				GameObject menu = Resources.Load(GameConstants.ResourcePaths.SubMenuScreens[3]) as GameObject;
-				menu = (GameObject)GameObject.Instantiate(menu);
+				GameObject menu = Resources.Load(GameConstants.ResourcePaths.SubMenuScreens[(int)eSubMenus.MapBuyPremiumCurrencyMenu]) as GameObject;
+				menu = GameObject.Instantiate(menu);
 				menu.transform.parent = ContinuePanel.transform.parent;
 				menu.transform.position = ContinuePanel.transform.position;
 				MenuMapBuyPremiumCurrency controller = menu.GetComponent<MenuMapBuyPremiumCurrency>();
@@ -179,8 +179,8 @@ public class LevelFailedPopup : BaseMenu
 		buttonHasBeenClicked = true;
 		Singleton<SoundController>.Instance.PlayClipImmediately(SoundController.ClipName.ButtonPress);
 		
-		GameObject menu = Resources.Load(GameConstants.ResourcePaths.SubMenuScreens[13]) as GameObject;
-		menu = (GameObject)GameObject.Instantiate(menu);
+		GameObject menu = Resources.Load(GameConstants.ResourcePaths.SubMenuScreens[(int)eSubMenus.MapInviteFriendsMenu]) as GameObject;
+		menu = GameObject.Instantiate(menu);
 		menu.transform.parent = ContinuePanel.transform.parent;
 		menu.transform.position = ContinuePanel.transform.position;
 		MenuInviteFriends controller = menu.GetComponent<MenuInviteFriends>();
