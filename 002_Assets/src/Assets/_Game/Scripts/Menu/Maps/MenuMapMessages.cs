@@ -90,7 +90,7 @@ public class MenuMapMessages : BaseSubMenu{
 		MessageTiles.Clear();
 		
 		for(int i = 0; i < Singleton<GameData>.Instance.LocalInboxMessages.Count; i++){ //show local messages first
-			GameObject tile = (GameObject)GameObject.Instantiate(MessageTilePrefab);
+			GameObject tile = GameObject.Instantiate(MessageTilePrefab);
 			tile.transform.parent = MessageScrollArea.contentContainer.transform;
 			tile.transform.localPosition = new Vector3(0f, 0f, -0.01f);
 			
@@ -102,7 +102,7 @@ public class MenuMapMessages : BaseSubMenu{
 		}
 	
 		for(int i = 0; i < Singleton<GameData>.Instance.UserInboxMessages.Count; i++){ //then show user messages
-			GameObject tile = (GameObject)GameObject.Instantiate(MessageTilePrefab);
+			GameObject tile = GameObject.Instantiate(MessageTilePrefab);
 			tile.transform.parent = MessageScrollArea.contentContainer.transform;
 			tile.transform.localPosition = new Vector3(0f, 0f, -0.01f);
 			
@@ -155,7 +155,7 @@ public class MenuMapMessages : BaseSubMenu{
 					switch(MessageTiles[i].LocalType){
 					
 					case UserAidMessage.LocalMessageType.FacebookReward:
-						Singleton<GameData>.Instance.AddPremiumCurrency(25);
+						Singleton<GameData>.Instance.AddPremiumCurrency(GameConstants.GameDefaults.FacebookLoginBonus);
 						break;
 					case UserAidMessage.LocalMessageType.FirstPurchaseReward:
 						int firstPurchaseReward = Singleton<GameData>.Instance.GetFirstPurchaseRewardAmount();

@@ -57,7 +57,7 @@ public class MessageInboxTile : FacebookFriendTile
         switch (msg.LocalType)
         {
             case UserAidMessage.LocalMessageType.FacebookReward:
-                messageData = 25.ToString();
+                messageData = GameConstants.GameDefaults.FacebookLoginBonus.ToString();
                 TileTitle.text = Language.Translate("Economy.FacebookLoginBonusTitle");
                 messageBody.text = string.Format(Language.Translate("Economy.FacebookLoginBonus"), messageData);
                 TorriRo.AVtk2dSprite.SetSpriteWithMatchedSize(ref Icon, "map-hud-sign-in-bonus");
