@@ -83,9 +83,9 @@ public class MenuMapLives : BaseSubMenu{
 			Singleton<ServerInterface>.Instance.GetServerTime();
 
 			double currTime =  (System.DateTime.UtcNow - new System.DateTime(1970, 1, 1, 0,0,0)).TotalSeconds + Singleton<GameData>.Instance.TimeOffset;
-			double lastTime = AVPrefs.GetDouble("avprefs_nextVideoUnlockTime", 0);
+			double nextVideoUnlockTime = AVPrefs.GetDouble("avprefs_nextVideoUnlockTime", 0);
 		
-			if(lastTime - currTime <= 0)
+			if(nextVideoUnlockTime - currTime <= 0)
 			{
 				watchVideoBtn.gameObject.SetActive(true);
 			}
@@ -98,9 +98,9 @@ public class MenuMapLives : BaseSubMenu{
 	void StartWatchVideo()
 	{
 		 double currTime =  (System.DateTime.UtcNow - new System.DateTime(1970, 1, 1, 0,0,0)).TotalSeconds + Singleton<GameData>.Instance.TimeOffset;
-		double lastTime = AVPrefs.GetDouble("avprefs_nextVideoUnlockTime", 0);
+		double nextVideoUnlockTime = AVPrefs.GetDouble("avprefs_nextVideoUnlockTime", 0);
 		
-		if(lastTime - currTime <= 0)
+		if(nextVideoUnlockTime - currTime <= 0)
 		{
 			AVUnityAdManager.Instance.ShowVideo();
 		}
@@ -108,9 +108,9 @@ public class MenuMapLives : BaseSubMenu{
 	void OnRewardVideoFinished(string data)
 	{
 		double currTime =  (System.DateTime.UtcNow - new System.DateTime(1970, 1, 1, 0,0,0)).TotalSeconds + Singleton<GameData>.Instance.TimeOffset;
-		double lastTime = AVPrefs.GetDouble("avprefs_nextVideoUnlockTime", 0);
+		double nextVideoUnlockTime = AVPrefs.GetDouble("avprefs_nextVideoUnlockTime", 0);
 		
-		if(lastTime - currTime <= 0)
+		if(nextVideoUnlockTime - currTime <= 0)
 		{
 			Singleton<LivesHandler>.Instance.AddLives(1);
 			if(watchVideoBtn != null)
