@@ -45,7 +45,7 @@ public class CloudController : MonoBehaviour
 
     void CreateCloud()
     {
-        GameObject newCloud = ( GameObject ) Instantiate( CloudPrefab );
+        GameObject newCloud = Instantiate( CloudPrefab );
         cloudsCreated++;
 
         CloudNode cloudNode = newCloud.GetComponent<CloudNode>();

@@ -14,7 +14,7 @@ public class LevelIconPulse : MonoBehaviour
             ArrayOfRings[ 0 ].name = "Ring1";
             for ( int R = 1; R < ArrayOfRings.Length; R++ )
             {
-                ArrayOfRings[ R ] = ( tk2dSprite ) Instantiate( RingSprite );
+                ArrayOfRings[ R ] = Instantiate( RingSprite );
                 ArrayOfRings[ R ].transform.parent = transform;
                 ArrayOfRings[ R ].transform.localPosition = Vector3.zero;
                 ArrayOfRings[ R ].name = "Ring" + ( R + 1 ).ToString();

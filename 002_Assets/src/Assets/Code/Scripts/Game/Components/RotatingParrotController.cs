@@ -28,7 +28,7 @@ public class RotatingParrotController : MonoBehaviour
 
         for ( int i = 0; i < numberOfParrots; i++ )
         {
-            GameObject newParrot = Instantiate( parrotPrefab ) as GameObject;
+            GameObject newParrot = Instantiate( parrotPrefab );
             newParrot.transform.parent = this.transform;
             parrots.Add( newParrot );
 
