@@ -73,7 +73,7 @@ public class BorderGenerator : MonoBehaviour
 						
 						if(hasLeftWall == true)
 						{
-							GameObject spawnedObject = (GameObject)Instantiate(EdgeStraightPrefab);
+							GameObject spawnedObject = Instantiate(EdgeStraightPrefab);
 							float width = backgroundCell.GetWidth() * 0.5f + BorderGenerator.straightBorderPositionOffset;
 							float height = backgroundCell.GetHeight() * 0.5f;
 							spawnedObject.transform.position = new Vector3(backgroundCell.transform.position.x, backgroundCell.transform.position.y, 0) + new Vector3(-width, height, 0.02f);
@@ -82,7 +82,7 @@ public class BorderGenerator : MonoBehaviour
 						}
 						if(hasTopWall == true)
 						{
-							GameObject spawnedObject = (GameObject)Instantiate(EdgeStraightPrefab);
+							GameObject spawnedObject = Instantiate(EdgeStraightPrefab);
 							float width = backgroundCell.GetWidth() * 0.5f;
 							float height = backgroundCell.GetHeight() * 0.5f + BorderGenerator.straightBorderPositionOffset;
 							spawnedObject.transform.position = new Vector3(backgroundCell.transform.position.x, backgroundCell.transform.position.y, 0) + new Vector3(width,height,0.02f);
@@ -90,7 +90,7 @@ public class BorderGenerator : MonoBehaviour
 						}
 						if(hasRightWall == true)
 						{
-							GameObject spawnedObject = (GameObject)Instantiate(EdgeStraightPrefab);
+							GameObject spawnedObject = Instantiate(EdgeStraightPrefab);
 							float width = backgroundCell.GetWidth() * 0.5f + BorderGenerator.straightBorderPositionOffset;
 							float height = backgroundCell.GetHeight() * 0.5f;
 							spawnedObject.transform.position = new Vector3(backgroundCell.transform.position.x, backgroundCell.transform.position.y, 0) + new Vector3(width,height,0.02f);
@@ -99,7 +99,7 @@ public class BorderGenerator : MonoBehaviour
 						}
 						if(hasBottomWall == true)
 						{
-							GameObject spawnedObject = (GameObject)Instantiate(EdgeStraightPrefab);
+							GameObject spawnedObject = Instantiate(EdgeStraightPrefab);
 							float width = backgroundCell.GetWidth() * 0.5f;
 							float height = backgroundCell.GetHeight() * 0.5f + BorderGenerator.straightBorderPositionOffset;
 							spawnedObject.transform.position = new Vector3(backgroundCell.transform.position.x, backgroundCell.transform.position.y, 0) + new Vector3(width,-height,0.02f);
@@ -109,27 +109,27 @@ public class BorderGenerator : MonoBehaviour
 			
 						if(hasConvexCornerBottomLeft == true)
 						{
-							GameObject spawnedObject = (GameObject)Instantiate (EdgeConvexPrefab);
+							GameObject spawnedObject = Instantiate (EdgeConvexPrefab);
 							spawnedObject.transform.position = new Vector3(backgroundCell.transform.position.x, backgroundCell.transform.position.y, 0) + new Vector3(-BorderGenerator.convexBorderPositionOffset, -BorderGenerator.convexBorderPositionOffset, 0.01f);
 							spawnedObject.transform.parent = gameObject.transform;
 							spawnedObject.transform.Rotate(new Vector3(0,0,90));
 						}
 						if(hasConvexCornerTopLeft == true)
 						{
-							GameObject spawnedObject = (GameObject)Instantiate (EdgeConvexPrefab);
+							GameObject spawnedObject = Instantiate (EdgeConvexPrefab);
 							spawnedObject.transform.position = new Vector3(backgroundCell.transform.position.x, backgroundCell.transform.position.y, 0) + new Vector3(-BorderGenerator.convexBorderPositionOffset, BorderGenerator.convexBorderPositionOffset, 0.01f);
 							spawnedObject.transform.parent = gameObject.transform;
 						}
 						if(hasConvexCornerBottomRight == true)
 						{
-							GameObject spawnedObject = (GameObject)Instantiate (EdgeConvexPrefab);
+							GameObject spawnedObject = Instantiate (EdgeConvexPrefab);
 							spawnedObject.transform.position = new Vector3(backgroundCell.transform.position.x, backgroundCell.transform.position.y, 0) + new Vector3(BorderGenerator.convexBorderPositionOffset, -BorderGenerator.convexBorderPositionOffset, 0.01f);
 							spawnedObject.transform.parent = gameObject.transform;
 							spawnedObject.transform.Rotate(new Vector3(0,0,90*2));
 						}
 						if(hasConvexCornerTopRight == true)
 						{
-							GameObject spawnedObject = (GameObject)Instantiate (EdgeConvexPrefab);
+							GameObject spawnedObject = Instantiate (EdgeConvexPrefab);
 							spawnedObject.transform.position = new Vector3(backgroundCell.transform.position.x, backgroundCell.transform.position.y, 0) + new Vector3(BorderGenerator.convexBorderPositionOffset, BorderGenerator.convexBorderPositionOffset, 0.01f);
 							spawnedObject.transform.parent = gameObject.transform;
 							spawnedObject.transform.Rotate(new Vector3(0,0,90*3));
@@ -149,14 +149,14 @@ public class BorderGenerator : MonoBehaviour
 					
 					if(hasIncorrectCornerBottomLeft == true)
 					{
-						GameObject spawnedObject = (GameObject)Instantiate (EdgeConcavePrefab);
+						GameObject spawnedObject = Instantiate (EdgeConcavePrefab);
 						spawnedObject.transform.position = new Vector3(backgroundCell.transform.position.x, backgroundCell.transform.position.y, 0) + new Vector3(-BorderGenerator.concaveBorderPositionOffset, -BorderGenerator.concaveBorderPositionOffset, 0.01f);
 						spawnedObject.transform.parent = gameObject.transform;
 						spawnedObject.transform.Rotate(new Vector3(0,0,90*3));
 					}
 					if(hasIncorrectCornerTopLeft == true)
 					{
-						GameObject spawnedObject = (GameObject)Instantiate (EdgeConcavePrefab);
+						GameObject spawnedObject = Instantiate (EdgeConcavePrefab);
 						spawnedObject.transform.position = new Vector3(backgroundCell.transform.position.x, backgroundCell.transform.position.y, 0) + new Vector3(-BorderGenerator.concaveBorderPositionOffset, BorderGenerator.concaveBorderPositionOffset, 0.01f);
 						spawnedObject.transform.parent = gameObject.transform;
 						spawnedObject.transform.Rotate(new Vector3(0,0,90*2));
@@ -164,13 +164,13 @@ public class BorderGenerator : MonoBehaviour
 					}
 					if(hasIncorrectCornerBottomRight == true)
 					{
-						GameObject spawnedObject = (GameObject)Instantiate (EdgeConcavePrefab);
+						GameObject spawnedObject = Instantiate (EdgeConcavePrefab);
 						spawnedObject.transform.position = new Vector3(backgroundCell.transform.position.x, backgroundCell.transform.position.y, 0) + new Vector3(BorderGenerator.concaveBorderPositionOffset, -BorderGenerator.concaveBorderPositionOffset, 0.01f);
 						spawnedObject.transform.parent = gameObject.transform;
 					}
 					if(hasIncorrectCornerTopRight == true)
 					{
-						GameObject spawnedObject = (GameObject)Instantiate (EdgeConcavePrefab);
+						GameObject spawnedObject = Instantiate (EdgeConcavePrefab);
 						spawnedObject.transform.position = new Vector3(backgroundCell.transform.position.x, backgroundCell.transform.position.y, 0) + new Vector3(BorderGenerator.concaveBorderPositionOffset, BorderGenerator.concaveBorderPositionOffset, 0.01f);
 						spawnedObject.transform.parent = gameObject.transform;
 						spawnedObject.transform.Rotate(new Vector3(0,0,90));
