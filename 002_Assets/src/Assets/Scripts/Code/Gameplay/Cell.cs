@@ -130,20 +130,20 @@ public class Cell : MonoBehaviour
     {
         if (OutPortalHazard == null)
         {
-            GameObject gameobject = Instantiate(outPortalHazard) as GameObject;
-            gameobject.transform.parent = transform.parent;
-            gameobject.transform.localPosition = new Vector3(0,0,-0.9f);
-            OutPortalHazard = gameobject.GetComponent<OutPortalHazardHandler>();
+            GameObject hazardObject = Instantiate(outPortalHazard);
+            hazardObject.transform.parent = transform.parent;
+            hazardObject.transform.localPosition = new Vector3(0,0,-0.9f);
+            OutPortalHazard = hazardObject.GetComponent<OutPortalHazardHandler>();
         }
     }
     private void CreateInPortalHazard()
     {
         if (InPortalHazard == null)
         {
-            GameObject gameobject = Instantiate(inPortalHazard) as GameObject;
-            gameobject.transform.parent = transform.parent;
-            gameobject.transform.localPosition = new Vector3(0,0,-0.9f);
-            InPortalHazard = gameobject.GetComponent<InPortalHazardHandler>();
+            GameObject hazardObject = Instantiate(inPortalHazard);
+            hazardObject.transform.parent = transform.parent;
+            hazardObject.transform.localPosition = new Vector3(0,0,-0.9f);
+            InPortalHazard = hazardObject.GetComponent<InPortalHazardHandler>();
         }
     }
 
@@ -169,10 +169,10 @@ public class Cell : MonoBehaviour
     {
         if (CurrentHazard == null)
         {
-            GameObject gameobject = Instantiate(currentHazard) as GameObject;
-            gameobject.transform.parent = transform.parent;
-            gameobject.transform.localPosition = new Vector3(0,0,-0.01f);
-            CurrentHazard = gameobject.GetComponent<CurrentHazardHandler>();
+            GameObject hazardObject = Instantiate(currentHazard);
+            hazardObject.transform.parent = transform.parent;
+            hazardObject.transform.localPosition = new Vector3(0,0,-0.01f);
+            CurrentHazard = hazardObject.GetComponent<CurrentHazardHandler>();
             CurrentHazard.SetGridCoord(GridCoordinates);
             return true;
         }
@@ -211,10 +211,10 @@ public class Cell : MonoBehaviour
     {
         if (WhirlpoolHazard == null)
         {
-            GameObject gameobject = Instantiate(whirlPoolHazard) as GameObject;
-            gameobject.transform.parent = transform.parent;
-            gameobject.transform.localPosition = new Vector3(0, 0, -0.01f);
-            WhirlpoolHazard = gameobject.GetComponent<WhirlpoolHazardHandler>();
+            GameObject hazardObject = Instantiate(whirlPoolHazard);
+            hazardObject.transform.parent = transform.parent;
+            hazardObject.transform.localPosition = new Vector3(0, 0, -0.01f);
+            WhirlpoolHazard = hazardObject.GetComponent<WhirlpoolHazardHandler>();
             WhirlpoolHazard.SetGridCoord(GridCoordinates);
             return true;
         }
@@ -244,13 +244,13 @@ public class Cell : MonoBehaviour
     {
         if (DriftwoodHazard == null)
         {
-            GameObject gameObject = Instantiate(driftwoodHarard) as GameObject;
+            GameObject hazardObject = Instantiate(driftwoodHarard);
 
             //add it to this grid object
-            gameObject.transform.parent = transform.parent;
-            gameObject.transform.localPosition = new Vector3(0, 0, gameObject.transform.localPosition.z);
+            hazardObject.transform.parent = transform.parent;
+            hazardObject.transform.localPosition = new Vector3(0, 0, hazardObject.transform.localPosition.z);
            
-            DriftwoodHazard = gameObject.GetComponent<DriftwoodHazardHandler>();
+            DriftwoodHazard = hazardObject.GetComponent<DriftwoodHazardHandler>();
         }
     }
 
@@ -334,7 +334,7 @@ public class Cell : MonoBehaviour
 		GridCoordinates = new GridPosition(x, y);
 		
 		//add a background cell
-		BackgroundCell backgroundCell = (BackgroundCell)Instantiate(backgroundCellPrefab, transform.position, Quaternion.identity);
+		BackgroundCell backgroundCell = Instantiate(backgroundCellPrefab, transform.position, Quaternion.identity);
 		backgroundCell.name = "Cell " + (x+1);
 		backgroundCell.Reset ();
 		backgroundCell.transform.parent = parent.transform;
@@ -385,12 +385,12 @@ public class Cell : MonoBehaviour
 	{		
 		if (RearHazard == null)
 		{
-			GameObject gameObject = Instantiate(rearHazard, Vector3.zero, Quaternion.identity) as GameObject;
+			GameObject hazardObject = Instantiate(rearHazard, Vector3.zero, Quaternion.identity);
 			
 			//add it to this grid object
-			gameObject.transform.parent = transform.parent;
-			gameObject.transform.localPosition = new Vector3(0,0,-0.01f);
-			RearHazard = gameObject.GetComponent<RearHazardHandler>();
+			hazardObject.transform.parent = transform.parent;
+			hazardObject.transform.localPosition = new Vector3(0,0,-0.01f);
+			RearHazard = hazardObject.GetComponent<RearHazardHandler>();
 		}
 	}
 	
@@ -422,12 +422,12 @@ public class Cell : MonoBehaviour
 	{		
 		if (FrontHazard == null)
 		{
-			GameObject gameObject = Instantiate(frontHazard) as GameObject;
+			GameObject hazardObject = Instantiate(frontHazard);
 			
 			//add it to this grid object
-			gameObject.transform.parent = transform.parent;
-			gameObject.transform.localPosition = new Vector3(0,0,gameObject.transform.localPosition.z);
-			FrontHazard = gameObject.GetComponent<FrontHazardHandler>(); 
+			hazardObject.transform.parent = transform.parent;
+			hazardObject.transform.localPosition = new Vector3(0,0,hazardObject.transform.localPosition.z);
+			FrontHazard = hazardObject.GetComponent<FrontHazardHandler>(); 
 		}
 	}
 	
