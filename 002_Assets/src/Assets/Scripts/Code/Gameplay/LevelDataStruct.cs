@@ -167,7 +167,7 @@ public class LevelDataStruct
 	{
 		PieceDef def = new PieceDef ();
 		
-		int val = 0;
+		int val;
 		
 		if (!int.TryParse (raw, out val))
 			return null;
