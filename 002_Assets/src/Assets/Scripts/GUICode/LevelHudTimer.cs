@@ -101,8 +101,8 @@ public class LevelHudTimer : MonoBehaviour {
 				Singleton<SoundController>.Instance.PlayClip(SoundController.ClipName.TimeWarning, true);
 				
 				//Instantiate Warning
-				var warningComponent = (GameObject)Resources.Load("Prefabs/GameComponents/WarningLabel");
-				warningObject = (GameObject)Instantiate(warningComponent);
+				var warningPrefab = (GameObject)Resources.Load("Prefabs/GameComponents/WarningLabel");
+				warningObject = Instantiate(warningPrefab);
 				warningObject.transform.position = Vector3.zero;
 				
 				//Translate Message

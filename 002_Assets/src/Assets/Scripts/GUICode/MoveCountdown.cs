@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class MoveCountdown : MonoBehaviour
 {
-	private const int UnlimitedLives = -1;
+	private const int UnlimitedMoves = -1;
 
 	public tk2dTextMesh CounterText;
 
@@ -26,7 +26,7 @@ public class MoveCountdown : MonoBehaviour
 		m_movesRemaining = movesForLevel;
 		moreMovesBounce.enabled = false;
 
-		Unlimited = movesForLevel == UnlimitedLives;
+		Unlimited = movesForLevel == UnlimitedMoves;
 
 		if(Unlimited == true)
 		{
@@ -67,8 +67,8 @@ public class MoveCountdown : MonoBehaviour
 
 		if(m_movesRemaining == warningMoves)
 		{
-			var warningComponent = (GameObject)Resources.Load("Prefabs/GameComponents/WarningLabel");
-			warningObject = (GameObject)Instantiate(warningComponent);
+			var warningPrefab = (GameObject)Resources.Load("Prefabs/GameComponents/WarningLabel");
+			warningObject = Instantiate(warningPrefab);
 			warningObject.transform.position = Vector3.zero;
 			var warningPopup = warningObject.GetComponentInChildren<GridWarningAnimation>();
 			warningPopup.WarningText.text = Language.Translate("Game.FiveMovesRemaining");
