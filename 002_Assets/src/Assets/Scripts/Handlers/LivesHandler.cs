@@ -36,7 +36,7 @@ public class LivesHandler : TorriRo.Singleton<LivesHandler>
 
     public void Load()
     {
-        Lives = AVPrefs.GetInt(GameData.Instance.GetProfileKey("avprefs_lives"), 5);
+        Lives = AVPrefs.GetInt(GameData.Instance.GetProfileKey("avprefs_lives"), GameConstants.GameDefaults.StartingLives);
         MaxLives = HasUserPurchasedMaxLivesUpgrade() ? 8 : 5;
         CheckForMissingLives();
     }
@@ -58,7 +58,7 @@ public class LivesHandler : TorriRo.Singleton<LivesHandler>
             if (TimeUntilNextLife <= 0)
             {
                 AddLives(1);
-                TimeUntilNextLife = 25 * 60f;
+                TimeUntilNextLife = GameConstants.GameDefaults.LifeReplenishMinutes * 60f;
             }
         }
     }
@@ -99,7 +99,7 @@ public class LivesHandler : TorriRo.Singleton<LivesHandler>
     {
         if (Lives == MaxLives)
         { 
-            TimeUntilNextLife = 25 * 60f;
+            TimeUntilNextLife = GameConstants.GameDefaults.LifeReplenishMinutes * 60f;
         }
         Lives--;
         livesAtLastConsume = Lives;
@@ -117,7 +117,7 @@ public class LivesHandler : TorriRo.Singleton<LivesHandler>
             TimeSpan ts = AVPrefs.GetDateTimeSecure(GameData.Instance.GetProfileKey("avprefs_nextlifetime"), DateTime.MaxValue) - DateTime.Now;
             while (ts.TotalMilliseconds <= 0 && Lives < MaxLives)
             {
-                ts = ts.Add(new TimeSpan(0, 25, 0));
+                ts = ts.Add(new TimeSpan(0, GameConstants.GameDefaults.LifeReplenishMinutes, 0));
                 AddLives(1);
             }
             TimeUntilNextLife = ((float)ts.TotalSeconds);
@@ -133,7 +133,7 @@ public class LivesHandler : TorriRo.Singleton<LivesHandler>
         }
         TimeSpan ts = AVPrefs.GetDateTimeSecure(GameData.Instance.GetProfileKey("avprefs_nextlifetime"), DateTime.MaxValue) - DateTime.Now;
         int remainingLives = MaxLives - Lives - 1;
-        ts = ts.Add(new TimeSpan(0, remainingLives * 25, 0));
+        ts = ts.Add(new TimeSpan(0, remainingLives * GameConstants.GameDefaults.LifeReplenishMinutes, 0));
         return ts;
     }
 
