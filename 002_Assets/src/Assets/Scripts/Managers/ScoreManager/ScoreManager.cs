@@ -90,12 +90,12 @@ public class ScoreManager : TorriRo.Singleton<ScoreManager>
 	{
 		scoreAnimator.AnimateToScore(Score);
 
-		Vector3 objPosition = new Vector3(animationPosition.x, animationPosition.y, scoreLabelPrefab.transform.position.z);
-		GameObject newScoreLabel = Instantiate(scoreLabelPrefab.gameObject, objPosition, Quaternion.identity) as GameObject;
+		Vector3 labelPosition = new Vector3(animationPosition.x, animationPosition.y, scoreLabelPrefab.transform.position.z);
+		GameObject newScoreLabel = Instantiate(scoreLabelPrefab.gameObject, labelPosition, Quaternion.identity);
 
-        objPosition.x += 0.05f;
-        objPosition.y -= 0.05f;
-        objPosition.z += 0.01f;
+        labelPosition.x += 0.05f;
+        labelPosition.y -= 0.05f;
+        labelPosition.z += 0.01f;
 
 		//Change text
 		tk2dTextMesh textMesh = newScoreLabel.GetComponent<tk2dTextMesh>();
@@ -106,7 +106,7 @@ public class ScoreManager : TorriRo.Singleton<ScoreManager>
         borderedLabel.background = Color.white;
 
 		//Fade out
-		iTween.MoveTo(newScoreLabel, objPosition + new Vector3(0,scoreMoveUpAmount,0), scoreTimeout);
+		iTween.MoveTo(newScoreLabel, labelPosition + new Vector3(0,scoreMoveUpAmount,0), scoreTimeout);
 		iTween.ValueTo(this.gameObject, iTween.Hash("delay", scoreTimeout/3f, "from", 1, "to", 0, "time", 0.2f,
                     "onupdate", (System.Action<object>)((alpha) =>
                     {
