@@ -26,8 +26,7 @@ public class OrientationManager : Singleton<OrientationManager>
     {
         DontDestroyOnLoad(this.gameObject);
 
-        int defaultOrientationValue = 1;
-        this.lastOrientation = (eDeviceOrientation)defaultOrientationValue;
+        this.lastOrientation = eDeviceOrientation.Portrait;
     }
 
     /// <summary>
@@ -60,8 +59,7 @@ public class OrientationManager : Singleton<OrientationManager>
 
     private void OrientationDidChange(string value)
     {
-        int valueAsInt = int.Parse(value);
-        OrientationDidChange((eDeviceOrientation)valueAsInt);
+        OrientationDidChange((eDeviceOrientation)int.Parse(value));
     }
 
     /// <summary>
