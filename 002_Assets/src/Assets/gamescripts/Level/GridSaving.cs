@@ -18,12 +18,12 @@ public class GridSaving
 
 		json.Add( "FixedColors", fixedColours.ToString() );
 
-		JSONArray spawnerArray2 = new JSONArray();
+		JSONArray spawnersEnabledArray = new JSONArray();
 		for ( int spawnerIndex = 0; spawnerIndex < spawnerArray.Count; ++spawnerIndex ) 
 		{
-			spawnerArray2.Add( spawnerArray[ spawnerIndex ].SpawnerEnabled.ToString() );
+			spawnersEnabledArray.Add( spawnerArray[ spawnerIndex ].SpawnerEnabled.ToString() );
 		}
-		json.Add( "Spawners", spawnerArray2 );
+		json.Add( "Spawners", spawnersEnabledArray );
 		
 		JSONArray definitionArray = new JSONArray();
 		for ( int height = 0; height < gridHeight; ++height ) 
@@ -455,16 +455,16 @@ public class GridSaving
 
 	public static bool HasLevel( int levelNumber )
 	{
-		string returnFilePath = "Level Data/" + "Level" + levelNumber.ToString ( "000" );
+		string levelFilePath = "Level Data/" + "Level" + levelNumber.ToString ( "000" );
 
-		TextAsset levelTextAsset = ( TextAsset )Resources.Load( returnFilePath );
+		TextAsset levelTextAsset = ( TextAsset )Resources.Load( levelFilePath );
 
 		return ( levelTextAsset != null );
 	}
 
 	public static LevelDataStruct LoadLevel( string fileName, bool useLoadPopup ) 
 	{
-		string levelJson = null;
+		string levelJson;
 
 		// Load the level definition from resources
 		TextAsset levelTextAsset = ( TextAsset )Resources.Load( fileName );
@@ -497,8 +497,7 @@ public class GridSaving
 		levelData.SpawnersEnabled = new bool[ spawnersNode.Count ];
 		for ( int i = 0; i < spawnersNode.Count; ++i )
 		{
-			bool enabled = spawnersNode [ i ].AsBool;
-			levelData.SpawnersEnabled [ i ] = enabled;
+			levelData.SpawnersEnabled [ i ] = spawnersNode [ i ].AsBool;
 		}
 
 		// Definitions
