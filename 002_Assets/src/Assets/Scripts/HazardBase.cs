@@ -38,7 +38,7 @@ public abstract class HazardBase : MonoBehaviour {
 		hazards.Clear ();
 
 		for(int i = 0; i < hazardAmount; i++){
-			GameObject newHazard = Instantiate(hazardPrefab, Vector3.zero, Quaternion.identity) as GameObject;
+			GameObject newHazard = Instantiate(hazardPrefab, Vector3.zero, Quaternion.identity);
 			newHazard.transform.parent = this.transform;
 			newHazard.transform.localPosition = Vector3.zero;
 			hazards.Add(newHazard);

@@ -50,7 +50,7 @@ public class LevelCompleteCheck : MonoBehaviour {
 		switch(winConditions.GameMode){
 		case eGameModes.TugOWar:
 			GameObject tugObject = (GameObject) Resources.Load("Prefabs/GameComponents/TugWar");
-			tugObject = (GameObject) Instantiate(tugObject, new Vector3(0,0,-2), Quaternion.identity);
+			tugObject = Instantiate(tugObject, new Vector3(0,0,-2), Quaternion.identity);
 			tugWarHandle = tugObject.GetComponent<TugWarHandler>();
 			tugObject.transform.parent = this.menu.transform;
 			tugWarHandle.StartWithInfo(

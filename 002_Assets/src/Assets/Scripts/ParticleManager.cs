@@ -53,21 +53,21 @@ public class ParticleManager : Singleton<ParticleManager>
 
 	public ParticleSystem GetPowerupTrail()
 	{
-		ParticleSystem trail = (ParticleSystem)Instantiate(powerupTrail);
+		ParticleSystem trail = Instantiate(powerupTrail);
 		DestroyAfterLifetime(trail.gameObject);
 		return trail;
 	}
 
 	public GameObject GetRainbowEffect()
 	{
-		GameObject effect = (GameObject)Instantiate(rainbowEffect);
+		GameObject effect = Instantiate(rainbowEffect);
 		DestroyAfterLifetime(effect);
 		return effect;
 	}
 
 	ParticleSystem CreateTinted(ParticleSystem prefab, PieceObject.ePieceType pieceType)
 	{
-		ParticleSystem effect = (ParticleSystem)Instantiate(prefab);
+		ParticleSystem effect = Instantiate(prefab);
 		DestroyAfterLifetime(effect.gameObject);
 		ParticleTinter tinter = effect.GetComponent<ParticleTinter>();
 		if (tinter != null)

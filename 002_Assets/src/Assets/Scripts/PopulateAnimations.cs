@@ -46,19 +46,19 @@ public class PopulateAnimations
 		case ePopulateAnimationTypes.Scattered :
 			for(int i = 0; i < delayTimes.Length; i++)
 			{
-				delayTimes[i] = (float)(Random.Range(0, indexCount) / (float)indexCount) * maxTime;
+				delayTimes[i] = (Random.Range(0, indexCount) / (float)indexCount) * maxTime;
 			}
 			break;
 		case ePopulateAnimationTypes.SequentialIndex :
 			for(int i = 0; i < delayTimes.Length; i++)
 			{
-				delayTimes[i] = (float)(i / (float)indexCount) * maxTime;
+				delayTimes[i] = (i / (float)indexCount) * maxTime;
 			}
 			break;
 		case ePopulateAnimationTypes.ReverseSequentialIndex :
 			for(int i = 0; i < delayTimes.Length; i++)
 			{
-				delayTimes[i] = maxTime - (float)((float)i / (float)indexCount) * maxTime;
+				delayTimes[i] = maxTime - ((float)i / (float)indexCount) * maxTime;
 			}
 			break;
 		case ePopulateAnimationTypes.LeftToRight :

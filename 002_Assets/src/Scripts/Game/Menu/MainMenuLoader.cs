@@ -14,7 +14,7 @@ public class MainMenuLoader : MonoBehaviour {
 		Input.multiTouchEnabled = false;
 		Application.targetFrameRate = 60;
 		
-		Screen.sleepTimeout = (int)SleepTimeout.NeverSleep;
+		Screen.sleepTimeout = SleepTimeout.NeverSleep;
 		
 		Time.timeScale = 1;
 		
