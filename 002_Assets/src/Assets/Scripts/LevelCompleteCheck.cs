@@ -100,9 +100,9 @@ public class LevelCompleteCheck : MonoBehaviour {
 	public void LevelWillContinue () {
 		endConditionsMet = false;
 		if ( winConditions.EndCondition == eGameEndCondition.Moves ){
-			moveCounter.AddExtraMoves(5);
+			moveCounter.AddExtraMoves(GameConstants.GameDefaults.LevelContinueMoves);
 		}else{
-			hudTimer.AddToTime(15);
+			hudTimer.AddToTime(GameConstants.GameDefaults.LevelContinueTime);
 		}
 	}
 

@@ -33,6 +33,6 @@ public class RearHazardHandler : HazardBase
 
 	override protected void HandleScore()
 	{
-		ScoreManager.Instance.AddFixedValueToScore(1000);
+		ScoreManager.Instance.AddFixedValueToScore(GameConstants.Scoring.SandScore);
 	}
 }

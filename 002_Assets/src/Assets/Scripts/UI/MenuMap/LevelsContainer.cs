@@ -40,7 +40,7 @@ public class LevelsContainer : MonoBehaviour
         MapLevelIcon[] icons = gameObject.GetComponentsInChildren<MapLevelIcon>();
         AllLevelIcons = new MapLevelIcon[icons.Length];
 
-        if (AllLevelIcons.Length != 275)
+        if (AllLevelIcons.Length != GameConstants.NumberOfLevels)
         {
             AVDebug.LogError("All Level Icons array size (" + AllLevelIcons.Length + ") doesn't match GameConstants.NumberOfLevels!");
         }
