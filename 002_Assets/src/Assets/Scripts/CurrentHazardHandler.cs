@@ -174,14 +174,14 @@ public class CurrentHazardHandler : HazardBase {
 			//find full path
 			List<Cell> allSites = new List<Cell>();
 			allSites.Add(GridManager.Instance.GetCellForCoordinates(coordinates.x, coordinates.y));
-			bool hasChecked = true;
-			while(hasChecked){
+			bool pathContinues = true;
+			while(pathContinues){
 				GridPosition current = allSites[allSites.Count-1].CurrentHazard.fromCell;
 				allSites[allSites.Count-1].CurrentHazard.processedThisTurn = true;
 				if (current.x != coordinates.x || current.y != coordinates.y){
 					allSites.Add(GridManager.Instance.GetCellForCoordinates(current.x, current.y));
 				}else{
-					hasChecked = false;
+					pathContinues = false;
 				}
 			}
 			//add the first coord again, so we now how much to move it
@@ -190,17 +190,17 @@ public class CurrentHazardHandler : HazardBase {
 			//now we have all the sites, move them along the current, starting at the back
 			if(allSites.Count>1){
 	        	int index = GridManager.Instance.GetIndexFromCoordinates(allSites[0].GridCoordinates.x, allSites[0].GridCoordinates.y);
-				PieceObject temp = GridManager.Instance.GetPieceForCoordinates(allSites[0].GridCoordinates.x, allSites[0].GridCoordinates.y);
-				this.MovePiece(temp, allSites[allSites.Count-1].GridCoordinates);
+				PieceObject piece = GridManager.Instance.GetPieceForCoordinates(allSites[0].GridCoordinates.x, allSites[0].GridCoordinates.y);
+				this.MovePiece(piece, allSites[allSites.Count-1].GridCoordinates);
 				for (int i = allSites.Count-1; i > 0; i--){
 					index = GridManager.Instance.GetIndexFromCoordinates(allSites[0].GridCoordinates.x, allSites[0].GridCoordinates.y);
 	            	int toIndex = GridManager.Instance.GetIndexFromCoordinates(allSites[i].GridCoordinates.x, allSites[i].GridCoordinates.y);
-					temp = GridManager.Instance.GetPieceForCoordinates(allSites[i].GridCoordinates.x, allSites[i].GridCoordinates.y);
+					piece = GridManager.Instance.GetPieceForCoordinates(allSites[i].GridCoordinates.x, allSites[i].GridCoordinates.y);
 					GridManager.Instance.SwapPiecesInArray(toIndex, index);
 					if(allSites[i].CurrentHazard.toPortal){
-						this.MovePieceIntoPortal(temp, allSites[i-1].GridCoordinates);
+						this.MovePieceIntoPortal(piece, allSites[i-1].GridCoordinates);
 					}else{
-						this.MovePiece(temp, allSites[i-1].GridCoordinates);
+						this.MovePiece(piece, allSites[i-1].GridCoordinates);
 					}
 				}
 				StartCoroutine(SettleBoard());
@@ -213,17 +213,17 @@ public class CurrentHazardHandler : HazardBase {
         GridManager.Instance.SetBoardIsDirty();
 	}
 	
-	private void MovePieceIntoPortal(PieceObject p1, GridPosition p2){
-		if(p1 != null){
+	private void MovePieceIntoPortal(PieceObject piece, GridPosition targetCoords){
+		if(piece != null){
 			//calculate the locatons
 			Cell localCell = GridManager.Instance.GetCellForCoordinates(coordinates.x, coordinates.y);
-			Cell otherCell = GridManager.Instance.GetCellForCoordinates(p2.x, p2.y);
+			Cell otherCell = GridManager.Instance.GetCellForCoordinates(targetCoords.x, targetCoords.y);
 			
-			Vector3 posOne = GridManager.Instance.GetCellPositionForCoordinates(p2.x, p2.y);;
-			Vector3 posTwo = GridManager.Instance.GetCellPositionForCoordinates(p2.x, p2.y);;
+			Vector3 targetPosition = GridManager.Instance.GetCellPositionForCoordinates(targetCoords.x, targetCoords.y);;
+			Vector3 exitPosition = GridManager.Instance.GetCellPositionForCoordinates(targetCoords.x, targetCoords.y);;
 			
-			tk2dSprite portal = p1.getCopyOfPortalSprite();
-			Vector3 copyLocation = p1.transform.position;
+			tk2dSprite portal = piece.getCopyOfPortalSprite();
+			Vector3 copyLocation = piece.transform.position;
 			switch(direction){
 			case Direction.Up: 
 				copyLocation.y += 1.35f;
@@ -244,48 +244,48 @@ public class CurrentHazardHandler : HazardBase {
 			Cell.Direction portalDir = otherCell.GetPortalDirection();
 			switch(portalDir){
 			case Cell.Direction.DOWN:
-				posTwo.y -= 1.35f;
+				exitPosition.y -= 1.35f;
 				break;
 			case Cell.Direction.UP:
-				posTwo.y += 1.35f;
+				exitPosition.y += 1.35f;
 				
 				break;
 			case Cell.Direction.LEFT:
-				posTwo.x -= 1.35f;
+				exitPosition.x -= 1.35f;
 				
 				break;
 			case Cell.Direction.RIGHT:
-				posTwo.x += 1.35f;
+				exitPosition.x += 1.35f;
 				
 				break;
 			}
 			
-			foreach(iTween _v in p1.GetComponents<iTween>())
-					Destroy(_v);
+			foreach(iTween tween in piece.GetComponents<iTween>())
+					Destroy(tween);
 			
-			posTwo.z = -1.0f;
-			p1.gameObject.transform.localPosition = posTwo;
-			p1.gameObject.transform.localScale = new Vector3(.2f,.2f,.2f);
-			iTween.ScaleTo(p1.gameObject, iTween.Hash("scale", new Vector3(1,1,1), "time", GridManager.swapMoveTime, "oncomplete", new Action<System.Object>((target)=>{p1.transform.localScale = Vector3.one;})));
-			StartCoroutine(StartMove(p1,posOne));
-			p1.ChangeGridPosition(p2);
+			exitPosition.z = -1.0f;
+			piece.gameObject.transform.localPosition = exitPosition;
+			piece.gameObject.transform.localScale = new Vector3(.2f,.2f,.2f);
+			iTween.ScaleTo(piece.gameObject, iTween.Hash("scale", new Vector3(1,1,1), "time", GridManager.swapMoveTime, "oncomplete", new Action<System.Object>((target)=>{piece.transform.localScale = Vector3.one;})));
+			StartCoroutine(StartMove(piece,targetPosition));
+			piece.ChangeGridPosition(targetCoords);
 		}
 	}
 
-	private static IEnumerator StartMove(PieceObject p1, Vector3 posTwo){
+	private static IEnumerator StartMove(PieceObject piece, Vector3 targetPosition){
 		yield return new WaitForEndOfFrame();
-		iTween.MoveTo(p1.gameObject, iTween.Hash("position", posTwo, "time", GridManager.swapMoveTime, "oncomplete", new Action<System.Object>((target)=>{p1.transform.localScale = Vector3.one;})));
+		iTween.MoveTo(piece.gameObject, iTween.Hash("position", targetPosition, "time", GridManager.swapMoveTime, "oncomplete", new Action<System.Object>((target)=>{piece.transform.localScale = Vector3.one;})));
 	}
 	
-	private void MovePiece(PieceObject p1, GridPosition p2){
-		if(p1 != null){
-			Vector3 p2Pos = GridManager.Instance.GetCellPositionForCoordinates(p2.x, p2.y);
+	private void MovePiece(PieceObject piece, GridPosition targetCoords){
+		if(piece != null){
+			Vector3 targetPosition = GridManager.Instance.GetCellPositionForCoordinates(targetCoords.x, targetCoords.y);
 			
-			foreach(iTween _v in p1.GetComponents<iTween>()){
-				Destroy(_v);
+			foreach(iTween tween in piece.GetComponents<iTween>()){
+				Destroy(tween);
 			}
-			iTween.MoveTo(p1.gameObject, p2Pos, GridManager.swapMoveTime);
-		    p1.ChangeGridPosition(p2);
+			iTween.MoveTo(piece.gameObject, targetPosition, GridManager.swapMoveTime);
+		    piece.ChangeGridPosition(targetCoords);
 		}
 	}
 	

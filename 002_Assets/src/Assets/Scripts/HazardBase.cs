@@ -32,8 +32,8 @@ public abstract class HazardBase : MonoBehaviour {
 			return;
 		}
 		InitArrayIfNecessary();
-		foreach(GameObject gO in hazards){
-			Destroy(gO);
+		foreach(GameObject hazard in hazards){
+			Destroy(hazard);
 		}
 		hazards.Clear ();
 

@@ -182,13 +182,13 @@ public class LevelCompleteCheck : MonoBehaviour {
 
 		if (winConditions.Options.RequiresAllCampFiresLit) {
 
-			int totalLit = GridManager.Instance.AmountOfBonfires;
+			int unlitCount = GridManager.Instance.AmountOfBonfires;
 			foreach(PieceObject bonfire in GridManager.Instance.bonfires) {
 				if(bonfire.isLit)
-					totalLit--;
+					unlitCount--;
 			}
 			checksCampfires = true;
-			campfireSuccess = totalLit==0;
+			campfireSuccess = unlitCount==0;
 		}
 
 	

@@ -92,17 +92,17 @@ public class PopulateAnimations
 			}
 			break;
 		case ePopulateAnimationTypes.BottomRightToTopLeft :
-			Vector2 cacheRect = new Vector2(cellArray[gridWidth-1].transform.position.x, cellArray[gridWidth-1].transform.position.y);
+			Vector2 bottomRight = new Vector2(cellArray[gridWidth-1].transform.position.x, cellArray[gridWidth-1].transform.position.y);
 			for(int i = 0; i < delayTimes.Length; i++)
 			{
-				delayTimes[i] = maxTime * (Vector2.Distance(new Vector2(cellArray[i].transform.position.x, cellArray[i].transform.position.y), cacheRect) / diagonal);
+				delayTimes[i] = maxTime * (Vector2.Distance(new Vector2(cellArray[i].transform.position.x, cellArray[i].transform.position.y), bottomRight) / diagonal);
 			}
 			break;
 		case ePopulateAnimationTypes.TopLeftToBottomRight :
-			Vector2 cacheRect2 = new Vector2(cellArray[gridWidth * (gridHeight-1)].transform.position.x, cellArray[gridWidth * (gridHeight-1)].transform.position.y);
+			Vector2 topLeft = new Vector2(cellArray[gridWidth * (gridHeight-1)].transform.position.x, cellArray[gridWidth * (gridHeight-1)].transform.position.y);
 			for(int i = 0; i < delayTimes.Length; i++)
 			{
-				delayTimes[i] = maxTime * (Vector2.Distance(new Vector2(cellArray[i].transform.position.x, cellArray[i].transform.position.y), cacheRect2) / diagonal);
+				delayTimes[i] = maxTime * (Vector2.Distance(new Vector2(cellArray[i].transform.position.x, cellArray[i].transform.position.y), topLeft) / diagonal);
 			}
 			break;
 		case ePopulateAnimationTypes.TopRightToBottomLeft :

@@ -34,10 +34,10 @@ public class ShellShockDisplay : MonoBehaviour {
 		if (OrientationManager.Instance.IsOrientationLandscape ()) {
 			x = Utility.ScreenSizeWorldspace.y * 2;
 		}
-		Vector3 startPos = title.transform.localPosition;
-		title.transform.localPosition = new Vector3(-x, startPos.y, startPos.z);
-		Vector3 startPos2 = subtitle.transform.localPosition;
-		subtitle.transform.localPosition = new Vector3(x, startPos2.y, startPos2.z);
+		Vector3 titleStartPos = title.transform.localPosition;
+		title.transform.localPosition = new Vector3(-x, titleStartPos.y, titleStartPos.z);
+		Vector3 subtitleStartPos = subtitle.transform.localPosition;
+		subtitle.transform.localPosition = new Vector3(x, subtitleStartPos.y, subtitleStartPos.z);
 		AnimateInTitle();
 	}
 

@@ -77,15 +77,15 @@ public class WhirlpoolHazardHandler : HazardBase {
 		GridManager.Instance.SetBoardIsDirty();
 	}
 	
-	private void movePiece(PieceObject p1, GridPosition p2){
-		if(p1 != null){
-			Vector3 p2Pos = GridManager.Instance.GetCellPositionForCoordinates(p2.x, p2.y);
+	private void movePiece(PieceObject piece, GridPosition targetCoords){
+		if(piece != null){
+			Vector3 targetPosition = GridManager.Instance.GetCellPositionForCoordinates(targetCoords.x, targetCoords.y);
 			
-			foreach(iTween _v in p1.GetComponents<iTween>()){
-				Destroy(_v);
+			foreach(iTween tween in piece.GetComponents<iTween>()){
+				Destroy(tween);
 			}
-			iTween.MoveTo(p1.gameObject, p2Pos, GridManager.swapMoveTime);
-		    p1.ChangeGridPosition(p2);
+			iTween.MoveTo(piece.gameObject, targetPosition, GridManager.swapMoveTime);
+		    piece.ChangeGridPosition(targetCoords);
 		}
 	}
 	
