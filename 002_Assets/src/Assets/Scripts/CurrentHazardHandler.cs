@@ -189,7 +189,7 @@ public class CurrentHazardHandler : HazardBase {
 			
 			//now we have all the sites, move them along the current, starting at the back
 			if(allSites.Count>1){
-	        	int index = GridManager.Instance.GetIndexFromCoordinates(allSites[0].GridCoordinates.x, allSites[0].GridCoordinates.y);
+	        	int index;
 				PieceObject piece = GridManager.Instance.GetPieceForCoordinates(allSites[0].GridCoordinates.x, allSites[0].GridCoordinates.y);
 				this.MovePiece(piece, allSites[allSites.Count-1].GridCoordinates);
 				for (int i = allSites.Count-1; i > 0; i--){
