@@ -7,7 +7,7 @@ public class LocalisedLabel : MonoBehaviour {
     [SerializeField][HideInInspector] tk2dTextMesh label;
     [SerializeField][HideInInspector] int choiceIndex = 0;
     [SerializeField][HideInInspector] string key;
-	static Language l = new Language();
+	static Language language = new Language();
 	
 	static List<string> choices = new List<string>();
 	static Dictionary<string,string> options = new Dictionary<string, string>();
