@@ -68,8 +68,8 @@ public class CrabEyeballController : MonoBehaviour
     {
         if (isMovingEyes)
         {
-            float distCovered = (Time.time - startTime);
-            float fracJourney = distCovered / moveTime;
+            float timeMoving = (Time.time - startTime);
+            float fracJourney = timeMoving / moveTime;
 
             if (fracJourney < 1.0f)
             {

@@ -3,7 +3,7 @@ using UnityEngine;
 public class ServerActivityIndicator : MonoBehaviour {
 	public GameObject activityIndicator;
 	public GameObject errorIndicator;
-	float animationSpeed = 0.1f;
+	float secondsPerFrame = 0.1f;
 	float rotationPerFrame = 30;
 	float lastFrameChangeTime;
 	float errorRemainTime = 5;
@@ -57,7 +57,7 @@ public class ServerActivityIndicator : MonoBehaviour {
 		}else {
 			// show busy indicator
 			if (activeServerRequests > 0) {
-				if (Time.time >= (lastFrameChangeTime + animationSpeed)) {
+				if (Time.time >= (lastFrameChangeTime + secondsPerFrame)) {
 					activityIndicator.transform.Rotate(new Vector3(0, 0, -rotationPerFrame));
 					lastFrameChangeTime = Time.time;
 				}
