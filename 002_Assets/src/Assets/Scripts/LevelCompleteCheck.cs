@@ -50,7 +50,7 @@ public class LevelCompleteCheck : MonoBehaviour {
 		switch(winConditions.GameMode){
 		case eGameModes.TugOWar:
 			GameObject tugObject = (GameObject) Resources.Load("Prefabs/GameComponents/TugWar");
-			tugObject = (GameObject) Instantiate(tugObject, new Vector3(0,0,-2), Quaternion.identity);
+			tugObject = Instantiate(tugObject, new Vector3(0,0,-2), Quaternion.identity);
 			tugWarHandle = tugObject.GetComponent<TugWarHandler>();
 			tugObject.transform.parent = this.menu.transform;
 			tugWarHandle.StartWithInfo(
@@ -100,9 +100,9 @@ public class LevelCompleteCheck : MonoBehaviour {
 	public void LevelWillContinue () {
 		endConditionsMet = false;
 		if ( winConditions.EndCondition == eGameEndCondition.Moves ){
-			moveCounter.AddExtraMoves(5);
+			moveCounter.AddExtraMoves(GameConstants.GameDefaults.LevelContinueMoves);
 		}else{
-			hudTimer.AddToTime(15);
+			hudTimer.AddToTime(GameConstants.GameDefaults.LevelContinueTime);
 		}
 	}
 
@@ -182,13 +182,13 @@ public class LevelCompleteCheck : MonoBehaviour {
 
 		if (winConditions.Options.RequiresAllCampFiresLit) {
 
-			int totalLit = GridManager.Instance.AmountOfBonfires;
+			int unlitCount = GridManager.Instance.AmountOfBonfires;
 			foreach(PieceObject bonfire in GridManager.Instance.bonfires) {
 				if(bonfire.isLit)
-					totalLit--;
+					unlitCount--;
 			}
 			checksCampfires = true;
-			campfireSuccess = totalLit==0;
+			campfireSuccess = unlitCount==0;
 		}
 
 	
