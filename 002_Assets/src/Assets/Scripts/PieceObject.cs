@@ -2538,7 +2538,7 @@ public class PieceObject : MonoBehaviour {
         }
         else if(isLineRemover || isBomb)
         {
-            StartCoroutine(MatchScoopedPieceAfterDelay(0.5f));
+            StartCoroutine(MatchScoopedPieceAfterDelay(GameConstants.Boosts.ScoopRemoveTime));
         }
 
         if(showShovel)

@@ -19,12 +19,12 @@ public class ScoreManager : TorriRo.Singleton<ScoreManager>
 
     public void IncrementMultiplier()
     {
-		if(this.Multiplier < 10)
+		if(this.Multiplier < GameConstants.Scoring.MaxMultiplier)
 		{
 			this.Multiplier ++;
 		}
         
-        if (this.combo < 11)
+        if (this.combo < GameConstants.Scoring.MaxCombo)
         {
             this.combo ++;
         }
