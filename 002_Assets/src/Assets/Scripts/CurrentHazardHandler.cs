@@ -189,11 +189,10 @@ public class CurrentHazardHandler : HazardBase {
 			
 			//now we have all the sites, move them along the current, starting at the back
 			if(allSites.Count>1){
-	        	int index;
 				PieceObject piece = GridManager.Instance.GetPieceForCoordinates(allSites[0].GridCoordinates.x, allSites[0].GridCoordinates.y);
 				this.MovePiece(piece, allSites[allSites.Count-1].GridCoordinates);
 				for (int i = allSites.Count-1; i > 0; i--){
-					index = GridManager.Instance.GetIndexFromCoordinates(allSites[0].GridCoordinates.x, allSites[0].GridCoordinates.y);
+					int index = GridManager.Instance.GetIndexFromCoordinates(allSites[0].GridCoordinates.x, allSites[0].GridCoordinates.y);
 	            	int toIndex = GridManager.Instance.GetIndexFromCoordinates(allSites[i].GridCoordinates.x, allSites[i].GridCoordinates.y);
 					piece = GridManager.Instance.GetPieceForCoordinates(allSites[i].GridCoordinates.x, allSites[i].GridCoordinates.y);
 					GridManager.Instance.SwapPiecesInArray(toIndex, index);
